@@ -1,0 +1,12 @@
+namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.CommunicationHID.Command
+{
+    /// <summary>
+    /// Result of the card reset, matched by TID.
+    /// </summary>
+    public class HID_OKSE_RESET_APDU_Result : IHidResponse
+    {
+        public int TID { get; set; }
+
+        public HID_OKSE_ControlResult HID_OKSE_ControlResult { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication
+{
+    /// <summary>
+    /// These numbers are the wire codes in "T". The values run on from 1, then HEX_STR_PASSWORD
+    /// jumps to 22, so inserting a member shifts the later codes.
+    /// </summary>
+    public enum ConfigurationValueType
+    {
+        BYTE = 1,
+        WORD,
+        DWORD,
+        BOOL,
+        HEX_STR,
+        PRINT_STR,
+        NUMBER_STR,
+        UTCTIME,
+        DAYS_SINCE,
+        SECS_SINCE,
+        VALUE_LIST,
+        IP_ADDRESS,
+        DECIAML,
+        STRING_PASSWORD,
+        HEX_STR_PASSWORD = 22
+    }
+}
