@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Markup;
 using LORRIVEX.EcoLockConfigurator.Common;
-using LORRIVEX.EcoLockConfigurator.G7Communication.ArroganceHelper;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUpdate;

@@ -205,14 +205,14 @@ public static class CSVFileWriter
 
         foreach (var val in values)
         {
-            // The value after an "Operating Mode" entry is written twice: first as the parsed mode
-            // name and then as its raw text, both before the next ";".
+            // The value after an "Operating Mode" entry is written as the parsed mode name.
             if(operatingMode == true)
             {
                 // Throws if the value after the label is not an integer.
                 var opMode = Int32.Parse(val);
-                builder.Append(OperationModeParser.ParseMode(opMode));
+                builder.Append(OperationModeParser.ParseMode(opMode)).Append(";");
                 operatingMode = false;
+                continue;
             }
 
             if (val != null)

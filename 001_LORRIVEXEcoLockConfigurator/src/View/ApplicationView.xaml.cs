@@ -32,7 +32,7 @@ namespace LORRIVEX.EcoLockConfigurator.View
                 Message = $"Are you sure you want to exit? Unsaved changes will be lost.",
                 AccpetText = "OK",
                 CacnelText = "Cancel",
-                CommandToExecuteByDecline = new Common.RelayCommand(_ =>
+                CommandToExecuteByDecline = new EcoLockConfigurator.Common.RelayCommand(_ =>
                 {
                     e.Cancel = true;
                 })

@@ -1,15 +1,16 @@
 using System.Xml.Serialization;
+using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel;
 namespace LORRIVEX.EcoLockConfigurator.ViewModel;
 
 public static class ChipTypeParser
 {
-    public static ChipType Parse(int value)
+    public static BLEChipType Parse(int value)
     {
         try {
             // A cast to an enum accepts any int, so this returns the value as-is.
-            return (ChipType)value;
+            return (BLEChipType)value;
         } catch {
-            return ChipType.Quintic;
+            return BLEChipType.Quintic;
         }
     }
 }

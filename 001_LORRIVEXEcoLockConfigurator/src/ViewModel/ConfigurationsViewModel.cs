@@ -183,10 +183,10 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                 {
                     ConfigurationChanged = false,
                 });
-                _ = _messanger.Send(msg, "globalConfigViewUpdate");
+                _messanger.Send(msg, "globalConfigViewUpdate");
                 // After loading, the screen returns to the previous navigation item, where the
                 // configuration is edited.
-                _ = _uIManager.SwitchNavigationItem(_uIManager.LastNavigationItem);
+                _uIManager.SwitchNavigationItem(_uIManager.LastNavigationItem);
             }
             else
             {
@@ -283,7 +283,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                 }
             };
 
-            _ = await _uIManager.ShowMessage(dialog);
+            await _uIManager.ShowMessage(dialog);
             if(dialog.OkPressed && !string.IsNullOrEmpty(dialog.InputText))
             {
                 _persistenceManager.InsertFolder(CurrentFolder.Folder.Id, new ConfigurationFolder
@@ -331,7 +331,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                 }
             };
 
-            _ = await _uIManager.ShowMessage(dialog);
+            await _uIManager.ShowMessage(dialog);
             if(dialog.OkPressed && !string.IsNullOrEmpty(dialog.InputText))
             {
                 _currentConfiguration.ConfigurationDescription = dialog.InputText;
@@ -417,7 +417,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     }
                 };
 
-                _ = await _uIManager.ShowMessage(dialog);
+                await _uIManager.ShowMessage(dialog);
                 if(dialog.OkPressed && !string.IsNullOrEmpty(dialog.InputText))
                 {
                     // The name is set on the view model before the update call, so UpdateFolder
@@ -445,7 +445,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     }
                 };
 
-                _ = await _uIManager.ShowMessage(dialog);
+                await _uIManager.ShowMessage(dialog);
                 // Nothing is written or broadcast when the name is unchanged.
                 if(dialog.OkPressed && !string.IsNullOrEmpty(dialog.InputText) && dialog.InputText != containerModel.Name)
                 {
@@ -458,7 +458,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                         ConfigurationChanged = false,
                     }, ConfigurationUpdateMessageType.Renamed);
 
-                    _ = _messanger.Send(msg, "globalConfigViewUpdate");
+                    _messanger.Send(msg, "globalConfigViewUpdate");
                 }
             }
         }

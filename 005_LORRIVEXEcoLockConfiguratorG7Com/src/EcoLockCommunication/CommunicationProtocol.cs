@@ -6,6 +6,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication
     public enum CommunicationProtocol
     {
         Normal,
-        NTG
+        NTG,
+        // Names the callers use for the same two protocols.
+        USB = Normal, G7 = Normal, G7SerialOverPECAccessory = Normal, EcoLock = Normal, DDECO = Normal,
+        BTLDR = NTG
     }
 }

@@ -20,6 +20,17 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication
         IP_ADDRESS,
         DECIAML,
         STRING_PASSWORD,
-        HEX_STR_PASSWORD = 22
+        HEX_STR_PASSWORD = 22,
+        /// <summary>
+        /// The names the configuration views use for the same codes: BOOL, the unsigned numbers,
+        /// the two counters in seconds and days, and the value list.
+        /// </summary>
+        ConfigurationValueType_Bool = BOOL,
+        ConfigurationValueType_Unsigned_Char = BYTE,
+        ConfigurationValueType_Unsigned_Short = WORD,
+        ConfigurationValueType_Unsigned_Int = DWORD,
+        ConfigurationValueType_Signed_Continuous_Timer = SECS_SINCE,
+        ConfigurationValueType_Signed_Period = DAYS_SINCE,
+        ConfigurationValueType_Pin_Collection = VALUE_LIST
     }
 }

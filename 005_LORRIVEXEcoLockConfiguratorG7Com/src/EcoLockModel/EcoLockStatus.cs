@@ -11,6 +11,11 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel
         /// Normal operation versus bootloader mode.
         /// </summary>
         Normal,
-        Bootloader
+        Bootloader,
+        /// <summary>
+        /// Normal operation seen from the firmware view: the lock answers and reports what it can
+        /// update.
+        /// </summary>
+        Passive = Normal
     }
 }

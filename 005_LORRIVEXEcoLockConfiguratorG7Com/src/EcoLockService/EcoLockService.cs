@@ -946,7 +946,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
         /// false. The method returns the communicator selected after the reconnect, which can be a
         /// different object from the one passed in. Callers must use the return value. Every
         /// failure, including a protocol mismatch after reconnect, is wrapped in
-        /// CouldNotResetDeviceException.
+        /// CouldNotResetDeviceException, except LockDidNotReconnectException, which passes through.
         /// </summary>
         public async Task<EcoLockCommunicator?> RestartLockAsync(CommunicationProtocol protocol = CommunicationProtocol.Normal,
             bool restartRequired = true, EcoLockCommunicator? communicator = null, ExecutionTracker? tracker = null)
@@ -1018,7 +1018,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
                 return CurrentSelectedCommunicator;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not LockDidNotReconnectException)
             {
                 throw new CouldNotResetDeviceException("RestartLockAsync failed:", ex);
             }

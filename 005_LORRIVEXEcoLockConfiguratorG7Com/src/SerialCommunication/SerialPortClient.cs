@@ -336,7 +336,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
                             _currentReceiveContainer.StartFound = true;
                         }
 
-                        _currentReceiveContainer.LastReceivedChar = buffer[i];
+                        // A doubled ESC is one escaped data byte, so it cannot start a marker pair.
+                        _currentReceiveContainer.LastReceivedChar = buffer[i] == 27 && _currentReceiveContainer.LastReceivedChar == 27 ? (byte)0 : buffer[i];
 
                     }
                 }

@@ -82,7 +82,7 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles
             {
                 Directory.CreateDirectory(_config.ApplicationData + _config.FirmwareFolder + "BLE_module/" + bleTypeName);
             }
-            return await DownloadFirmwareFiles(bleTypeName);
+            return await DownloadFirmwareFiles("BLE_module/" + bleTypeName);
         }
 
         public async Task<List<LocalFirmwareFile>> UpdateHIDFirmware(string hidTypeName)
@@ -91,7 +91,7 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles
             {
                 Directory.CreateDirectory(_config.ApplicationData + _config.FirmwareFolder + "HID_Module/" + hidTypeName);
             }
-            return await DownloadFirmwareFiles(hidTypeName);
+            return await DownloadFirmwareFiles("HID_Module/" + hidTypeName);
         }
 
         private async Task<List<LocalFirmwareFile>> DownloadFirmwareFiles(string folderName)

@@ -19,7 +19,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
     /// Live view of a running batch. It mirrors the helper's task list and status, times each lock,
     /// counts results and keeps a newest-first history for CSV export.
     /// </summary>
-    public class ActiveAutoModeViewModel : Common.ViewModelBase, IAutoModeViewModel
+    public class ActiveAutoModeViewModel : ViewModelBase, IAutoModeViewModel
     {
         #region private fields
 

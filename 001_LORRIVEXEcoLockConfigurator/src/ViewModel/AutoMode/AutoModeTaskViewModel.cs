@@ -25,7 +25,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
 
 		public bool DoTask => _task.DoTask;
 
-		public object Value => _task.Value;
+		public dynamic Value => _task.Value;
 
         public Status TaskStatus => _task.TaskStatus;
 

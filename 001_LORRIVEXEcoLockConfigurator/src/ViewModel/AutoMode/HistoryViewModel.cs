@@ -94,7 +94,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
                     var result2 = _statusArgs.LC_ReaderFwVersion;
                     if (_statusArgs.ReaderUpdateSkipped)
                     {
-                        result = result + ", skipped / was already installed";
+                        result2 = result2 + ", skipped / was already installed";
                     }
 
                    // The fallback has to pass the same length rule, otherwise the column shows

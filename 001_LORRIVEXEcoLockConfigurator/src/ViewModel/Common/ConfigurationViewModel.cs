@@ -5,7 +5,6 @@ using LORRIVEX.EcoLockConfigurator.Common;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuration;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService;
-using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Cards;
 using LORRIVEX.EcoLockConfigurator.Managers;
 using System.ComponentModel;
 using LORRIVEX.EcoLockConfigurator.ViewModel.Common.ConfigurationModels;

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.Contracts;
 using System.Windows;
 using LORRIVEX.EcoLockConfigurator.Common;
-using LORRIVEX.EcoLockConfigurator.Properties;
 
 namespace LORRIVEX.EcoLockConfigurator.ViewModel.Dialogs;
 

@@ -1,6 +1,5 @@
 using LORRIVEX.EcoLockConfigurator.ViewModel.About;
 using LORRIVEX.EcoLockConfigurator.Common;
-using LORRIVEX.EcoLockConfigurator.Properties;
 
 namespace LORRIVEX.EcoLockConfigurator.ViewModel.Dialogs;
 

@@ -220,7 +220,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             {
                 _uiManager.SetMouseCursorBusy();
                 List<HiddenBooking> bookings = await _lockService.ReadHiddenBookingsAsync().ConfigureAwait(true);
-                BookingsViewModel = new HiddenBookingsViewModel(bookings, _lockService.CurrentEcoLock.LockerNumber);
+                BookingsViewModel = new HiddenBookingsViewModel(bookings ?? new(), _lockService.CurrentEcoLock.LockerNumber);
             }
             finally
             {
@@ -249,7 +249,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 IBookingViewModel errorBookingsView = new ErrorBookingsViewModel(errorBookings, _lockService.CurrentEcoLock.LockerNumber);
 
                 List<HiddenBooking> hiddenBookings = await _lockService.ReadHiddenBookingsAsync().ConfigureAwait(true);
-                IBookingViewModel hiddenBookingsView = new HiddenBookingsViewModel(hiddenBookings, _lockService.CurrentEcoLock.LockerNumber);
+                IBookingViewModel hiddenBookingsView = new HiddenBookingsViewModel(hiddenBookings ?? new(), _lockService.CurrentEcoLock.LockerNumber);
 
                 //Storage Folder Management            
                 string folderPath = null;
@@ -341,7 +341,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             }
 
             //Export
-            if (path != string.Empty)
+            if (!string.IsNullOrEmpty(path))
             {
                 try
                 {

@@ -264,18 +264,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                     CacnelText = "PC Time",
                     CommandToExecuteByDecline = new RelayCommand(async _ =>
                     {
-                        // The DST check runs against the variable's value at this point, which is
-                        // the DateTime.Now captured when SetTime started, not a fresh reading.
-                        // When that instant is in daylight saving time, one hour is taken off
-                        // before sending, e.g. a PC showing 14:30 in summer sends 13:30.
-                        if (TimeZoneInfo.Local.SupportsDaylightSavingTime && time.IsDaylightSavingTime())
-                        {
-                            time = DateTime.Now.AddHours(-1);
-                        }
-                        else
-                        {
-                            time = DateTime.Now;
-                        }
+                        // Sent as the PC shows it; SetTimeAsync takes the daylight saving hour off.
+                        time = DateTime.Now;
                         updateTime = true;
                     },
                     (_) => _lockService.CurrentSelectedCommunicator?.Protocol == CommunicationProtocol.G7 &&

@@ -184,7 +184,6 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             {
                 _dateTimeString = value.ToString();
                 OnPropertyChanged(nameof(DateTimeString));
-                OnPropertyChanged(nameof(Error));
 
             }
         }
@@ -680,7 +679,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
                             config.ConfigurationDescription = importedConfiguration.ConfigurationDescription;
 
-                            this._messanger.Send(new ConfigurationUpdateMessage(new ConfigurationViewModel(config, _lockService, _uIManager)));
+                            this._messanger.Send(new ConfigurationUpdateMessage(new ConfigurationViewModel(config, _lockService, _uIManager)), "globalConfigViewUpdate");
                         }
                             
 
@@ -701,7 +700,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                             configurationViewModel = new ConfigurationViewModel(ConfigurationHelper.MergeConfig(_lockService.CurrentEcoLock.Configuration, importedConfiguration), this._lockService, this._uIManager);
                         }
                         
-                        this._messanger.Send(new ConfigurationUpdateMessage(configurationViewModel));
+                        this._messanger.Send(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
                     }
 
                         
@@ -944,25 +943,24 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 {
                     this._logger.LogInformation("Merging configuriatons");
                     ConfigurationViewModel viewModel = new ConfigurationViewModel(ConfigurationHelper.MergeConfig(this._lockService.CurrentEcoLock.Configuration, this.CurrentConfigurationViewModel.GetConfiguration()), this._lockService, this._uIManager);
-                    this._messanger.Send(new ConfigurationUpdateMessage(viewModel));
+                    this._messanger.Send(new ConfigurationUpdateMessage(viewModel), "globalConfigViewUpdate");
                 }
                 else
                 {
                     CurrentPersonalCardsDataViewModel.DeleteAllCards();
-                    this._messanger.Send(new ConfigurationUpdateMessage(null));
+                    this._messanger.Send(new ConfigurationUpdateMessage(null), "globalConfigViewUpdate");
                 }
             }
 
             if (this._lockService.CurrentEcoLock != null)
             {
                 // The mode text is matched by substring, so any mode containing "Personal" counts
-                // as personal locker mode. The field is set directly, so no PropertyChanged is
-                // raised for PersonalLockerMode.
-                _personalLockerMode = _lockService.CurrentEcoLock.Mode.Contains("Personal");
+                // as personal locker mode.
+                PersonalLockerMode = _lockService.CurrentEcoLock.Mode.Contains("Personal");
             }
             else
             {
-                _personalLockerMode = false;
+                PersonalLockerMode = false;
             }
 
 

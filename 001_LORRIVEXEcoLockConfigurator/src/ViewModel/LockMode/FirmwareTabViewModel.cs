@@ -11,7 +11,6 @@ using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUpdate;
-using LORRIVEX.EcoLockConfigurator.G7Communication.SignatureGeneration;
 using LORRIVEX.EcoLockConfigurator.Managers;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector;
 using LORRIVEX.EcoLockConfigurator.ViewModel.Common;
@@ -1204,7 +1203,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         private void RefreshBleSTM32WBFirmwareFiles()
         {
             AvailableBLESTM32WBFirmwareFiles.Clear();
-            _fileAccessService.ReaderFirmwares.ForEach(x => AvailableBLESTM32WBFirmwareFiles.Add(new FirmwareFileViewModel
+            _fileAccessService.BleSTM32WBFirmware.ForEach(x => AvailableBLESTM32WBFirmwareFiles.Add(new FirmwareFileViewModel
             {
                 Name = x.Version,
                 FirmwareFilePath = x.FirmwareFile.FullName

@@ -42,6 +42,10 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Bookings
         /// </summary>
         TCOS = 0x99,
         PINCODE = 0xA0,
-        BLE_DIRECT = 0xA1
+        BLE_DIRECT = 0xA1,
+        /// <summary>
+        /// Any card type that is not a known one.
+        /// </summary>
+        Default = Unknown
     }
 }

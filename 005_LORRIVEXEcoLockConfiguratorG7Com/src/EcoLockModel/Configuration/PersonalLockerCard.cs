@@ -1,4 +1,4 @@
-using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.CommunicationG7.Commands.PersonalLockerCardResponse;
+using static LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.CommunicationG7.Commands.PersonalLockerCardResponse;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.CommunicationG7.Commands.ReadConfiguration;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuration;
 using static LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.CommunicationG7.Commands.ReadConfiguration.PersonalLockerCardResponse;

@@ -1,7 +1,6 @@
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuration;
-using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode.Extension;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUpdate;
 using LORRIVEX.EcoLockConfigurator.Utils;
 using Microsoft.Extensions.Logging;
@@ -53,7 +52,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
         }
         public bool DisableLockNumberIncreasing { get; set; }
         public int NumberOfRetries { get; set; }
-        public TimeZoneInfo SelectedTimeZone { get; set; }
+        public TimeZoneInfo SelectedTimeZone { get; set; } = TimeZoneInfo.Local;
 
         private bool ShouldRetryFirmwareUpdate { get; set; }
 
@@ -87,13 +86,14 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
             // Without a configuration the configuration step writes ConfigurationUpdateTask.Value
             // as is and skips setting the lock number.
             ConfigurationUpdateTask.Value = null;
-            // The order of this list is the order ResetStatus walks; STM32WB and lock number tasks
-            // are not in it, so their state is not reset between locks.
+            // The order of this list is the order ResetStatus walks; the lock number task is not in
+            // it, so its state is not reset between locks.
             TaskList.Add(FirmwareTask);
             TaskList.Add(ReaderFirmwareTask);
             TaskList.Add(HIDSEFirmwareTask);
             TaskList.Add(BleQuinticFirmwareTask);
             TaskList.Add(BleSilabsFirmwareTask);
+            TaskList.Add(BleSTM32WBFirmwareTask);
             TaskList.Add(RestartLockTask);
             TaskList.Add(ConfigurationUpdateTask);
             TaskList.Add(SetDateTiemAdjustemntTask);
@@ -264,9 +264,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
 
                     this.Status = Status.Active;
 
-                    // Only a Vialis lock that came back is accepted; any other protocol, or no
-                    // lock, rethrows.
-                    if (_lockService.CurrentSelectedCommunicator?.Protocol is not ProtocolType.Vialis)
+                    // Only a lock that came back in the JSON protocol is accepted; any other
+                    // protocol, or no lock, rethrows.
+                    if (_lockService.CurrentSelectedCommunicator?.Protocol is not CommunicationProtocol.Normal)
                     {
                         throw;
                     }
@@ -358,8 +358,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
                 OnAutoModeChanged();
             }
 
-            // Unlike the other firmware steps this one also needs DoTask, and it is not reset
-            // between locks.
+            // Unlike the other firmware steps this one also needs DoTask.
             if (BleSTM32WBFirmwareTask.DoTask && BleSTM32WBFirmwareTask.TaskStatus != Status.Successful)
             {
                 _logger.LogDebug("------------------BLE STM32WB update----------------");

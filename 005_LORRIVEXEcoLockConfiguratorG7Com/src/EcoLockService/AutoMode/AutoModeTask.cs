@@ -45,7 +45,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
         public int PercentageDone { get; private set; }
 
         private object _value;
-        public object Value
+        public dynamic Value
         {
             get => _value;
             set

@@ -13,6 +13,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
         Error,
         Successful,
         WaitingForServiceKey,
-        NotSupported
+        NotSupported,
+        Stopped,
+        Success = Successful
     }
 }

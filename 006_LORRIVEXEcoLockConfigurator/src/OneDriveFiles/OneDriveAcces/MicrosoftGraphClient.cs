@@ -2,6 +2,7 @@ using Azure.Identity;
 using LORRIVEX.EcoLockConfigurator.Settings;
 using LORRIVEX.EcoLockConfigurator.Utils;
 using Microsoft.Graph;
+using Microsoft.Kiota.Abstractions.Authentication;
 
 namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces
 {
@@ -44,11 +45,11 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces
                 {
                     Version = infoFile.Version, //version is folder name in onedrive archive -> can be set over parents alot only once
                     LockTypeName = infoFile.LockTypeName,
-                    Path = childDriveitem.ParentReference.Path.Remove(0, childDriveitem.ParentReference.Path.IndexOf("HW/") + 3),
+                    Path = childDriveitem.ParentReference.Path.IndexOf("HW/") < 0 ? childDriveitem.ParentReference.Path : childDriveitem.ParentReference.Path.Remove(0, childDriveitem.ParentReference.Path.IndexOf("HW/") + 3),
                     Name = childDriveitem.Name!,
                     OneDriveID = childDriveitem.Id!,
                     Size = (long)childDriveitem.Size!,
-                    LastChanged = (DateTime)childDriveitem.LastModifiedDateTime!.Value.DateTime,
+                    LastChanged = (DateTime)childDriveitem.LastModifiedDateTime!.Value.LocalDateTime,
                     WebURLDownloadPath = childDriveitem.AdditionalData["@microsoft.graph.downloadUrl"].ToString()!
                 });
             }
@@ -58,11 +59,8 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces
         {
             try
             {
-                // The list is never cleared, so calling this again appends duplicate entries.
-                if (_listMicrosoftGraphFiles == null)
-                {
-                    _listMicrosoftGraphFiles = new List<MicrosoftGraphFileInfo>();
-                }
+                // A new list on every call, so a second run does not append duplicate entries.
+                _listMicrosoftGraphFiles = new List<MicrosoftGraphFileInfo>();
                 const string documentDrive = "<document-drive-id>";
                 const string swFolderId = "<sw-folder-id>";
                 const string hwFolderId = "<hw-folder-id>";
@@ -133,6 +131,11 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces
 
         public void CreateMicrosoftGraphClient(AppConfig config)
         {
+            // A set GraphBaseUrl points the client at that server with no credential.
+            if (_microsoftGraphClient == null && !string.IsNullOrEmpty(config.Access.GraphBaseUrl))
+            {
+                _microsoftGraphClient = new GraphServiceClient(new AnonymousAuthenticationProvider(), config.Access.GraphBaseUrl);
+            }
 
             if (_microsoftGraphClient == null)
             {

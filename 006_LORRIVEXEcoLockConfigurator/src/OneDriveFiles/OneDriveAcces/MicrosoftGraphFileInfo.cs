@@ -21,12 +21,4 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces
         public DateTime LastChanged { get; set; }
         public LockerFolderType FolderType { get; set; }
     }
-
-    public enum LockerFolderType
-    {
-        Reader,
-        BLE,
-        BleBootload,
-        HID
-    }
 }

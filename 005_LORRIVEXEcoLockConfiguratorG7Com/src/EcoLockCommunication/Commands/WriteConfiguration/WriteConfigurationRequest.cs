@@ -6,6 +6,7 @@ using System.Linq;
 namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Commands.WriteConfiguration
 {
     [CommandName("GRWriteConfig")]
+    [JsonConverter(typeof(WriteConfigurationRequestJsonConverter))]
     public class WriteConfigurationRequest : IRequest
     {
         /// <summary>

@@ -1,0 +1,9 @@
+namespace LORRIVEX.EcoLockConfigurator.View.Dialogs;
+
+public partial class ConfirmationDialogView : BaseDialogUserControl
+{
+    public ConfirmationDialogView()
+    {
+        InitializeComponent();
+    }
+}

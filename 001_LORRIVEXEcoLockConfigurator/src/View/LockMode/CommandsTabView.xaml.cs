@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace LORRIVEX.EcoLockConfigurator.View.LockMode;
+
+public partial class CommandsTabView : UserControl
+{
+    public CommandsTabView()
+    {
+        InitializeComponent();
+    }
+}

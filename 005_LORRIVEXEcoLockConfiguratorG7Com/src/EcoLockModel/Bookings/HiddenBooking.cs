@@ -1,0 +1,32 @@
+namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Bookings
+{
+    /// <summary>
+    /// One entry of the lock's hidden log with its raw log codes, together with the lock and reader
+    /// versions at reading.
+    /// </summary>
+    public class HiddenBooking
+    {
+        public int LockerNumber { get; set; }
+        public int Number { get; set; }
+        public DateTime DateTime { get; set; }
+        public BookingCodesHidden Type { get; set; }
+        public int SLC { get; set; }
+        public int HLC { get; set; }
+        public int ELC { get; set; }
+        public int RFU { get; set; }
+        public int RFU2 { get; set; }
+        public int RFU3 { get; set; }
+        public string LockName { get; set; }
+        public int LockType { get; set; }
+        public string SerialNumber { get; set; }
+        public string DeviceBootLoaderVersion { get; set; }
+        public string FirmwareVersion { get; set; }
+        public string HardwareVersion { get; set; }
+        public string ReaderFirmwareVersion { get; set; }
+        public string? LC_ReaderFirmwareVersion { get; set; }
+        public string Mode { get; set; }
+        public string? BLEChip { get; set; }
+        public string? BLEBootLoaderVersion { get; set; }
+        public string? BLEFirmwareVersion { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+// Stands in for the FontAwesome5 WPF library (not served by NuGet here): the icon names the
+// EcoLock Configurator uses.
+namespace FontAwesome5
+{
+    public enum EFontAwesomeIcon
+    {
+        None,
+        Solid_Play,
+        Solid_Cog,
+        Solid_Unlock,
+        Solid_PasteSolid,
+        Solid_TurnDownSolid,
+        Duotone_Folder
+    }
+}
