@@ -61,6 +61,9 @@ namespace LORRIVEX.EcoLockConfigurator
                 typeof(FrameworkElement),
                 new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
 
+            var splash = new SplashWindow();
+            splash.Show();
+
             // Backslashes are turned into forward slashes so the folder and file name can be
             // joined by plain string concatenation below.
             var settingsFolder =
@@ -116,6 +119,7 @@ namespace LORRIVEX.EcoLockConfigurator
 
             var window = ServiceProvider.GetRequiredService<ApplicationView>();
             window.Show();
+            splash.Close();
 
             // Runs off the UI thread so the port scan does not block the window that was just
             // shown.

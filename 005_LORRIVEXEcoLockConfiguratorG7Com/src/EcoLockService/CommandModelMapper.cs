@@ -248,7 +248,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 ReaderFirmwareVersion = currentEcoLock.ReaderFirmwareVersion,
                 LC_ReaderFirmwareVersion = currentEcoLock.ReaderChip,
                 Mode = currentEcoLock.Mode,
-                BLEChip = currentEcoLock.BLEChipType.ToString(),
+                BLEChip = currentEcoLock.BLEChipType.ToString().ToUpperInvariant(),
                 BLEFirmwareVersion = currentEcoLock.BLE_FW != null ? currentEcoLock.BLE_FW : currentEcoLock.BLEFirmwareVersion,
             }).ToList();
         }
@@ -279,7 +279,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 ReaderFirmwareVersion = currentEcoLock.ReaderFirmwareVersion,
                 LC_ReaderFirmwareVersion = currentEcoLock.ReaderChip,
                 Mode = currentEcoLock.Mode,
-                BLEChip = currentEcoLock.BLEChipType.ToString(),
+                BLEChip = currentEcoLock.BLEChipType.ToString().ToUpperInvariant(),
                 BLEBootLoaderVersion = currentEcoLock.BLE_BL,
                 BLEFirmwareVersion = currentEcoLock.BLE_FW,
             }).ToList();
@@ -317,7 +317,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 ReaderFirmwareVersion = currentEcoLock.ReaderFirmwareVersion,
                 LC_ReaderFirmwareVersion = currentEcoLock.ReaderChip,
                 Mode = currentEcoLock.Mode,
-                BLEChip = currentEcoLock.BLEChipType.ToString(),
+                BLEChip = currentEcoLock.BLEChipType.ToString().ToUpperInvariant(),
                 BLEFirmwareVersion = currentEcoLock.BLE_FW,
             }).ToList();
         }
@@ -349,7 +349,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 ReaderFirmwareVersion = currentEcoLock.ReaderFirmwareVersion,
                 LC_ReaderFirmwareVersion = currentEcoLock.ReaderChip,
                 Mode = currentEcoLock.Mode,
-                BLEChip = currentEcoLock.BLEChipType.ToString(),
+                BLEChip = currentEcoLock.BLEChipType.ToString().ToUpperInvariant(),
                 BLEFirmwareVersion = currentEcoLock.BLE_FW
             }).ToList();
         }
