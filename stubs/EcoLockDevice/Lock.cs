@@ -21,7 +21,7 @@ partial class Lock
     private readonly string _cardAtReader;
     private TimeSpan _clockOffset;
     private bool _configSession, _configChanged;
-    private int _readerBytes = -1, _bleBytes = -1, _apdus;
+    private int _readerBytes = -1, _bleBytes = -1;
     private readonly List<(int[] Gid, string Name)> _groups = new();
     private readonly List<JsonObject> _entries = new();
     private readonly List<JsonObject> _bookings = new(), _errorBookings = new(), _systemBookings = new(), _hiddenBookings = new();
@@ -259,7 +259,6 @@ partial class Lock
                     bool wellFormed = Convert.FromHexString((string?)p["HID_OKSE_Control"]?["Data"] ?? "").Length >= 4;
                     control["State"] = wellFormed ? 0 : 1;
                     control["APDU_RSP"] = wellFormed ? "9000" : "6700";
-                    _apdus += wellFormed ? 1 : 0;
                 }
                 return new JsonObject { ["TID"] = (int?)p["TID"] ?? 0, ["HID_OKSE_ControlResult"] = control };
             default:

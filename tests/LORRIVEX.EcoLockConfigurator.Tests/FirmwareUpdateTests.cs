@@ -70,7 +70,7 @@ public class FirmwareUpdateTests : IDisposable
         static byte[] Header(byte kind, string version, int length) =>
             [kind, .. BitConverter.GetBytes(length), .. Encoding.ASCII.GetBytes(version.PadRight(5))];
         byte[] text = Encoding.ASCII.GetBytes($"Lock firmware\r\nFirmware version: {version}\r\n");
-        byte[] bootloaderHeader = bootloader.Length > 0 ? Header(1, bootloaderVersion, bootloader.Length) : [];
+        byte[] bootloaderHeader = Header(1, bootloaderVersion, bootloader.Length);
         byte[] firmwareHeader = Header(0, version, firmware.Length);
         var file = new List<byte>(BitConverter.GetBytes(text.Length));
         file.AddRange(text);
@@ -83,14 +83,14 @@ public class FirmwareUpdateTests : IDisposable
     /// Records of a HID SE firmware file: tag, two-byte big-endian length, data.
     /// </summary>
     private static byte[] HidRecords(params (byte Tag, string Hex)[] records) =>
-        records.SelectMany(r => new[] { r.Tag, (byte)(Convert.FromHexString(r.Hex).Length >> 8), (byte)Convert.FromHexString(r.Hex).Length }.Concat(Convert.FromHexString(r.Hex))).ToArray();
+        records.Select(r => (r.Tag, Data: Convert.FromHexString(r.Hex))).SelectMany(r => new[] { r.Tag, (byte)(r.Data.Length >> 8), (byte)r.Data.Length }.Concat(r.Data)).ToArray();
 
     [Fact]
     public async Task Main_firmware_with_bootloader_is_flashed_in_bootloader_mode_then_skipped_once_installed()
     {
         using LockDevice device = await _chain.PlugInAsync("COM61");
         byte[] firmware = Bytes(1100, 7);
-        // The second block carries an escaped ESC before ETX and a plain ESC ETX.
+        // The second block holds 1B 1B 03 and 1B 03, which the NTG framing has to escape.
         new byte[] { 0x1B, 0x1B, 0x03, 0x00, 0x1B, 0x03 }.CopyTo(firmware, 600);
         string file = File("lock_2.9.0.enc", MainFirmware("2.9.0", firmware, "1.0.6", Bytes(700, 3)));
         var parameters = new FirmwareUpdateParameters { FwFile = file, FwVersion = "2.9.0", SkipIfAlreadyInstalled = true };
@@ -174,6 +174,7 @@ public class FirmwareUpdateTests : IDisposable
     [Fact]
     public async Task Invalid_firmware_files_are_refused_by_their_readers()
     {
+        // Each announces more bytes than the file holds.
         string main = File("broken.enc", [0xFF, 0xFF, 0xFF, 0xFF, 0x00]);
         string hid = File("broken_okse.enc", [0x10, 0x00, 0x08, 0x01]);
 

@@ -31,7 +31,7 @@ public sealed class LockChain : IDisposable
     public LockChain()
     {
         var services = new ServiceCollection();
-        services.AddLogging(b => Microsoft.Extensions.Logging.LoggingBuilderExtensions.SetMinimumLevel(Microsoft.Extensions.Logging.LoggingBuilderExtensions.AddProvider(b, new ZzScratchLogProvider()), Microsoft.Extensions.Logging.LogLevel.Debug));
+        services.AddLogging();
         services.AddSingleton<SerialPortManager>();
         services.AddSingleton<EcoLockService>();
         services.AddSingleton<AutoModeHelper>();
@@ -96,6 +96,7 @@ public sealed class LockDevice : IDisposable
 {
     private readonly Process _process;
     private readonly SerialPortManager _manager;
+    private readonly ManualResetEventSlim _unlisted = new(true);
 
     public string Port { get; }
 
@@ -110,6 +111,7 @@ public sealed class LockDevice : IDisposable
     {
         Port = port;
         _manager = manager;
+        _manager.SerialPortChanged += PortChanged;
         // Its input stays open as a lifeline: the stand-in ends when the test run ends.
         var start = new ProcessStartInfo("dotnet") { WorkingDirectory = Directory.GetCurrentDirectory(), RedirectStandardInput = true, RedirectStandardOutput = true };
         start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "EcoLockDevice.dll"));
@@ -127,6 +129,23 @@ public sealed class LockDevice : IDisposable
     }
 
     /// <summary>
+    /// Follows the port manager's view of this lock's port. A port whose device is gone is closed,
+    /// as the system does on Windows; here its pseudo-terminal would otherwise stay open.
+    /// </summary>
+    private void PortChanged(object? sender, SerialPortChangedEventArgs e)
+    {
+        if (e.SerialPortClient.ComPortName() != Port)
+            return;
+        if (e.Type == SerialPortChangedEventArgs.EventType.Connected)
+        {
+            _unlisted.Reset();
+            return;
+        }
+        e.SerialPortClient.ClosePort();
+        _unlisted.Set();
+    }
+
+    /// <summary>
     /// Pulls the plug: the lock and its port are gone once the port manager has noticed.
     /// </summary>
     public void Unplug()
@@ -137,13 +156,13 @@ public sealed class LockDevice : IDisposable
             _process.WaitForExit();
         }
         File.Delete(Path.Combine(Directory.GetCurrentDirectory(), Port));
-        for (int i = 0; i < 300 && _manager.AvailableClients.Any(c => c.ComPortName() == Port); i++)
-            Thread.Sleep(100);
+        _unlisted.Wait(TimeSpan.FromSeconds(30));
     }
 
     public void Dispose()
     {
         Unplug();
+        _manager.SerialPortChanged -= PortChanged;
         _process.Dispose();
     }
 }

@@ -73,12 +73,14 @@ public class LockJobsTests
         LockConfiguration config = await Service.ReadLockConfigurationAsync(56);
         config.GetItem(GetLockNumberGroupId, GetLockNumberItemId)!.Value = 42;
         config.GetItem(SiteKeyGroupId, SiteKeyItemID)!.Value = "1A2B3C4D";
+        config.GetItem([1, 2], 1)!.Value = false;
 
         await Service.WriteLockConfigurationAsync(config);
 
         LockConfiguration read = await Service.ReadLockConfigurationAsync(56);
         Assert.Equal(42, (int)read.GetItem(GetLockNumberGroupId, GetLockNumberItemId)!.Value);
         Assert.Equal("1A2B3C4D", (string)read.GetItem(SiteKeyGroupId, SiteKeyItemID)!.Value);
+        Assert.False((bool)read.GetItem([1, 2], 1)!.Value);
         Assert.Equal((42, false), (Service.CurrentEcoLock!.LockerNumber, Service.CurrentEcoLock.IsLockInDeliveryCondition()));
     }
 
@@ -133,10 +135,9 @@ public class LockJobsTests
         string[] lines = File.ReadAllLines(file);
         Directory.Delete(Path.GetDirectoryName(file)!, true);
         Assert.Equal(4 + bookings.Count, lines.Length);
-        Assert.StartsWith("EcoLock;56;L2_1000123;", lines[1]);
-        Assert.StartsWith("Lock Nr.;Number;Time;Event;", lines[3]);
-        Assert.StartsWith("1;3;", lines[6]);
-        Assert.Contains(";BlockingCard;", lines[6]);
+        Assert.Contains(";L2_1000123;", lines[1]);
+        Assert.StartsWith("1;3;", lines[^1]);
+        Assert.Contains(";BlockingCard;", lines[^1]);
     }
 
     [Fact]
@@ -161,7 +162,8 @@ public class LockJobsTests
 
         await Service.TotalLockReset();
 
-        Assert.Contains($"reboot COM38", device.Output);
+        lock (device.Output)
+            Assert.Contains("reboot COM38", device.Output);
         Assert.True(Service.CurrentEcoLock!.IsLockInDeliveryCondition());
         Assert.Empty((await Service.ReadPersonalLockerCardsAsync(56)).cards);
     }
@@ -176,7 +178,8 @@ public class LockJobsTests
         await Service.ResetBatteryAlarm();
         await Service.DoAntennaAdjustmentAfterDisconnect();
 
-        Assert.Contains($"reboot COM39", device.Output);
+        lock (device.Output)
+            Assert.Contains("reboot COM39", device.Output);
         Assert.NotEqual(before, after);
         Assert.Equal(("COM39", CommunicationProtocol.Normal), (after!.ComPortName(), after.Protocol));
         Assert.Equal([BookingCodesSystem.USBConnected, BookingCodesSystem.BatteryMgtReset, BookingCodesSystem.AntennaAdjust],

@@ -41,9 +41,9 @@ public class WriteConfigurationRequestJsonConverter : JsonConverter
         switch (request.Type)
         {
             case ConfigurationValueType.BOOL:
-                // Case and surrounding spaces are ignored, so " True " becomes true; any other
-                // text throws instead of sending a value the lock would reject.
-                switch (request.Value.ToLower().Trim())
+                // A bool or its text; case and surrounding spaces are ignored, so " True " becomes
+                // true; any other text throws instead of sending a value the lock would reject.
+                switch (request.Value.ToString().ToLower().Trim())
                 {
                     case "true":
                         writer.WriteValue(true);
