@@ -118,6 +118,9 @@ namespace LORRIVEX.EcoLockConfigurator
             }
 
             var window = ServiceProvider.GetRequiredService<ApplicationView>();
+            // The splash window was created first and so became MainWindow; dialogs take their
+            // owner from MainWindow and auto mode maximizes it.
+            MainWindow = window;
             window.Show();
             splash.Close();
 

@@ -16,7 +16,7 @@ public class DriveItemServer
     private readonly string _root;
     private readonly HttpListener _listener = new();
 
-    public int Port { get; }
+    private int Port { get; }
 
     public string BaseUrl => $"http://127.0.0.1:{Port}";
 

@@ -1,7 +1,7 @@
-using System.Text.RegularExpressions;
-
 // Stands in for Windows Management (WMI) on non-Windows builds: raises EventArrived when a COM<n>
 // link appears in the working directory (EventType 2) or disappears (EventType 3).
+using System.Text.RegularExpressions;
+
 namespace System.Management
 {
     public delegate void EventArrivedEventHandler(object sender, EventArrivedEventArgs e);

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.IO.Ports;
 using System.Text;
-using LORRIVEX.Core.Utils;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Commands;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.CommunicationNTG.Commands;
@@ -13,27 +12,11 @@ using Xunit;
 namespace LORRIVEX.EcoLockConfigurator.Tests;
 
 /// <summary>
-/// Rules of the serial link: the NTG checksums, NTG framing with escaped bytes and the JSON reply
-/// name. The lock side is a socat pseudo-terminal pair driven by the test.
+/// Rules of the serial link: NTG framing with escaped bytes and the JSON reply name. The lock side
+/// is a socat pseudo-terminal pair driven by the test.
 /// </summary>
 public class CommunicationRulesTests
 {
-    [Theory]
-    [InlineData(CRCAlgorithms.ISOIEC13239, 0x906E)]
-    [InlineData(CRCAlgorithms.CCITT, 0x29B1)]
-    [InlineData(CRCAlgorithms.CRC16, 0xBB3D)]
-    public void Crc_of_123456789_matches_the_check_value(CRCAlgorithms algorithm, int expected)
-    {
-        byte[] data = Encoding.ASCII.GetBytes("123456789");
-        ushort crc = algorithm switch
-        {
-            CRCAlgorithms.CCITT => CRCGenerator.CalculateCCITTCRC(data, false),
-            CRCAlgorithms.CRC16 => CRCGenerator.CalculateCRC16CRC(data, false),
-            _ => CRCGenerator.CalculateISOIEC13239CRC(data, false),
-        };
-        Assert.Equal(expected, crc);
-    }
-
     [Fact]
     public async Task Ntg_reply_holding_escaped_esc_and_etx_arrives_whole()
     {

@@ -2,11 +2,9 @@ using System.Security;
 using LiteDB;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Commands.ReadConfiguration;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel;
-using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Bookings;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuration;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService;
 using LORRIVEX.EcoLockConfigurator.Persistence;
-using LORRIVEX.EcoLockConfigurator.Persistence.CSVConverter;
 using LORRIVEX.EcoLockConfigurator.Persistence.CustomAttributes;
 using LORRIVEX.EcoLockConfigurator.Persistence.Entities;
 using LORRIVEX.EcoLockConfigurator.Persistence.Exceptions;
@@ -20,13 +18,13 @@ namespace LORRIVEX.EcoLockConfigurator.Tests;
 
 /// <summary>
 /// Issue 2: the configuration library in LiteDB, configuration files (.json and legacy
-/// .gatconfig) and the CSV exports of bookings and of the auto-mode history.
+/// .gatconfig) and the CSV export of the auto-mode history (bookings: LockJobsTests).
 /// </summary>
 public class PersistenceTests : IDisposable
 {
     private const string Groups = """[{"GID":[1],"Name":"General"},{"GID":[1,1],"Name":"Locker"}]""";
     private const string HexGroups = """[{"GID":"01","Name":"General"},{"GID":"0101","Name":"Locker"}]""";
-    private const string Items = """[{"GID":[1,1],"ItemId":1,"Name":"Lock number","T":2,"Val":5},{"GID":[1,1],"ItemId":2,"Name":"Operating Mode","T":11,"Val":1}]""";
+    private const string Items = """[{"GID":[1,1],"ItemId":1,"Name":"Lock number","T":2,"Val":5},{"GID":[1,1],"ItemId":2,"Name":"Operating Mode","T":11,"Val":1,"ValList":["Free","Personal"]}]""";
 
     private readonly string _dir = Directory.CreateTempSubdirectory("persistence").FullName + "/";
 
@@ -60,6 +58,7 @@ public class PersistenceTests : IDisposable
         var moved = library.LoadFolder(folder).Configurations.Single();
         Assert.Equal("renamed", moved.Name);
         Assert.Equal(Config("renamed"), moved.Configuration);
+        Assert.Equal("Personal", (string)moved.Configuration.GetItem([1, 1], 2)!.PossibleValues[1]);
         Assert.Throws<NameAlreadyExistsException>(() => library.InsertConfiguration(folder, new ConfigurationContainer(Config("renamed"))));
 
         library.DeleteConfiguration(library.LoadFolder().Configurations.Single().Id);
@@ -92,33 +91,6 @@ public class PersistenceTests : IDisposable
         Assert.Throws<FileParsingException>(() => files.ParseConfiguration(_dir + "broken.gatconfig"));
         File.Copy(_dir + "hall.json", _dir + "hall.txt");
         Assert.Throws<ArgumentException>(() => files.ParseConfiguration(_dir + "hall.txt"));
-    }
-
-    /// <summary>
-    /// One booking as a CSV row, the way the booking view model of the program exposes it.
-    /// </summary>
-    private class BookingRow(LockBooking booking)
-    {
-        [CSVHeader(Name = "Lock Nr.")] public int LockerNumber => booking.LockerNumber;
-        [CSVHeader(Name = "Event")] public BookingCode Type => booking.Type;
-        [CSVHeader(Name = "Data Carrier Number - DEZ")]
-        [CSVTypeConverter(typeof(HexToUint64StringConverter))]
-        public string CardId => booking.CardId;
-        [CSVHeader(Name = "LockName", BasicData = true)] public string LockName => booking.LockName;
-        [CSVHeader(Name = "SerialNumber", BasicData = true)] public string SerialNumber => booking.SerialNumber;
-    }
-
-    [Fact]
-    public async Task Bookings_csv_has_the_lock_block_then_one_row_per_booking()
-    {
-        var bookings = new[] { (BookingCode.LockerOpened, "0A00000000000000"), (BookingCode.LockerClosed, null) }
-            .Select(b => new BookingRow(new LockBooking { LockerNumber = 7, Type = b.Item1, CardId = b.Item2, LockName = "Hall", SerialNumber = "SN1" })).ToList();
-
-        await CSVFileWriter.WriteCSV(_dir + "export/bookings.csv", bookings);
-
-        Assert.Equal("LockName;SerialNumber;\r\nHall;SN1;\r\n\r\n" +
-                     "Lock Nr.;Event;Data Carrier Number - DEZ;\r\n7;LockerOpened;10;\r\n7;LockerClosed;unknown;\r\n",
-            File.ReadAllText(_dir + "export/bookings.csv"));
     }
 
     private class HistoryRow

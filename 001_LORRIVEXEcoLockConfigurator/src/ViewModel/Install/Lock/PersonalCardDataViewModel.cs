@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Windows;
 using LORRIVEX.EcoLockConfigurator.Common;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuration;
 
@@ -45,11 +46,12 @@ public class PersonalCardDataViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Empties the deck, so none of its cards can be written to another lock.
+    /// Empties the deck, so none of its cards can be written to another lock. Also called from
+    /// lock change events off the UI thread, so the bound list is cleared on the UI thread.
     /// </summary>
     public void DeleteAllCards()
     {
         _cardsDeck?.cards.Clear();
-        Cards.Clear();
+        Application.Current.Dispatcher.Invoke(Cards.Clear);
     }
 }
