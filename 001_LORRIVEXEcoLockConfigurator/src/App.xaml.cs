@@ -79,17 +79,19 @@ namespace LORRIVEX.EcoLockConfigurator
 
             try
             {
-                // Build throws FormatException when the file is not valid JSON; startup then falls
-                // back to an empty configuration instead of failing.
+                // Build throws InvalidDataException when the file is not valid JSON; startup then
+                // falls back to the default settings instead of failing.
                 Configuration = builder.Build();
             }
-            catch (FormatException)
+            catch (InvalidDataException)
             {
                 MessageBox.Show(
                     $"\"appsettings.json\" is not a valid JSON document.\n\nThe application will now start with default settings.\n\nDelete or correct the JSON file to fix the problem.",
                     "LORRIVEX Eco Lock Configurator");
 
-                Configuration = new ConfigurationBuilder().Build();
+                var defaultOptions = new AppConfig();
+                defaultOptions.LoadSettings();
+                Configuration = new ConfigurationBuilder().AddJsonStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(defaultOptions)))).Build();
             }
 
             var services = new ServiceCollection();

@@ -73,7 +73,7 @@ partial class Lock
 
     private void Entry(int[] gid, int item, string name, int type, string def, int min = 0, int max = 0, JsonArray? list = null, bool readOnly = false)
     {
-        var entry = new JsonObject { ["GID"] = new JsonArray(gid.Select(g => (JsonNode)g).ToArray()), ["ItemId"] = item, ["Name"] = name, ["T"] = type, ["RO"] = readOnly };
+        var entry = new JsonObject { ["GID"] = new JsonArray(gid.Select(g => (JsonNode)g).ToArray()), ["ItemId"] = item, ["Name"] = name, ["T"] = type, ["RO"] = readOnly, ["HelpId"] = _entries.Count + 1 };
         if (max > 0)
         {
             entry["Min"] = min;

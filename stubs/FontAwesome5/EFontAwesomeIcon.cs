@@ -1,5 +1,5 @@
-// Stands in for the FontAwesome5 WPF library (not served by NuGet here): the icon names the
-// EcoLock Configurator uses.
+// Stands in for the FontAwesome5 WPF icon library and holds only the members the app uses: the
+// icon names the EcoLock Configurator uses.
 namespace FontAwesome5
 {
     public enum EFontAwesomeIcon

@@ -1,5 +1,6 @@
-// Stands in for the FontAwesome5 WPF library (not served by NuGet here): a text element that shows
-// its Icon, drawn with a Unicode symbol of the system fonts instead of the Font Awesome font.
+// Stands in for the FontAwesome5 WPF icon library and holds only the members the app uses: a text
+// element that shows its Icon, drawn with a Unicode symbol of the system fonts instead of the Font
+// Awesome font.
 using System.Windows;
 using System.Windows.Controls;
 

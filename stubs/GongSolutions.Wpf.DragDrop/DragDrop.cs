@@ -1,6 +1,6 @@
-// Stands in for GongSolutions.Wpf.DragDrop (not served by NuGet here): attached properties that
-// make a list a drag source (an item dragged with the left mouse button) and a drop target
-// (asks its DropHandler while dragging and on the drop).
+// Stands in for the GongSolutions.Wpf.DragDrop library and holds only the members the app uses:
+// attached properties that make a list a drag source (an item dragged with the left mouse button)
+// and a drop target (asks its DropHandler while dragging and on the drop).
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

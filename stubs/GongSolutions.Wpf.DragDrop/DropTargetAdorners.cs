@@ -1,5 +1,5 @@
-// Stands in for GongSolutions.Wpf.DragDrop (not served by NuGet here): the adorners a drop
-// handler can ask for on the item under the mouse.
+// Stands in for the GongSolutions.Wpf.DragDrop library and holds only the members the app uses: the
+// adorners a drop handler can ask for on the item under the mouse.
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;

@@ -1,5 +1,5 @@
-// Stands in for GongSolutions.Wpf.DragDrop (not served by NuGet here): what is dragged, onto
-// which item, and the handler's answer.
+// Stands in for the GongSolutions.Wpf.DragDrop library and holds only the members the app uses:
+// what is dragged, onto which item, and the handler's answer.
 using System.Windows;
 
 namespace GongSolutions.Wpf.DragDrop

@@ -1,5 +1,5 @@
-// Stands in for GongSolutions.Wpf.DragDrop (not served by NuGet here): the handler that a drop
-// target calls while items are dragged over it and when they are dropped.
+// Stands in for the GongSolutions.Wpf.DragDrop library and holds only the members the app uses: the
+// handler that a drop target calls while items are dragged over it and when they are dropped.
 namespace GongSolutions.Wpf.DragDrop
 {
     public interface IDropTarget

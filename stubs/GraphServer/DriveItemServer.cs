@@ -25,7 +25,7 @@ public class DriveItemServer
     /// </summary>
     public DriveItemServer(string folder, int port = 0)
     {
-        _root = Path.GetFullPath(folder);
+        _root = Path.TrimEndingDirectorySeparator(Path.GetFullPath(folder));
         Port = port > 0 ? port : FreePort();
         _listener.Prefixes.Add(BaseUrl + "/");
     }

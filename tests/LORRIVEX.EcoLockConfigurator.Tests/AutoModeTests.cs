@@ -10,7 +10,7 @@ using Xunit;
 namespace LORRIVEX.EcoLockConfigurator.Tests;
 
 /// <summary>
-/// Issue 5: an auto-mode session over lock after lock on one port, through AutoModeHelper and the
+/// An auto-mode session over lock after lock on one port, through AutoModeHelper and the
 /// lock chain to the lock stand-in. Each test runs its own session on a new AutoModeHelper, built
 /// as the container builds the registered one, as a fresh program start has it.
 /// </summary>
@@ -43,10 +43,10 @@ public class AutoModeTests
 
     /// <summary>
     /// The choices of the settings screen: no firmware but STM32WB, the configuration from the
-    /// first lock with another opening time, the first lock number; restart, date/time and antenna
-    /// adjustment as they are.
+    /// first lock with another opening time, the first lock number, the time zone; restart,
+    /// date/time and antenna adjustment as they are.
     /// </summary>
-    private void Select(AutoModeHelper helper, int firstNumber, FirmwareUpdateParameters stm32wb)
+    private void Select(AutoModeHelper helper, int firstNumber, FirmwareUpdateParameters stm32wb, TimeZoneInfo zone)
     {
         foreach (AutoModeTask task in new[] { helper.FirmwareTask, helper.ReaderFirmwareTask, helper.HIDSEFirmwareTask, helper.BleQuinticFirmwareTask, helper.BleSilabsFirmwareTask })
             task.SetExecution(false);
@@ -55,6 +55,7 @@ public class AutoModeTests
         config.GetItem([1, 2], 2)!.Value = 12;
         helper.ConfigurationUpdateTask.SetExecution(true, config);
         helper.LockNumberUpdateTask.SetExecution(true, firstNumber);
+        helper.SelectedTimeZone = zone;
     }
 
     /// <summary>
@@ -97,8 +98,7 @@ public class AutoModeTests
 
         await PlugInAsync("COM51", "L2_1000511", "--ble", "4");
         // The lock's radio already runs 2.8.1, so each lock's STM32WB step is checked and skipped.
-        Select(helper, 41, new FirmwareUpdateParameters { FwFile = "ble_stm32wb_2.8.1.bin", FwVersion = "2.8.1", SkipIfAlreadyInstalled = true });
-        helper.SelectedTimeZone = tokyo;
+        Select(helper, 41, new FirmwareUpdateParameters { FwFile = "ble_stm32wb_2.8.1.bin", FwVersion = "2.8.1", SkipIfAlreadyInstalled = true }, tokyo);
         await SessionAsync(helper, _ => { }, async () =>
         {
             done.Add(await NextAsync(results));
@@ -126,7 +126,7 @@ public class AutoModeTests
 
         // The first lock's radio needs the update, whose file is gone; the second lock has no radio.
         await PlugInAsync("COM52", "L2_1000521", "--ble", "4");
-        Select(helper, 7, new FirmwareUpdateParameters { FwFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bin"), FwVersion = "2.9.0", SkipIfAlreadyInstalled = true });
+        Select(helper, 7, new FirmwareUpdateParameters { FwFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bin"), FwVersion = "2.9.0", SkipIfAlreadyInstalled = true }, TimeZoneInfo.Local);
         await SessionAsync(helper, _ => retryOffers++, async () =>
         {
             done.Add(await NextAsync(results));
@@ -137,7 +137,7 @@ public class AutoModeTests
         Assert.Equal([(Status.Error, "L2_1000521"), (Status.Successful, "L2_1000522")], done.Select(r => (r.Args.Status, r.Args.SerialNumber)));
         Assert.Equal(1, retryOffers);
         Assert.Equal(7, done[1].Lock.LockerNumber);
-        // Set in the local time zone, as no other zone was chosen.
+        // Set in the local time zone, the settings screen's first choice.
         Assert.InRange(done[1].Lock.DateTime, DateTime.Now.AddMinutes(-5), DateTime.Now);
     }
 }

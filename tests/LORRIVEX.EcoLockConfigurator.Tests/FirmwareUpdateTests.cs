@@ -10,7 +10,7 @@ using Xunit;
 namespace LORRIVEX.EcoLockConfigurator.Tests;
 
 /// <summary>
-/// Issue 4: firmware updates of the lock and its modules, through EcoLockService and its firmware
+/// Firmware updates of the lock and its modules, through EcoLockService and its firmware
 /// helpers to the lock stand-in, with firmware files made here in the formats the code parses.
 /// </summary>
 [Collection(LockCollection.Name)]
@@ -130,6 +130,7 @@ public class FirmwareUpdateTests : IDisposable
         using LockDevice device = await _chain.PlugInAsync("COM63", "--ble", "3");
         string bootloader = File("silabs_bl.gbl", Bytes(300, 13));
         string firmware = File("silabs_app.gbl", Bytes(600, 17));
+        Assert.True(Service.CurrentEcoLock!.BLEBootLoaderUpdatePossible);
 
         await Service.UpdateBLESilabsFirmwareAsync(true, Progress, new FirmwareUpdateParameters { FwFile = firmware, FwVersion = "2.9.0" },
             new FirmwareUpdateParameters { FwFile = bootloader });

@@ -14,7 +14,7 @@ using static LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configura
 namespace LORRIVEX.EcoLockConfigurator.Tests;
 
 /// <summary>
-/// Issue 3: the jobs on a connected lock, through SerialPortManager, EcoLockService,
+/// The jobs on a connected lock, through SerialPortManager, EcoLockService,
 /// EcoLockCommunicator and SerialPortClient to the lock stand-in. Each test plugs in its own lock.
 /// </summary>
 [Collection(LockCollection.Name)]

@@ -14,7 +14,7 @@ using Xunit;
 namespace LORRIVEX.EcoLockConfigurator.Tests;
 
 /// <summary>
-/// Issues 6 and 4: the firmware library synced from the OneDrive archive (the GraphServer
+/// The firmware library synced from the OneDrive archive (the GraphServer
 /// stand-in serving a folder made by the test) and the local firmware lists.
 /// </summary>
 public class OneDriveSyncTests : IDisposable

@@ -17,7 +17,7 @@ using Xunit;
 namespace LORRIVEX.EcoLockConfigurator.Tests;
 
 /// <summary>
-/// Issue 2: the configuration library in LiteDB, configuration files (.json and legacy
+/// The configuration library in LiteDB, configuration files (.json and legacy
 /// .gatconfig) and the CSV export of the auto-mode history (bookings: LockJobsTests).
 /// </summary>
 public class PersistenceTests : IDisposable

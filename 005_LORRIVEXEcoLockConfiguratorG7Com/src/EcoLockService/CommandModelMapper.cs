@@ -91,6 +91,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     break;
             }
 
+            resultLock.BLEBootLoaderUpdatePossible = resultLock.BLEChipType == BLEChipType.Silabs;
+
             return resultLock;
         }
 

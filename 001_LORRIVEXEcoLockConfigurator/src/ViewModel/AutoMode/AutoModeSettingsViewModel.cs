@@ -71,7 +71,6 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
         }
 
         public ICommand LoadConfigurationCommand { get; }
-        public ICommand ClearConfigurationCommand { get; }
         public ICommand StartAutoModeCommand { get; }
 
         public AutoModeSettingsViewModel(AutoModeHelper autoModeHelper, FileAccessService fileAccessService, IMessanger messanger, IUIManager uIManager)
@@ -94,7 +93,6 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
                 _uiManager.SwitchNavigationItem(NavigationItemType.CONFIGURATION);
                 _uiManager.LastNavigationItem = NavigationItemType.AUTOMODE;
             });
-            ClearConfigurationCommand = new RelayCommand(_ => Configuration = null);
             StartAutoModeCommand = new RelayCommand(_ => StartAutoMode(), _ => StartLockNumber >= 1 && StartLockNumber <= 0xFFFF);
 
             RefreshFirmwareFiles();

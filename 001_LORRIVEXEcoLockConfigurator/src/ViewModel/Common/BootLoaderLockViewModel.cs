@@ -24,6 +24,8 @@ public class BootloaderLockViewModel : ViewModelBase, ILockViewModel
 	{
 		if (deviceInfo != null)
 		{
+			DeviceType = deviceInfo.DeviceType;
+
 			// Only device types from 0 to 59 are treated as supported.
 			if (deviceInfo.DeviceType < 60 && deviceInfo.DeviceType >= 0)
             {

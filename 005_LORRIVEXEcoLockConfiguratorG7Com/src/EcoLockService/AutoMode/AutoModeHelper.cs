@@ -52,7 +52,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
         }
         public bool DisableLockNumberIncreasing { get; set; }
         public int NumberOfRetries { get; set; }
-        public TimeZoneInfo SelectedTimeZone { get; set; } = TimeZoneInfo.Local;
+        public TimeZoneInfo SelectedTimeZone { get; set; }
 
         private bool ShouldRetryFirmwareUpdate { get; set; }
 
