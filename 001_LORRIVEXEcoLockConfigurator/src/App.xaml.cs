@@ -208,24 +208,22 @@ namespace LORRIVEX.EcoLockConfigurator
         }
 
         /// <summary>
-        /// Turns a dotted version into an integer by removing the dots, e.g. "1.2.3" gives 123.
-        /// Empty or non-numeric gives 0, so any parseable default version counts as newer.
-        /// Differing segment counts do not compare by position: "1.10" (110) is less than "1.2.0"
-        /// (120).
+        /// Reads a dotted version, compared segment by segment, e.g. "1.10" is newer than "1.2.0".
+        /// Empty or non-numeric gives 0.0, so any parseable default version counts as newer.
         /// </summary>
-        private int GetAppConfigVersion(AppConfig config)
+        private Version GetAppConfigVersion(AppConfig config)
         {
             if (string.IsNullOrEmpty(config.Access.Version))
             {
-                return 0;
+                return new Version();
             }
 
-            if (int.TryParse(config.Access.Version.Replace(".", "").Trim(), out int version))
+            if (Version.TryParse(config.Access.Version.Trim(), out Version version))
             {
                 return version;
             }
 
-            return 0;
+            return new Version();
         }
 
         private void ConfigureServices(IServiceCollection services)

@@ -148,9 +148,12 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
                         //Delete wrong created folder
                         else
                         {
-                            // If another folder was chosen, the empty suggested folder is deleted
-                            // again. Directory.Delete throws if files were put into it meanwhile.
-                            Directory.Delete(path);
+                            // If another folder was chosen, the suggested folder is deleted again,
+                            // unless it was not created or something was put into it meanwhile.
+                            if (Directory.Exists(path) && !Directory.EnumerateFileSystemEntries(path).Any())
+                            {
+                                Directory.Delete(path);
+                            }
                             return dialog.SelectedPath;
                         }
                     }

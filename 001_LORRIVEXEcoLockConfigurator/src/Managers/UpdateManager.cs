@@ -131,12 +131,12 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
         }
 
         /// <summary>
-        /// Every local file is deleted before any download, so if a download fails, that file is
-        /// missing until the next successful run.
+        /// Only local files that the cloud no longer holds are deleted; the others are replaced by
+        /// their download, so a failed download leaves the local file in place.
         /// </summary>
         private async Task SyncConfigurationDescriptionFiles(List<string> localFiles, List<MicrosoftGraphFileInfo> mgFiles)
         {
-            foreach (var localFile in localFiles)
+            foreach (var localFile in localFiles.Where(x => !mgFiles.Any(f => f.Name == System.IO.Path.GetFileName(x))))
             {
                 System.IO.File.Delete(localFile);
             }

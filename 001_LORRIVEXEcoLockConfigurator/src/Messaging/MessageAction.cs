@@ -17,13 +17,17 @@ namespace LORRIVEX.EcoLockConfigurator.Messaging
 
     public class MessageAction<T> : MessageAction
     {
-        Action<T> _action;
+        /// <summary>
+        /// Keeps the action only as long as the recipient lives, also when the action is a method of
+        /// the recipient or a lambda that captures it.
+        /// </summary>
+        readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, Action<T>> _action = new();
 
         public MessageAction(object recipient, Action<T> action)
         {
             // Using WeakReferences lets us keep track of subscription channels without
             // holding a strong reference to those channels...
-            _action = action;
+            _action.Add(recipient, action);
             Recipient = new WeakReference(recipient);
         }
 
@@ -39,9 +43,9 @@ namespace LORRIVEX.EcoLockConfigurator.Messaging
 
                 // A collected recipient makes this return false instead of calling into an object
                 // that no longer exists.
-                if (_action != null && Recipient != null && Recipient.IsAlive)
+                if (Recipient?.Target is object target && _action.TryGetValue(target, out var action) && action != null)
                 {
-                    _action(messageType);
+                    action(messageType);
                     return true;
                 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace LORRIVEX.EcoLockConfigurator.Messaging
 {
@@ -11,11 +12,13 @@ namespace LORRIVEX.EcoLockConfigurator.Messaging
     {
         /// <summary>
         /// Keyed first by message type, then by bus name; each bus holds its callbacks in order of
-        /// registration.
+        /// registration. Register, Unregister and Send lock this instance, as Send is also called
+        /// from background work.
         /// </summary>
         Dictionary<Type, Dictionary<string, List<MessageAction>>> _observers = new();
 
         // Take the Observer (action) and save it along with the type of message its subscribing to
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Register<TMessage>(object recipient, Action<TMessage> callback, string bus = "")
         {
             var type = typeof(TMessage);
@@ -43,13 +46,13 @@ namespace LORRIVEX.EcoLockConfigurator.Messaging
         }
 
         // Stops the observer from monitoring for changes
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Unregister<TMessage>(object recipient, string bus = "")
         {
             var type = typeof(TMessage);
 
-            // The indexer throws when the type or bus was never registered; the ?. checks do not
-            // prevent that.
-            _observers[type]?[bus]?.RemoveAll(x => x.Recipient.Target == recipient);
+            // A type or bus that was never registered has nothing to remove.
+            _observers.GetValueOrDefault(type)?.GetValueOrDefault(bus)?.RemoveAll(x => x.Recipient.Target == recipient);
         }
 
         // Alert all of the observers
@@ -59,9 +62,20 @@ namespace LORRIVEX.EcoLockConfigurator.Messaging
             // Dead entries are collected here and removed after the loop, because removing them
             // during the foreach would break the enumeration.
             var deadRecipients = new List<MessageAction>();
+            List<MessageAction> observers;
 
-            // Sending on a type or bus with no registrations throws KeyNotFoundException.
-            foreach (var recipient in _observers[type][bus])
+            // A type or bus with no registrations has nobody to alert. The callbacks run on a copy,
+            // so a handler may register or unregister on the same type and bus.
+            lock (this)
+            {
+                if (!_observers.TryGetValue(type, out var buses) || !buses.TryGetValue(bus, out observers))
+                {
+                    return;
+                }
+                observers = observers.ToList();
+            }
+
+            foreach (var recipient in observers)
             {
                 var result = false;
                 // Each callback runs on the UI thread, so handlers can update bound objects even
@@ -74,7 +88,10 @@ namespace LORRIVEX.EcoLockConfigurator.Messaging
             }
 
             // If the observer recieves no changes because they're gone then let them go.
-            deadRecipients.ForEach(x => _observers[type][bus].Remove(x));
+            lock (this)
+            {
+                deadRecipients.ForEach(x => _observers[type][bus].Remove(x));
+            }
         }
     }
 }

@@ -152,7 +152,11 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         #region callback functions
         private void ConfigurationUpdateMessageReceiver(ConfigurationUpdateMessage msg)
         {
-            _currentConfiguration = msg.Configuration;
+            // A rename carries the stored configuration, not the one being edited.
+            if (msg.Type == ConfigurationUpdateMessageType.New)
+            {
+                _currentConfiguration = msg.Configuration;
+            }
         }
         #endregion
 

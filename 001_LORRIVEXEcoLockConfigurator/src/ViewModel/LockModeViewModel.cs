@@ -32,7 +32,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
 
         private readonly ILogger _logger;
 
-        private DateTime _lastClockTick;
+        private long _lastClockTick;
         #endregion
 
         #region interface implementations for INavigationEntry
@@ -152,10 +152,10 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                 // being added later.
                 if (_lastClockTick != default)
                 {
-                    TimeSpan timeDiff = DateTime.Now - _lastClockTick;
+                    TimeSpan timeDiff = System.Diagnostics.Stopwatch.GetElapsedTime(_lastClockTick);
                     connectedLock.DateTime += timeDiff;
                 }
-                _lastClockTick = DateTime.Now;
+                _lastClockTick = System.Diagnostics.Stopwatch.GetTimestamp();
             }
             else
             {

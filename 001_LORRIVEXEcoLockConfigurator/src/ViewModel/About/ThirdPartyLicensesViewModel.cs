@@ -54,7 +54,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.About
             {
                 // Any read or parse failure is logged and leaves the list as far as it was filled,
                 // so the view still opens.
-                _logger.LogError("Was not able to load license file", e);
+                _logger.LogError(e, "Was not able to load license file");
             }
         }
     }

@@ -89,7 +89,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
                 }
 
                 // if read data is null or empty return last lockcontrol reader firmware version
-                if(result == null || result.Length <= 2)
+                if(_statusArgs.ReaderFwVersion == null || _statusArgs.ReaderFwVersion.Length <= 2)
                 {
                     var result2 = _statusArgs.LC_ReaderFwVersion;
                     if (_statusArgs.ReaderUpdateSkipped)

@@ -32,9 +32,10 @@ public class AutoModeTaskViewModel : ViewModelBase
 	private void AutoModeTaskOnPropertyChanged(object sender, System.EventArgs e)
 	{
 #pragma warning disable CS4014 // Because this call is not awaited, execution of the current method continues before the call is completed
-		// Raises a single change named after the handler rather than after DoTask, TaskStatus or
-		// Value.
-		OnPropertyChanged(nameof(AutoModeTaskOnPropertyChanged));
+		// The task event does not say which value changed, so each one is raised.
+		OnPropertyChanged(nameof(DoTask));
+		OnPropertyChanged(nameof(TaskStatus));
+		OnPropertyChanged(nameof(Value));
 #pragma warning restore CS4014 // Because this call is not awaited, execution of the current method continues before the call is completed
 	}
 }

@@ -233,6 +233,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             // Set only when the folder dialog is cancelled, so the finally block skips the success
             // message for that case.
             bool saveCancelByUser = false;
+            // Set only when all four files were written, so a failed read or export shows no
+            // success message.
+            bool saved = false;
             try
             {
                 //Serial readings
@@ -272,10 +275,10 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 if (folderPath != null)
                 {
                     //Store
-                    await ExportBookings(bookingsRASAB, folderPath);
-                    await ExportBookings(systemBookingsView, folderPath);
-                    await ExportBookings(errorBookingsView, folderPath);
-                    await ExportBookings(hiddenBookingsView, folderPath);
+                    saved = await ExportBookings(bookingsRASAB, folderPath);
+                    saved &= await ExportBookings(systemBookingsView, folderPath);
+                    saved &= await ExportBookings(errorBookingsView, folderPath);
+                    saved &= await ExportBookings(hiddenBookingsView, folderPath);
                 }
                 else
                 {
@@ -300,7 +303,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             finally
             {
                 //Inform user that files were stored
-                if (!saveCancelByUser)
+                if (!saveCancelByUser && saved)
                 {
                     await _uiManager.ShowMessage(new InformationDialogViewModel
                     {
@@ -319,9 +322,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// <summary>
         /// A null bookingToPrint means "export the view currently shown". folderPath is used only
         /// when bookingToPrint is given. The export command only runs while BookingsViewModel is
-        /// non-null.
+        /// non-null. Returns true when the file was written.
         /// </summary>
-        private async Task ExportBookings(IBookingViewModel bookingToPrint, string folderPath)
+        private async Task<bool> ExportBookings(IBookingViewModel bookingToPrint, string folderPath)
         {
             string path = string.Empty;
             IBookingViewModel bookingsToPrint = BookingsViewModel;
@@ -347,6 +350,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 {
                     _uiManager.SetMouseCursorBusy();
                     await bookingsToPrint.ExportToCSV(path).ConfigureAwait(false);
+                    return true;
                 }
 
                 catch (Exception ex)
@@ -365,6 +369,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                     _uiManager.SetMouseCursorBusy(false);
                 }
             }
+
+            return false;
         }
               
     private IBookingViewModel _bookingsViewModel;

@@ -635,9 +635,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
 
 
-        private void ImportConfiguration()
+        private async void ImportConfiguration()
         {
-            _ = ImportConfigurationAsync();
+            await ImportConfigurationAsync();
         }
 
         /// <summary>
@@ -720,8 +720,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 }
                 
                 // Error codes are 1 = file missing, 2 = invalid content, 3 = wrong extension. Any
-                // other exception is not caught here and escapes the fire-and-forget task started
-                // in ImportConfiguration.
+                // other exception is not caught here and reaches the app's unhandled exception
+                // handler through ImportConfiguration.
                 switch (error)
                 {
                     case 1:
@@ -937,7 +937,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// </summary>
         private void EcoLockChangedEventHandler(object o, EcoLockChangedEvent e)
         {
-            if (this._currentConfigurationViewModel != null && _lockService.CurrentEcoLock != null && this._currentConfigurationViewModel.ConfigurationHashWithoutValues != _lockService.CurrentEcoLock.Configuration.GetHashCodeWithoutValues())
+            if (this._currentConfigurationViewModel != null && _lockService.CurrentEcoLock?.Configuration != null && this._currentConfigurationViewModel.ConfigurationHashWithoutValues != _lockService.CurrentEcoLock.Configuration.GetHashCodeWithoutValues())
             {
                 if (this._currentConfigurationViewModel.LockType == this._lockService.CurrentEcoLock.LockType)
                 {

@@ -822,14 +822,14 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             if (bootloaderUpdate)
             {
                 // The filter is "description|pattern", so index 1 is the pattern, for example
-                // "*.gbl". Contains then matches an extension such as ".gbl" inside it.
+                // "*.gbl", which the file's extension must match after the "*".
                 var extension = filter.Split("|")[1];
 
                 var BootloaderFile = new FileInfo(filePathBootloader);
 
                 var FirmwareFile = new FileInfo(filePathBootloader);
 
-                if (!BootloaderFile.Exists || !extension.Contains(FirmwareFile.Extension))
+                if (!BootloaderFile.Exists || extension != "*" + FirmwareFile.Extension)
                 {
                     // The dialog task is not awaited. The method returns false at once while the
                     // dialog is still open.
@@ -888,7 +888,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
             var FirmwareFile = new FileInfo(filePathFirmware);
 
-            if (!FirmwareFile.Exists || !extension.Contains(FirmwareFile.Extension))
+            if (!FirmwareFile.Exists || extension != "*" + FirmwareFile.Extension)
             {
                 _uiManager.ShowMessage(new InformationDialogViewModel
                 {
@@ -923,8 +923,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// <summary>
         /// Empty path, missing file or wrong extension each show a dialog without awaiting it and
         /// return false. The callers then skip the update silently. Example: for "Firmware File
-        /// (*.enc)|*.enc", the pattern is "*.enc", and a file "x.enc" passes because ".enc" is
-        /// contained in it.
+        /// (*.enc)|*.enc", the pattern is "*.enc", and only a file such as "x.enc" passes.
         /// </summary>
         private bool DoesFileExistsAndIsCorrectType(string filePath, string filter)
         {
@@ -941,9 +940,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             }
 
             var file = new FileInfo(filePath);
-            // This is a substring test, so an empty extension (a file without one) is always
-            // contained and passes.
-            if (!file.Exists || !extension.Contains(file.Extension))
+            // The pattern is "*" followed by the extension, e.g. "*.enc".
+            if (!file.Exists || extension != "*" + file.Extension)
             {
                 _uiManager.ShowMessage(new InformationDialogViewModel
                 {

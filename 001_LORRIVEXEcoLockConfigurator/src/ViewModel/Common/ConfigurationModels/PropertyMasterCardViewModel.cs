@@ -12,6 +12,7 @@ using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService;
 using LORRIVEX.EcoLockConfigurator.Managers;
 using LORRIVEX.EcoLockConfigurator.View;
 using LORRIVEX.EcoLockConfigurator.View.Converters;
+using LORRIVEX.EcoLockConfigurator.ViewModel.Dialogs;
 
 namespace LORRIVEX.EcoLockConfigurator.ViewModel.Common.ConfigurationModels
 {
@@ -81,8 +82,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.Common.ConfigurationModels
         #endregion public properties
 
         /// <summary>
-        /// Async void because it is run straight from a command; any exception is swallowed here so
-        /// it cannot escape to the dispatcher.
+        /// Async void because it is run straight from a command; any exception is shown to the user
+        /// here so it cannot escape to the dispatcher.
         /// </summary>
         private async void ReadMasterCard()
         {
@@ -90,9 +91,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.Common.ConfigurationModels
             {
                 _uiManager.SetMouseCursorBusy(true);
 
-                // ConfigureAwait(false) lets the rest of the method run off the UI thread, so the
-                // UI manager is called from whatever thread resumes it.
-                var masterCard = await _lockService.ReadMasterCardFromNFC().ConfigureAwait(false);
+                // ConfigureAwait(true) keeps the rest of the method on the UI thread.
+                var masterCard = await _lockService.ReadMasterCardFromNFC().ConfigureAwait(true);
                 // A null or empty read leaves the stored value unchanged instead of clearing it.
                 if (!string.IsNullOrEmpty(masterCard))
                 {
@@ -102,6 +102,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.Common.ConfigurationModels
             }
             catch (Exception)
             {
+                _ = _uiManager.ShowMessage(new InformationDialogViewModel
+                {
+                    Title = "Read master card failed",
+                    Message = "The master card could not be read. Please check the lock connection and try again.",
+                    OkText = "OK"
+                });
                 return;
             }
             finally
