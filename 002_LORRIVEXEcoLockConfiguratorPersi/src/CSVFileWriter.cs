@@ -68,15 +68,14 @@ public static class CSVFileWriter
             // basic data header titles
             foreach (var element in memberList)
             {
-                // Every property is expected to carry CSVHeaderAttribute; the else branch casts a
-                // null lookup result and throws if one does not.
+                // Properties without CSVHeaderAttribute are skipped.
                 var attributeAvailable = new List<object>(element.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVHeaderAttribute);
                 if (attributeAvailable != null && ((CSVHeaderAttribute)attributeAvailable).BasicData)
                 {
                     builder.Append(((CSVHeaderAttribute)attributeAvailable).Name);
                     builder.Append(";");
                 }
-                else if (((CSVHeaderAttribute)attributeAvailable).BasicData)
+                else if (attributeAvailable != null && ((CSVHeaderAttribute)attributeAvailable).BasicData)
                 {
                     builder.Append(element.Name);
                 }
@@ -97,9 +96,7 @@ public static class CSVFileWriter
                     foreach (var attribute in dataElement.GetType().GetProperties())
                     {
                         CSVHeaderAttribute csvAttribute = (CSVHeaderAttribute)new List<object>(attribute.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVHeaderAttribute);
-                        // A property counts as basic data here only if its attribute Name equals
-                        // the property name.
-                        if (attribute.Name == csvAttribute.Name && csvAttribute.BasicData)
+                        if (csvAttribute != null && csvAttribute.BasicData)
                         {
                             object val = attribute.GetValue(dataElement);
                             if (val != null)
@@ -140,7 +137,7 @@ public static class CSVFileWriter
                 builder.Append(((CSVHeaderAttribute)attributeAvailable).Name);
                 builder.Append(";");
             }
-            else if (!((CSVHeaderAttribute)attributeAvailable).BasicData)
+            else if (attributeAvailable != null && !((CSVHeaderAttribute)attributeAvailable).BasicData)
             {
                 builder.Append(element.Name);
             }
@@ -163,7 +160,7 @@ public static class CSVFileWriter
                 var val = attribute.GetValue(dataElement);
                 var typeconverter = new List<object>(attribute.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVTypeConverterAttribute) as CSVTypeConverterAttribute;
                 var csvAttribute = new List<object>(attribute.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVHeaderAttribute) as CSVHeaderAttribute;
-                if (!csvAttribute.BasicData)
+                if (csvAttribute != null && !csvAttribute.BasicData)
                 {
                     if (val != null)
                     {

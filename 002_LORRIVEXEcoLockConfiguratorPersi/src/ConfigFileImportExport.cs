@@ -34,12 +34,10 @@ public class ConfigFileImportExport
             throw new FileNotFoundException(filePath + " does not exist");
         }
 
-        // The extension check is case-sensitive, so "config.JSON" falls through to the
-        // ArgumentException below.
-        if (fileInfo.Extension.Equals(".json"))
+        if (fileInfo.Extension.Equals(".json", StringComparison.OrdinalIgnoreCase))
         {
             return ParseJsonFile(filePath);
-        } else if (fileInfo.Extension.Equals(".gatconfig"))
+        } else if (fileInfo.Extension.Equals(".gatconfig", StringComparison.OrdinalIgnoreCase))
         {
             return ParseOldXmlConfiguration(filePath);
         }

@@ -99,6 +99,11 @@ public class PersistenceManager
             var folders = db.GetCollection<ConfigurationFolder>("folders");
             var parent = folders.Include(x => x.ChildFolders).FindById(parentFolderId);
             
+            if (parent.ChildFolders.Exists(x => x.Name == folder.Name))
+            {
+                throw new NameAlreadyExistsException();
+            }
+            
             folder.Parent = parent;
             // Insert assigns the id, which must happen before the parent stores a reference to it.
             folders.Insert(folder);
@@ -232,6 +237,15 @@ public class PersistenceManager
                 .Include(x => x.ChildFolders)
                 .Include(x => x.Parent)
                 .FindById(destinationFolderId);
+
+            // A folder cannot move into itself or into one of its own subfolders.
+            for (var ancestor = newParent; ancestor != null; ancestor = ancestor.Parent == null ? null : folders.FindById(ancestor.Parent.Id))
+            {
+                if (ancestor.Id == targetFolderId)
+                {
+                    throw new ArgumentException("Folder cannot be moved into itself or its subfolders");
+                }
+            }
 
             // Same per-folder name rule as insertion, applied to the destination before anything
             // is changed.

@@ -109,6 +109,8 @@ public class OneDriveSyncTests : IDisposable
         Assert.Equal("1.2.0 1.3.0", Versions(_files.LockFirmwaresByType[51]));
         Assert.Equal("1.2.0", _files.GetVersion(_files.LockFirmwaresByType[51].Single(f => f.Version == "1.2.0").FirmwareFile.FullName));
         Assert.Equal(("3.1", "1.0.1", "2.0.0"), (Versions(_files.ReaderFirmwares), Versions(_files.BleQuinticFirmwares), Versions(_files.HIDSEFirmwares)));
+        var fetched = (await _oneDrive.UpdateFirmwareFilesForLockType(51)).Single(f => f.Version == "1.2.0" && f.FirmwareFile.Name == "lock.bin");
+        Assert.Equal((FirmwareType.Lock, "lock.info"), (fetched.FirmwareFolderType, fetched.InfoFile?.Name));
 
         // The archive changes: one file grows, versions come and go in every module.
         Put(Lock + "1.2.0/lock.bin", "lock 1.2.0 fixed");
@@ -144,6 +146,7 @@ public class OneDriveSyncTests : IDisposable
     public async Task Local_firmware_list_sorts_files_by_lock_type_and_module()
     {
         foreach (var file in new[] { "LORRIVEX ECO.Lock_71x0_FISO/1.0.0/lock.bin", "LORRIVEX ECO.Lock_71x0_FISO/1.0.0/lock.info", "LORRIVEX ECO.Lock_71x1_FISO/2.0.0/lock.bin",
+                     "LORRIVEX ECO.Lock_71x0_FISO/1.1.0/lock.info", // download not finished
                      "Reader_module/2.0/reader.bin", "Reader_module/notes/readme.txt", "BLE_module/Silabs/Application/3.0.0/app.gbl",
                      "BLE_module/Silabs/Bootloader/1.0/boot.gbl", "BLE_module/STM32WB/Application/1.1.0/wb.bin", "HID_Module/OMNIKEY_SE/Application/1.0/se.bin" })
         {

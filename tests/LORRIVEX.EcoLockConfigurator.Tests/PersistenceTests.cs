@@ -48,6 +48,10 @@ public class PersistenceTests : IDisposable
         library.InsertConfiguration(root, new ConfigurationContainer(Config("first")));
         library.InsertConfiguration(root, new ConfigurationContainer(Config("second")));
         int folder = library.LoadFolder().ChildFolders.Single().Id;
+        library.InsertFolder(folder, new ConfigurationFolder { Name = "Row 1" });
+        int sub = library.LoadFolder(folder).ChildFolders.Single().Id;
+        Assert.Throws<ArgumentException>(() => library.MoveFolder(folder, sub)); // into its own subfolder
+        Assert.Throws<ArgumentException>(() => library.MoveFolder(folder, folder));
 
         var first = library.LoadFolder().Configurations.Single(c => c.Name == "first");
         first.Name = "renamed";
@@ -96,14 +100,17 @@ public class PersistenceTests : IDisposable
     private class HistoryRow
     {
         [CSVHeader(Name = "LockerNumber")] public string LockNumber { get; set; }
+        public int Row { get; set; } // no CSV column
     }
 
     [Fact]
     public void Auto_mode_history_csv_numbers_rows_and_names_the_operating_mode()
     {
-        string csv = CSVFileWriter.GetCSVString(new List<HistoryRow> { new() { LockNumber = "5" }, new() { LockNumber = "?" } }, true, true)
+        var rows = new List<HistoryRow> { new() { LockNumber = "5" }, new() { LockNumber = "?" } };
+        string csv = CSVFileWriter.GetCSVString(rows, true, true)
                      + CSVFileWriter.GetCSVStringFromValues(["Operating Mode", "1"]) + CSVFileWriter.GetCSVStringFromValues(["Lock number", "5"]);
 
         Assert.Equal("Number;LockerNumber;\r\n1;5;\r\n2;?;\r\nOperating Mode;PersonalLocker_ProgrammingCard;\r\nLock number;5;\r\n", csv);
+        Assert.Equal("\r\n\r\n\r\nLockerNumber;\r\n5;\r\n?;\r\n", CSVFileWriter.GetCSVString(rows)); // with the (empty) basic-data part, as bookings
     }
 }

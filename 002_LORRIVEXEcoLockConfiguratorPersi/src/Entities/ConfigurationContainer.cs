@@ -72,11 +72,16 @@ public class ConfigurationContainer
     }
 
     /// <summary>
-    /// Hash includes the contents, so two saved containers that are equal by id can still hash
-    /// differently.
+    /// Saved containers hash by id alone, as Equals matches them; unsaved ones include the
+    /// contents.
     /// </summary>
     public override int GetHashCode()
     {
+        if (Id != 0)
+        {
+            return Id.GetHashCode();
+        }
+
         var code = new HashCode();
         code.Add(Id);
         code.Add(Name.GetHashCode());

@@ -324,11 +324,15 @@ public class FileAccessService
                             localFirmwareFile.FirmwareFolderType = localFirmwareFile.FirmwareTypeConverter(file);
                             localFirmwareFile.Version = version;
                             // The firmware file is the first file without the .info extension; the
-                            // info file is the first with it, or null.
+                            // info file is the first with it, or null. A folder without a firmware
+                            // file (only an .info file) yields no entry.
                             localFirmwareFile.FirmwareFile = files.Select(x => new FileInfo(x)).FirstOrDefault(x => x.Extension != ".info");
                             localFirmwareFile.InfoFile =
                                 files.Select(x => new FileInfo(x)).FirstOrDefault(x => x.Extension == ".info");
-                            locaFirmwareFiles.Add(localFirmwareFile);
+                            if (localFirmwareFile.FirmwareFile != null)
+                            {
+                                locaFirmwareFiles.Add(localFirmwareFile);
+                            }
                         }
                     }
                 }

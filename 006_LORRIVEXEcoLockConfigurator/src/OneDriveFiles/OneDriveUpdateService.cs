@@ -148,6 +148,11 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles
                 await _microsoftGraphClient.DownloadFileAsync(fw, filePath);
             }
             localFile.FirmwareFile = new FileInfo(filePath);
+            localFile.Version = fw.Version;
+            localFile.FirmwareFolderType = localFile.FirmwareTypeConverter(filePath);
+            // The info file is the archive's .info file in the same version folder, or null.
+            localFile.InfoFile = _microsoftGraphClient.SearchForFiles("*", fw.Path).Where(x => x.Path == fw.Path && x.Name.EndsWith(".info"))
+                .Select(x => new FileInfo(fwDirectory + '/' + x.Name)).FirstOrDefault();
             return localFile;
         }
 
