@@ -103,7 +103,7 @@ public static class UtilsBinaryConverter
     private static string FillUpString(string inputStr)
     {
         var sb = new StringBuilder(inputStr);
-        while (sb.Length % 2 is not 0) sb.Append('0');
+        while (sb.Length % 2 is not 0) sb.Insert(0, '0');
 
         return sb.ToString();
     }

@@ -13,9 +13,9 @@ public static class VersionHelper
 
         try
         {
-            int dashIndex = version.IndexOf('-');
+            int dashIndex = version.IndexOfAny(new[] { '-', '+' });
             string core = dashIndex >= 0
-                ? version.Split('-')[0]
+                ? version.Split('-', '+')[0]
                 : version;
 
             string[] parts = core.Split('.');

@@ -82,7 +82,7 @@ namespace LORRIVEX.Core.Entities
             Name = name;
             Caption = caption;
             Description = description;
-            SubSections = new SortedList<string, SettingsSection>();
+            SubSections = new SortedList<string, SettingsSection>(StringComparer.Ordinal);
             Settings = new SortedList<string, Setting>();
             _logger = logger;
         }
@@ -110,10 +110,8 @@ namespace LORRIVEX.Core.Entities
                 if ((subSection != null)&&(subSection.Name!=""))
                 {
                     nextSufix = GetNextSubSectionSufix(subSection.Name);
-                    // Subscribing before Add means a failed Add leaves the handler attached to a
-                    // section that is not stored.
-                    subSection.PropertyChanged += Setting_PropertyChanged;
                     SubSections.Add(subSection.Name + nextSufix, subSection);
+                    subSection.PropertyChanged += Setting_PropertyChanged;
                     _isChanged = true;
                     result = true;
                 }
@@ -146,8 +144,8 @@ namespace LORRIVEX.Core.Entities
                     if (newSubSection!=null)
                     {
                         nextSufix = GetNextSubSectionSufix(name);
-                        newSubSection.PropertyChanged += Setting_PropertyChanged;
                         SubSections.Add(name + nextSufix, newSubSection);
+                        newSubSection.PropertyChanged += Setting_PropertyChanged;
                         _isChanged = true;
                         result = newSubSection;
                     }
@@ -164,21 +162,20 @@ namespace LORRIVEX.Core.Entities
             return result;
         }
         /// <summary>
-        /// Returns "" when no key starts with name; otherwise one more than the largest numeric
-        /// suffix. The bare name becomes "0" through Replace, so "Db" alone gives "1", and "Db"
-        /// plus "Db1" gives "2".
+        /// Returns "" when no key is name plus digits; otherwise one more than the largest numeric
+        /// suffix. The bare name counts as "0", so "Db" alone gives "1", and "Db" plus "Db1" gives
+        /// "2".
         /// </summary>
         private string GetNextSubSectionSufix(string name)
         {
             string result = "";
             try
             {
-                if (SubSections.Where(section => section.Key.StartsWith(name)).Count() > 0)
+                // Keys that share the prefix but carry a non-numeric rest, such as "DbCache" for
+                // "Db", are other sections and are skipped.
+                if (SubSections.Where(section => section.Key.StartsWith(name, StringComparison.Ordinal) && section.Key.Substring(name.Length).All(char.IsAsciiDigit)).Count() > 0)
                 {
-                    // A key that shares the prefix but carries a non-numeric rest, such as
-                    // "DbCache" for "Db", makes Convert throw, which is logged and returns "", so
-                    // the next Add clashes with the existing key.
-                    int nextSufix = SubSections.Where(section => section.Key.StartsWith(name)).Max(section => Convert.ToInt32(section.Key.Replace(name, "0")));
+                    int nextSufix = SubSections.Where(section => section.Key.StartsWith(name, StringComparison.Ordinal) && section.Key.Substring(name.Length).All(char.IsAsciiDigit)).Max(section => Convert.ToInt32("0" + section.Key.Substring(name.Length)));
                     nextSufix++;
                     result = nextSufix.ToString();
                 }
@@ -319,8 +316,8 @@ namespace LORRIVEX.Core.Entities
             return result;
         }
         /// <summary>
-        /// A missing setting is created with defaultValue and then Save runs on the whole section,
-        /// clearing IsChanged here and on every child, including unrelated pending edits.
+        /// A missing setting is created with defaultValue and saved; pending edits elsewhere keep
+        /// their IsChanged.
         /// </summary>
         public Setting GetSetting(string name, string defaultValue)
         {
@@ -331,11 +328,10 @@ namespace LORRIVEX.Core.Entities
                 if (result == null)
                 {
                     result = CreateSetting(0, name, "", "", defaultValue);
-                    // The created setting is added without subscribing to its PropertyChanged, so
-                    // later edits to it do not mark this section as changed.
                     Settings.Add(name, result);
+                    result.PropertyChanged += Setting_PropertyChanged;
                     _logger.LogDebug("No {0} setting was found. It will be created.", name);
-                    Save();
+                    result.Save();
                 }
             }
             catch (Exception ex)
