@@ -43,9 +43,10 @@ public static class EcoLockConfigruatorConverter
                 rijndaelManaged.Key = passwordDeriveBytes.GetBytes(32);
                 rijndaelManaged.IV = passwordDeriveBytes.GetBytes(16);
                 rijndaelManaged.Padding = paddingMode;
-                decryptedByteArray = rijndaelManaged
-                    .CreateDecryptor()
-                    .TransformFinalBlock(text2Decrypt, 0, text2Decrypt.Length);
+                using (var transform = rijndaelManaged.CreateDecryptor())
+                {
+                    decryptedByteArray = transform.TransformFinalBlock(text2Decrypt, 0, text2Decrypt.Length);
+                }
             }
         }
 
@@ -64,9 +65,10 @@ public static class EcoLockConfigruatorConverter
                 rijndaelManaged.Key = passwordDeriveBytes.GetBytes(32);
                 rijndaelManaged.IV = passwordDeriveBytes.GetBytes(16);
                 rijndaelManaged.Padding = paddingMode;
-                encryptedByteArray = rijndaelManaged
-                    .CreateEncryptor()
-                    .TransformFinalBlock(text2Encrypt, 0, text2Encrypt.Length);
+                using (var transform = rijndaelManaged.CreateEncryptor())
+                {
+                    encryptedByteArray = transform.TransformFinalBlock(text2Encrypt, 0, text2Encrypt.Length);
+                }
             }
         }
 
