@@ -11,6 +11,7 @@ partial class Lock
     private const string Hardware = "1.2.0";
     private const string ReaderFirmware = "1.3.0";
     private const int MaxPersonalCards = 10;
+    private const int BleFlashSize = 0x10000;
 
     private readonly int _type;
     private readonly string _serialNumber;
@@ -241,9 +242,10 @@ partial class Lock
                 _bleBytes = _bleType > 0 ? 0 : -1;
                 return State(_bleType > 0 ? 0 : 1);
             case "BLEModuleUpdate" or "SendQN90XX":
-                if (_bleBytes < 0)
-                    return State(1);
                 byte[] block = Convert.FromHexString(((string?)p["Data"] ?? "").TrimEnd('\0'));
+                // A block past the end of the radio module's flash is refused.
+                if (_bleBytes < 0 || _bleBytes + block.Length > BleFlashSize)
+                    return State(1);
                 _bleBytes += block.Length;
                 // An empty block ends the download into the radio module.
                 if (block.Length == 0)

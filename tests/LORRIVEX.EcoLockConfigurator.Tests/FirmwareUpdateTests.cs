@@ -4,7 +4,9 @@ using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUpdate;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUpdate.Exceptions;
+using LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Xunit;
 
 namespace LORRIVEX.EcoLockConfigurator.Tests;
@@ -138,6 +140,28 @@ public class FirmwareUpdateTests : IDisposable
         // One progress total spans both files.
         Assert.Contains(_progress, p => p.StatusText == " BLE Bootloader Update  Bytes copied: 300/900");
         Assert.Contains(_progress, p => p.StatusText == " BLE Firmware Update  Bytes copied: 900/900" && p.ProgressPercentage == 100);
+        Assert.Equal("Done", _progress[^1].StatusText);
+
+        // An image larger than the module's flash: the module refuses the block past its end.
+        string tooLarge = File("silabs_large.gbl", Bytes(0x10000, 17));
+        var refused = await Assert.ThrowsAnyAsync<Exception>(() => Service.UpdateBLESilabsFirmwareAsync(false, Progress, new FirmwareUpdateParameters { FwFile = tooLarge, FwVersion = "2.9.0" }, null));
+        Assert.Contains("did not accept", refused.Message);
+    }
+
+    [Fact]
+    public async Task Silabs_firmware_goes_to_the_lock_whose_communicator_is_passed()
+    {
+        // The selected lock has no radio module; a second lock, on another port, has one.
+        using LockDevice selected = await _chain.PlugInAsync("COM67");
+        using LockDevice other = _chain.Start("COM68", "--ble", "3");
+        var manager = _chain.Services.GetRequiredService<SerialPortManager>();
+        SerialPortClient? client = null;
+        for (int i = 0; i < 300 && (client = manager.AvailableClients.Find(c => c.ComPortName() == "COM68")) == null; i++)
+            await Task.Delay(100);
+        var communicator = new EcoLockCommunicator(client!, _chain.Services.GetRequiredService<ILogger<EcoLockCommunicator>>());
+
+        await Service.UpdateBLESilabsFirmwareAsync(false, Progress, new FirmwareUpdateParameters { FwFile = File("silabs_app.gbl", Bytes(600, 17)), FwVersion = "2.9.0" }, null, communicator);
+
         Assert.Equal("Done", _progress[^1].StatusText);
     }
 

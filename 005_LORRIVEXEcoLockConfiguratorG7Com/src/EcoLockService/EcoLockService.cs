@@ -226,7 +226,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
                         EcoLockCommunication.CommunicationG7.Commands.WriteConfiguration.WritePersonalLockerCardsResponse cardResponse = await communicator.SendRequestAsync<EcoLockCommunication.CommunicationG7.Commands.WriteConfiguration.WritePersonalLockerCardsResponse, EcoLockCommunication.CommunicationG7.Commands.WriteConfiguration.WritePersonalLockerCardsRequest>(cardRequest, -1).ConfigureAwait(false);
                         if (cardResponse.State != 0)
-                            throw new FirmwareUpdateException();
+                            throw new LockDidNotAcceptCommandException(cardRequest, cardResponse);
                     }
                 }
 
@@ -303,7 +303,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
         /// <summary>
         /// Resets the secure element, switches it to its bootloader, and flashes the bootloader and
-        /// then the firmware. Each flash step runs only if the preceding reset reports state 0.
+        /// then the firmware. A reset that does not report state 0 fails the update.
         /// This method does not take the execution semaphore itself; it only forwards the tracker
         /// to the helper.
         /// </summary>
@@ -324,12 +324,16 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             await _hidUpdateHelper.SetHidToBootloaderAsync(communicator, progressCallback, tracker);
             if ((await _hidUpdateHelper.ResetHidAsync(communicator, progressCallback, tracker)).HID_OKSE_ControlResult.State == 0)
                 await _hidUpdateHelper.DoHidBootLoaderUpdate(firmwareContainer, communicator, progressCallback, tracker);
+            else
+                throw new FirmwareTransmissionException("failed Reset OMNIKEY Secure Element");
 
             if ((await _hidUpdateHelper.ResetHidAsync(communicator, progressCallback, tracker)).HID_OKSE_ControlResult.State == 0)
                 await _hidUpdateHelper.DoHIDFirmwareUpdateAsync(firmwareContainer, communicator, progressCallback, tracker);
+            else
+                throw new FirmwareTransmissionException("failed Reset OMNIKEY Secure Element");
 
             if ((await _hidUpdateHelper.ResetHidAsync(communicator, progressCallback, tracker)).HID_OKSE_ControlResult.State != 0)
-                Console.WriteLine("failed Reset OMNIKEY Secure Element");
+                throw new FirmwareTransmissionException("failed Reset OMNIKEY Secure Element");
 
 
             progressCallback?.Invoke(new FirmwareUpdateProgress()
@@ -440,9 +444,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 if (result != null)
                     result.FirmWareUpdateCounter++;
 
-                // The helper receives CurrentSelectedCommunicator, not the communicator argument,
-                // so the flash always targets the active lock.
-                await _peripheralFwHelper.DoBLESilabsFirmwareUpdateAsync(CurrentSelectedCommunicator, fwFile, progressCallback, bootloaderFile).ConfigureAwait(false);
+                await _peripheralFwHelper.DoBLESilabsFirmwareUpdateAsync(communicator, fwFile, progressCallback, bootloaderFile).ConfigureAwait(false);
 
                 if (communicator == this.CurrentSelectedCommunicator)
                     await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
@@ -692,6 +694,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
+                this.EcoLockChanged -= WaitForLockChangeEventHandler;
+                _initializedWaitHandler = false;
                 LeaveExectuion(tracker);
             }
         }
@@ -1020,6 +1024,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             catch (Exception ex) when (ex is not LockDidNotReconnectException)
             {
+                this.EcoLockChanged -= WaitForLockChangeEventHandler;
+                _initializedWaitHandler = false;
                 throw new CouldNotResetDeviceException("RestartLockAsync failed:", ex);
             }
             finally
@@ -1217,7 +1223,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             {
                 // The tracker is registered before awaiting the semaphore, so Ready turns false as
                 // soon as an operation is queued, not only once it runs.
-                _trackers.Add(tracker);
+                lock (_trackers)
+                    _trackers.Add(tracker);
                 await _executionSemaphore.WaitAsync().ConfigureAwait(false);
             }
 
@@ -1238,7 +1245,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             tracker!.ExecutionDepth--;
             if (tracker.ExecutionDepth == 0 && tracker.Block)
             {
-                _trackers.Remove(tracker);
+                lock (_trackers)
+                    _trackers.Remove(tracker);
                 _executionSemaphore.Release();
             }
         }

@@ -92,8 +92,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
             BLE_FW = updatArgs?.BLE_FW ?? oldArgs?.BLE_FW;
             LockType = updatArgs?.LockType ?? oldArgs?.LockType;
             HardwareVersion = updatArgs?.HardwareVersion ?? oldArgs?.HardwareVersion;
-            // BLEChipType has no fallback, so a null in updatArgs clears it.
-            BLEChipType = updatArgs?.BLEChipType;
+            BLEChipType = updatArgs?.BLEChipType ?? oldArgs?.BLEChipType;
             ReaderFwVersion = updatArgs?.ReaderFwVersion ?? oldArgs?.ReaderFwVersion;
             LC_ReaderFwVersion = updatArgs?.LC_ReaderFwVersion ?? oldArgs?.LC_ReaderFwVersion;
             BootloaderVersion = updatArgs?.BootloaderVersion ?? oldArgs?.BootloaderVersion;

@@ -511,9 +511,10 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
         private void LockConnectedEventHandler(object sender, EcoLockChangedEvent e)
         {
             // Releases only when a communicator is selected, so change events without a lock keep
-            // the loop waiting.
+            // the loop waiting; it detaches itself first, so a second event releases nothing.
             if (_lockService.CurrentSelectedCommunicator is not null)
             {
+                _lockService.EcoLockChanged -= LockConnectedEventHandler;
                 _connectSemaphore.Release();
             }
         }
@@ -523,6 +524,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
             // A null lock in the event means the lock has gone.
             if (e.EcoLock is null)
             {
+                _lockService.EcoLockChanged -= LockDisconnectedEventHandler;
                 _disconnectSemaphore.Release();
             }
         }

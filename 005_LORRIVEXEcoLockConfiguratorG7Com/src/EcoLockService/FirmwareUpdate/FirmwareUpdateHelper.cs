@@ -136,7 +136,11 @@ public class FirmwareUpdateHelper
             int versionIndex = headerText.IndexOf("Firmware version:");
             if (versionIndex > -1)
             {
-                int lineEndIndex = headerText.IndexOf(Environment.NewLine, versionIndex);
+                int lineEndIndex = headerText.IndexOf('\n', versionIndex);
+                if (lineEndIndex < 0)
+                {
+                    lineEndIndex = headerText.Length;
+                }
                 firmwareFile.Version = headerText.Substring(versionIndex + "Firmware version:".Length,
                     lineEndIndex - versionIndex - "Firmware version:".Length).Trim();
             }
@@ -183,7 +187,7 @@ public class FirmwareUpdateHelper
                 firmwareFile.FirmwareDataByte = DecryptFirmware(firmwareData);
             }
 
-            MemoryStream bootloaderStream = new MemoryStream(boostrapdata);
+            MemoryStream bootloaderStream = new MemoryStream(firmwareFile.BootloaderDataByte);
             byte[] chunk = new byte[256];
             while (bootloaderStream.Position < bootloaderStream.Length)
             {
@@ -196,7 +200,7 @@ public class FirmwareUpdateHelper
                 firmwareFile.BootloaderData.Add(ByteArrayToString(chunk));
             }
 
-            MemoryStream firmwareStream = new MemoryStream(firmwareData);
+            MemoryStream firmwareStream = new MemoryStream(firmwareFile.FirmwareDataByte);
             chunk = new byte[256];
             while (firmwareStream.Position < firmwareStream.Length)
             {
@@ -209,7 +213,7 @@ public class FirmwareUpdateHelper
                 firmwareFile.FirmwareData.Add(ByteArrayToString(chunk));
             }
 
-            var alldata = new byte[fwFile.Length];
+            var alldata = File.ReadAllBytes(filename);
             firmwareFile.Data.Write(alldata, 0, alldata.Length);
             firmwareFile.Data.Position = 0;
             return firmwareFile;

@@ -33,17 +33,21 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
         private int progress = 0;
 
         /// <summary>
-        /// Resets the per-run fields only after a successful run; if the update throws, they keep
-        /// their values for the next call on this instance.
+        /// Resets the per-run fields after each run, also when the update throws.
         /// </summary>
         public async Task DoBLESilabsFirmwareUpdateAsync(EcoLockCommunicator communicator, string fwFile, Action<FirmwareUpdateProgress> progressCallback, string bootloaderFile)
         {
-            await DoBLESilabsFirmwareUpdateAsyncInternal(communicator, fwFile, progressCallback, bootloaderFile);
-
-            progressLength = 0;
-            firstProgressLength = 0;
-            updateFileBuf = null;
-            progress = 0;
+            try
+            {
+                await DoBLESilabsFirmwareUpdateAsyncInternal(communicator, fwFile, progressCallback, bootloaderFile);
+            }
+            finally
+            {
+                progressLength = 0;
+                firstProgressLength = 0;
+                updateFileBuf = null;
+                progress = 0;
+            }
         }
         /// <summary>
         /// Streams the reader image in 64-byte blocks and stops on the first block the lock rejects
@@ -53,8 +57,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
         {
             // do actual update
             var fwImage = File.ReadAllBytes(fwFile);
-            // The total comes from the size headers inside the image rather than from the file
-            // length, so the percentage can differ from the share of bytes sent.
+            // The lock is told the total from the size headers inside the image; the percentage
+            // is the share of the file's bytes sent.
             var length = CountChunkSize(fwImage);
             var pos = 0;
             var updateChunk = fwImage.Skip(pos).Take(64).ToArray();
@@ -74,8 +78,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
                 }
 
                 var resp = await communicator.SendRequestAsync<ReaderFirmwareUpdateResponse, ReaderFirmwareUpdateRequest>(reqPacket).ConfigureAwait(false);
-                // For example, with a total of 1000 and 640 bytes sent this reports 64.
-                progressCallback?.Invoke(new FirmwareUpdateProgress("Reader Update", (int)((double)(100d / length) * pos)));
+                // For example, with a file of 1000 bytes and 640 bytes sent this reports 64.
+                progressCallback?.Invoke(new FirmwareUpdateProgress("Reader Update", (int)((double)(100d / fwImage.Length) * pos)));
 
                 if(resp.State != 0)
                 {
@@ -155,9 +159,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
                     // from the previous chunk.
                     Array.Clear(updateFileChunk, 5, updateFileChunk.Length - 5);
 
-                    // Each chunk is sent without its response being checked, so a chunk the module
-                    // refuses does not stop the loop.
                     var response = await communicator.SendRequestAsync<BLEFirmwareUpdateResponseNEW, BLEFirmwareUpdateRequestNEW>(requstSilabs).ConfigureAwait(false);
+                    if (response.State != 0)
+                        throw new BleFirmwareTransmissionException($"BLE module did not accept the block at {buffOffset}");
 
                     buffOffset += chunkCopySize;
 
