@@ -3,10 +3,12 @@ using System.IO.Ports;
 using System.Text;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Commands;
+using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Commands.WriteConfiguration;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.CommunicationNTG.Commands;
 using LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication;
 using LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication.Exceptions;
 using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace LORRIVEX.EcoLockConfigurator.Tests;
@@ -39,6 +41,14 @@ public class CommunicationRulesTests
 
         await Assert.ThrowsAsync<SerialPortReadException>(() =>
             fakeLock.Communicator.SendRequestAsync<AliveResponse, AliveRequest>(new AliveRequest(), 10000));
+    }
+
+    [Fact]
+    public void Decimal_configuration_value_is_written_as_Val()
+    {
+        var request = new WriteConfigurationRequest { GroupId = new[] { 1 }, ItemId = 1, Type = ConfigurationValueType.DECIAML, Value = "1.5" };
+
+        Assert.Equal("1.5", (string?)JToken.FromObject(request)["Val"]);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Commands.ReadConfiguration;
+using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuration;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService;
 using Newtonsoft.Json.Linq;
@@ -35,5 +36,21 @@ public class ModelRulesTests
         Assert.Equal(config.GetHashCodeWithoutValues(), reordered.GetHashCodeWithoutValues());
         Assert.NotEqual(config.GetHashCodeWithoutValues(), extended.GetHashCodeWithoutValues());
         Assert.NotEqual(config.PropertyGroups[3], reordered.PropertyGroups[3]);
+    }
+
+    [Fact]
+    public void Clone_is_found_in_a_hash_set_of_its_original()
+    {
+        LockConfiguration config = Read(Groups, Items);
+
+        Assert.True(new HashSet<LockConfiguration> { config }.Contains(config.Clone()));
+    }
+
+    [Fact]
+    public void Mode_of_a_configuration_without_the_operation_mode_item_is_empty()
+    {
+        var ecoLock = new EcoLock(EcoLockStatus.Normal) { Configuration = Read(Groups, Items.Replace("\"ItemId\":2", "\"ItemId\":3")) };
+
+        Assert.Equal("", ecoLock.Mode);
     }
 }

@@ -84,8 +84,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel
                 if (Configuration == null)
                     return "";
                 var item = Configuration.GetItem(GetOperationModeGroupId, GetOperationModeItemId);
-                // The stored value is used as an index into PossibleValues; a missing item throws
-                // here.
+                if (item == null)
+                    return "";
+                // The stored value is used as an index into PossibleValues.
                 return item.PossibleValues[item.Value];
             }
         }

@@ -283,7 +283,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 Mode = currentEcoLock.Mode,
                 BLEChip = currentEcoLock.BLEChipType.ToString().ToUpperInvariant(),
                 BLEBootLoaderVersion = currentEcoLock.BLE_BL,
-                BLEFirmwareVersion = currentEcoLock.BLE_FW,
+                BLEFirmwareVersion = currentEcoLock.BLE_FW != null ? currentEcoLock.BLE_FW : currentEcoLock.BLEFirmwareVersion,
             }).ToList();
         }
 
@@ -320,7 +320,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 LC_ReaderFirmwareVersion = currentEcoLock.ReaderChip,
                 Mode = currentEcoLock.Mode,
                 BLEChip = currentEcoLock.BLEChipType.ToString().ToUpperInvariant(),
-                BLEFirmwareVersion = currentEcoLock.BLE_FW,
+                BLEFirmwareVersion = currentEcoLock.BLE_FW != null ? currentEcoLock.BLE_FW : currentEcoLock.BLEFirmwareVersion,
             }).ToList();
         }
 
@@ -352,7 +352,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 LC_ReaderFirmwareVersion = currentEcoLock.ReaderChip,
                 Mode = currentEcoLock.Mode,
                 BLEChip = currentEcoLock.BLEChipType.ToString().ToUpperInvariant(),
-                BLEFirmwareVersion = currentEcoLock.BLE_FW
+                BLEFirmwareVersion = currentEcoLock.BLE_FW != null ? currentEcoLock.BLE_FW : currentEcoLock.BLEFirmwareVersion
             }).ToList();
         }
 

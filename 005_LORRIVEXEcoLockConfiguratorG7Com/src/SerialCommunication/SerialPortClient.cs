@@ -249,7 +249,15 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
             _serialPort.DataReceived += ReadIntoByteArrayBuffer;
 
             // Called once by hand to pick up bytes that arrived before the handler was attached.
-            ReadIntoByteArrayBuffer(null, null);
+            try
+            {
+                ReadIntoByteArrayBuffer(null, null);
+            }
+            catch
+            {
+                _serialPort.DataReceived -= ReadIntoByteArrayBuffer;
+                throw;
+            }
 
             var waitingCount = 0;
             var count = 0;
@@ -300,57 +308,62 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
         {
             _enterReadIntoByteArraySemaphore.Wait();
 
-            if (!_currentReceiveContainer.StartFound || !_currentReceiveContainer.EndFound)
+            try
             {
-                while (_serialPort.BytesToRead > 0 && !_currentReceiveContainer.EndFound)
+                if (!_currentReceiveContainer.StartFound || !_currentReceiveContainer.EndFound)
                 {
-                    // The buffer is sized from BytesToRead at this moment; further bytes are
-                    // handled on the next loop pass.
-                    var buffer = new byte[_serialPort.BytesToRead];
-                    var bytes = _serialPort.Read(buffer, 0, buffer.Length);
-
-                    for (var i = 0; i < bytes; i++)
+                    while (_serialPort.BytesToRead > 0 && !_currentReceiveContainer.EndFound)
                     {
-                        // ESC (27) followed by ETX (3) ends the frame; the ESC already stored is
-                        // removed from the payload.
-                        if (!_currentReceiveContainer.EndFound && buffer[i] == 3 && _currentReceiveContainer.LastReceivedChar == 27)
+                        // The buffer is sized from BytesToRead at this moment; further bytes are
+                        // handled on the next loop pass.
+                        var buffer = new byte[_serialPort.BytesToRead];
+                        var bytes = _serialPort.Read(buffer, 0, buffer.Length);
+
+                        for (var i = 0; i < bytes; i++)
                         {
-                            _currentReceiveContainer.EndFound = true;
-                            if (_currentReceiveContainer.ByteArrayBuffer.Count > 0)
+                            // ESC (27) followed by ETX (3) ends the frame; the ESC already stored is
+                            // removed from the payload.
+                            if (!_currentReceiveContainer.EndFound && buffer[i] == 3 && _currentReceiveContainer.LastReceivedChar == 27)
                             {
-                                _currentReceiveContainer.ByteArrayBuffer.RemoveAt(_currentReceiveContainer.ByteArrayBuffer.Count - 1);
+                                _currentReceiveContainer.EndFound = true;
+                                if (_currentReceiveContainer.ByteArrayBuffer.Count > 0)
+                                {
+                                    _currentReceiveContainer.ByteArrayBuffer.RemoveAt(_currentReceiveContainer.ByteArrayBuffer.Count - 1);
+                                }
                             }
+
+                            // Bytes are stored only between the markers, so the bytes of the start
+                            // pair never enter the payload.
+                            if (_currentReceiveContainer.StartFound && !_currentReceiveContainer.EndFound)
+                            {
+                                _currentReceiveContainer.ByteArrayBuffer.Add(buffer[i]);
+                            }
+
+                            // The start check runs after the add step, so the STX of ESC STX is not
+                            // stored.
+                            if (!_currentReceiveContainer.StartFound && buffer[i] == 2 && _currentReceiveContainer.LastReceivedChar == 27)
+                            {
+                                _currentReceiveContainer.StartFound = true;
+                            }
+
+                            // A doubled ESC is one escaped data byte, so it cannot start a marker pair.
+                            _currentReceiveContainer.LastReceivedChar = buffer[i] == 27 && _currentReceiveContainer.LastReceivedChar == 27 ? (byte)0 : buffer[i];
+
                         }
+                    }
 
-                        // Bytes are stored only between the markers, so the bytes of the start
-                        // pair never enter the payload.
-                        if (_currentReceiveContainer.StartFound && !_currentReceiveContainer.EndFound)
-                        {
-                            _currentReceiveContainer.ByteArrayBuffer.Add(buffer[i]);
-                        }
-
-                        // The start check runs after the add step, so the STX of ESC STX is not
-                        // stored.
-                        if (!_currentReceiveContainer.StartFound && buffer[i] == 2 && _currentReceiveContainer.LastReceivedChar == 27)
-                        {
-                            _currentReceiveContainer.StartFound = true;
-                        }
-
-                        // A doubled ESC is one escaped data byte, so it cannot start a marker pair.
-                        _currentReceiveContainer.LastReceivedChar = buffer[i] == 27 && _currentReceiveContainer.LastReceivedChar == 27 ? (byte)0 : buffer[i];
-
+                    // The waiter is signalled only once both markers are seen; the semaphore's maximum
+                    // of one makes a second release throw.
+                    if (_currentReceiveContainer.StartFound && _currentReceiveContainer.EndFound)
+                    {
+                        _currentReceiveContainer.WaitSemaphore.Release();
                     }
                 }
-
-                // The waiter is signalled only once both markers are seen; the semaphore's maximum
-                // of one makes a second release throw.
-                if (_currentReceiveContainer.StartFound && _currentReceiveContainer.EndFound)
-                {
-                    _currentReceiveContainer.WaitSemaphore.Release();
-                }
             }
-
-            _enterReadIntoByteArraySemaphore.Release();
+            finally
+            {
+                _enterReadIntoByteArraySemaphore.Release();
+            }
         }
 
         public string ComPortName() => _serialPort.PortName;

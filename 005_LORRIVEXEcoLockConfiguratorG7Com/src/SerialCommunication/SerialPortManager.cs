@@ -48,12 +48,20 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
         public void RemoveSerialPort(string comPort)
         {
             _logger.LogDebug("Manually remove and close COM port " + comPort);
-            if (_availablePorts.ContainsKey(comPort))
+            _portListAccessSemaphore.Wait();
+            try
             {
-                var client = _availablePorts[comPort];
-                client.ClosePort();
-                _availablePorts.Remove(comPort);
-                SerialPortChanged.Invoke(this, new SerialPortChangedEventArgs(SerialPortChangedEventArgs.EventType.Disconnected, client));
+                if (_availablePorts.ContainsKey(comPort))
+                {
+                    var client = _availablePorts[comPort];
+                    client.ClosePort();
+                    _availablePorts.Remove(comPort);
+                    SerialPortChanged.Invoke(this, new SerialPortChangedEventArgs(SerialPortChangedEventArgs.EventType.Disconnected, client));
+                }
+            }
+            finally
+            {
+                _portListAccessSemaphore.Release();
             }
         }
 
@@ -64,42 +72,48 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
         private void CheckForPortChanges()
         {
             _portListAccessSemaphore.Wait();
-            var portList = GetAvailablePorts();
-            var removePortList = new Dictionary<string, SerialPortClient>(_availablePorts);
-            var addPortList = new HashSet<string>();
-
-            foreach (var port in portList)
+            try
             {
-                if (!_availablePorts.ContainsKey(port))
-                {
-                    addPortList.Add(port);
-                }
-                else
-                {
-                    removePortList.Remove(port);
-                }
-            }
+                var portList = GetAvailablePorts();
+                var removePortList = new Dictionary<string, SerialPortClient>(_availablePorts);
+                var addPortList = new HashSet<string>();
 
-            foreach (var p in removePortList)
-            {
-                _availablePorts.Remove(p.Key);
-                SerialPortChanged.Invoke(this, new SerialPortChangedEventArgs(SerialPortChangedEventArgs.EventType.Disconnected, p.Value));
-            }
-
-            foreach (var port in addPortList)
-            {
-                if (!_createdPorts.ContainsKey(port))
+                foreach (var port in portList)
                 {
-                    _createdPorts.Add(port, new SerialPortClient(port, _loggerFactory.CreateLogger<SerialPortClient>()));
+                    if (!_availablePorts.ContainsKey(port))
+                    {
+                        addPortList.Add(port);
+                    }
+                    else
+                    {
+                        removePortList.Remove(port);
+                    }
                 }
 
-                // Each reconnect replaces the cached client, so subscribers get a new instance
-                // with fresh port state.
-                _createdPorts[port] = new SerialPortClient(port, _loggerFactory.CreateLogger<SerialPortClient>());
-                _availablePorts.Add(port, _createdPorts[port]);
-                SerialPortChanged.Invoke(this, new SerialPortChangedEventArgs(SerialPortChangedEventArgs.EventType.Connected, _availablePorts[port]));
+                foreach (var p in removePortList)
+                {
+                    _availablePorts.Remove(p.Key);
+                    SerialPortChanged.Invoke(this, new SerialPortChangedEventArgs(SerialPortChangedEventArgs.EventType.Disconnected, p.Value));
+                }
+
+                foreach (var port in addPortList)
+                {
+                    if (!_createdPorts.ContainsKey(port))
+                    {
+                        _createdPorts.Add(port, new SerialPortClient(port, _loggerFactory.CreateLogger<SerialPortClient>()));
+                    }
+
+                    // Each reconnect replaces the cached client, so subscribers get a new instance
+                    // with fresh port state.
+                    _createdPorts[port] = new SerialPortClient(port, _loggerFactory.CreateLogger<SerialPortClient>());
+                    _availablePorts.Add(port, _createdPorts[port]);
+                    SerialPortChanged.Invoke(this, new SerialPortChangedEventArgs(SerialPortChangedEventArgs.EventType.Connected, _availablePorts[port]));
+                }
             }
-            _portListAccessSemaphore.Release();
+            finally
+            {
+                _portListAccessSemaphore.Release();
+            }
         }
 
         /// <summary>

@@ -115,9 +115,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuratio
                 else
                 {
                     previousPropertyGroup = currentPropertyGroup;
-                    // A newly created group is given the full id path rather than the path up to
-                    // this level, and an empty name.
-                    var tmp = new PropertyGroup(groupId,"");
+                    // A newly created group is given the id path up to this level and an empty
+                    // name.
+                    var tmp = new PropertyGroup(groupId[..(i + 1)],"");
                     currentPropertyGroup.Add(groupId[i], tmp);
                     currentPropertyGroup = tmp.PropertyGroups;
                 }
@@ -157,9 +157,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuratio
             HashCode hash = new HashCode();
 
             hash.Add(LockType);
-            // Combines the dictionary reference, not its content, so equal configurations need not
-            // hash alike.
-            hash.Add(HashCode.Combine(PropertyGroups));
+            // Combines the top-level groups in the order Equals compares them.
+            foreach (var group in PropertyGroups.Values) hash.Add(group);
 
             return hash.ToHashCode();
         }

@@ -18,8 +18,8 @@ public class ConfigurationResponse : IResponse
     public override string ToString()
     {
         string returnValue = "";
-        // Throws when "values" was absent, because configuration is then null.
-        configuration.ForEach(element => returnValue += element.ToString() + "\n");
+        // Empty when "values" was absent, because configuration is then null.
+        configuration?.ForEach(element => returnValue += element.ToString() + "\n");
         return returnValue;
     }
     

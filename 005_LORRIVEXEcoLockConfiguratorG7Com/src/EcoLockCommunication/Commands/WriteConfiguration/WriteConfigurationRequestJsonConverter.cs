@@ -59,8 +59,8 @@ public class WriteConfigurationRequestJsonConverter : JsonConverter
                 or ConfigurationValueType.UTCTIME or ConfigurationValueType.IP_ADDRESS:
                 writer.WriteValue(request.Value);
                 break;
-            // DECIAML writes no value after the Val property name.
             case ConfigurationValueType.DECIAML:
+                writer.WriteValue(request.Value);
                 break;
             case ConfigurationValueType.BYTE or ConfigurationValueType.DWORD or ConfigurationValueType.DAYS_SINCE or 
                 ConfigurationValueType.VALUE_LIST
