@@ -141,9 +141,9 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces
             {
                 _microsoftGraphClient = new GraphServiceClient(
                        new ClientSecretCredential(
-                           EcoLockConfigruatorConverter.DecryptUsingAES(config.Access.TenantId),
-                           EcoLockConfigruatorConverter.DecryptUsingAES(config.Access.ClientId),
-                           EcoLockConfigruatorConverter.DecryptUsingAES(config.Access.ClientSecret)),
+                           EcoLockConfiguratorConverter.DecryptUsingAES(config.Access.TenantId),
+                           EcoLockConfiguratorConverter.DecryptUsingAES(config.Access.ClientId),
+                           EcoLockConfiguratorConverter.DecryptUsingAES(config.Access.ClientSecret)),
                        new[] { "https://graph.microsoft.com/.default" }
                 );
             }

@@ -6,7 +6,7 @@ namespace LORRIVEX.EcoLockConfigurator.Utils;
 /// <summary>
 /// Random class for Converting things
 /// </summary>
-public static class EcoLockConfigruatorConverter
+public static class EcoLockConfiguratorConverter
 {
     private static readonly byte[] _salt = { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07 };
 
