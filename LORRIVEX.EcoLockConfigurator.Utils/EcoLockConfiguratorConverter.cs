@@ -24,26 +24,26 @@ public static class EcoLockConfiguratorConverter
     /// <summary>
     /// Decrypt the provided Base64 encoded value with an AES using a default key.
     /// </summary>
-    /// <param name="rext2Decrypt">Text to be decrypted</param>
+    /// <param name="text2Decrypt">Text to be decrypted</param>
     /// <returns>Decrypted text</returns>
     /// <remarks>When Deserializing Base64 encoded encrypted value.</remarks>
-    public static string DecryptUsingAES(string rext2Decrypt)
+    public static string DecryptUsingAES(string text2Decrypt)
     {
-        return DecryptUsingAES(rext2Decrypt, key, PaddingMode.PKCS7, Encoding.Unicode, true);
+        return DecryptUsingAES(text2Decrypt, key, PaddingMode.PKCS7, Encoding.Unicode, true);
     }
 
     private static byte[] DecryptUsingAES(byte[] text2Decrypt, string password, PaddingMode paddingMode)
     {
         var decryptedByteArray = (byte[])null;
 
-        using (var rijndaelManaged = Aes.Create())
+        using (var aes = Aes.Create())
         {
             using (var passwordDeriveBytes = new PasswordDeriveBytes(password, _salt))
             {
-                rijndaelManaged.Key = passwordDeriveBytes.GetBytes(32);
-                rijndaelManaged.IV = passwordDeriveBytes.GetBytes(16);
-                rijndaelManaged.Padding = paddingMode;
-                using (var transform = rijndaelManaged.CreateDecryptor())
+                aes.Key = passwordDeriveBytes.GetBytes(32);
+                aes.IV = passwordDeriveBytes.GetBytes(16);
+                aes.Padding = paddingMode;
+                using (var transform = aes.CreateDecryptor())
                 {
                     decryptedByteArray = transform.TransformFinalBlock(text2Decrypt, 0, text2Decrypt.Length);
                 }
@@ -58,14 +58,14 @@ public static class EcoLockConfiguratorConverter
     {
         var encryptedByteArray = (byte[])null;
 
-        using (var rijndaelManaged = Aes.Create())
+        using (var aes = Aes.Create())
         {
             using (var passwordDeriveBytes = new PasswordDeriveBytes(password, _salt))
             {
-                rijndaelManaged.Key = passwordDeriveBytes.GetBytes(32);
-                rijndaelManaged.IV = passwordDeriveBytes.GetBytes(16);
-                rijndaelManaged.Padding = paddingMode;
-                using (var transform = rijndaelManaged.CreateEncryptor())
+                aes.Key = passwordDeriveBytes.GetBytes(32);
+                aes.IV = passwordDeriveBytes.GetBytes(16);
+                aes.Padding = paddingMode;
+                using (var transform = aes.CreateEncryptor())
                 {
                     encryptedByteArray = transform.TransformFinalBlock(text2Encrypt, 0, text2Encrypt.Length);
                 }
@@ -93,7 +93,7 @@ public static class EcoLockConfiguratorConverter
         return result;
     }
 
-    public static string EncryptUsingAES(string rext2Encrypt,
+    public static string EncryptUsingAES(string text2Encrypt,
         string password,
         PaddingMode paddingMode,
         Encoding encodingClass,
@@ -102,7 +102,7 @@ public static class EcoLockConfiguratorConverter
         var result = "";
 
         var encryptedByteArray =
-            EncryptUsingAES(encodingClass.GetBytes(rext2Encrypt), password, paddingMode);
+            EncryptUsingAES(encodingClass.GetBytes(text2Encrypt), password, paddingMode);
         if (encryptedByteArray != null)
             if (convertToBase64)
                 result = Convert.ToBase64String(encryptedByteArray);
