@@ -22,11 +22,11 @@ public static class UtilsBinaryConverter
 
             strValue = FillUpString(strValue);
 
-            var val = StringToByteArray(strValue);
+            var bytes = StringToByteArray(strValue);
             if (!BitConverter.IsLittleEndian)
-                Array.Reverse(val);
+                Array.Reverse(bytes);
 
-            return ByteArrayToUint(val);
+            return ByteArrayToUint(bytes);
         }
         catch (Exception ex)
         {
@@ -63,10 +63,10 @@ public static class UtilsBinaryConverter
 
             lsbString = FillUpString(lsbString);
 
-            var val = StringToByteArray(lsbString);
-            Array.Reverse(val);
+            var bytes = StringToByteArray(lsbString);
+            Array.Reverse(bytes);
 
-            return ByteArrayToString(val).ToUpper();
+            return ByteArrayToString(bytes).ToUpper();
         }
         catch (Exception ex)
         {
@@ -119,10 +119,10 @@ public static class UtilsBinaryConverter
 
     private static string ByteArrayToString(byte[] bytes)
     {
-        var c = new StringBuilder(bytes.Length * 2);
+        var hex = new StringBuilder(bytes.Length * 2);
         foreach (var b in bytes)
-            c.AppendFormat("{0:x2}", b);
+            hex.AppendFormat("{0:x2}", b);
 
-        return c.ToString();
+        return hex.ToString();
     }
 }
