@@ -104,13 +104,13 @@ namespace LORRIVEX.Core.Entities
         public bool AddSubSection(SettingsSection subSection)
         {
             bool result = false;
-            string nextSufix = "";
+            string nextSuffix = "";
             try
             {
                 if ((subSection != null)&&(subSection.Name!=""))
                 {
-                    nextSufix = GetNextSubSectionSufix(subSection.Name);
-                    SubSections.Add(subSection.Name + nextSufix, subSection);
+                    nextSuffix = GetNextSubSectionSuffix(subSection.Name);
+                    SubSections.Add(subSection.Name + nextSuffix, subSection);
                     subSection.PropertyChanged += Setting_PropertyChanged;
                     _isChanged = true;
                     result = true;
@@ -135,7 +135,7 @@ namespace LORRIVEX.Core.Entities
         {
             SettingsSection result = null;
             SettingsSection newSubSection;
-            string nextSufix = "";
+            string nextSuffix = "";
             try
             {
                 if (name != "")
@@ -143,8 +143,8 @@ namespace LORRIVEX.Core.Entities
                     newSubSection = CreateSettingsSection(id,name,caption,description);
                     if (newSubSection!=null)
                     {
-                        nextSufix = GetNextSubSectionSufix(name);
-                        SubSections.Add(name + nextSufix, newSubSection);
+                        nextSuffix = GetNextSubSectionSuffix(name);
+                        SubSections.Add(name + nextSuffix, newSubSection);
                         newSubSection.PropertyChanged += Setting_PropertyChanged;
                         _isChanged = true;
                         result = newSubSection;
@@ -166,7 +166,7 @@ namespace LORRIVEX.Core.Entities
         /// suffix. The bare name counts as "0", so "Db" alone gives "1", and "Db" plus "Db1" gives
         /// "2".
         /// </summary>
-        private string GetNextSubSectionSufix(string name)
+        private string GetNextSubSectionSuffix(string name)
         {
             string result = "";
             try
@@ -175,9 +175,9 @@ namespace LORRIVEX.Core.Entities
                 // "Db", are other sections and are skipped.
                 if (SubSections.Where(section => section.Key.StartsWith(name, StringComparison.Ordinal) && section.Key.Substring(name.Length).All(char.IsAsciiDigit)).Count() > 0)
                 {
-                    int nextSufix = SubSections.Where(section => section.Key.StartsWith(name, StringComparison.Ordinal) && section.Key.Substring(name.Length).All(char.IsAsciiDigit)).Max(section => Convert.ToInt32("0" + section.Key.Substring(name.Length)));
-                    nextSufix++;
-                    result = nextSufix.ToString();
+                    int nextSuffix = SubSections.Where(section => section.Key.StartsWith(name, StringComparison.Ordinal) && section.Key.Substring(name.Length).All(char.IsAsciiDigit)).Max(section => Convert.ToInt32("0" + section.Key.Substring(name.Length)));
+                    nextSuffix++;
+                    result = nextSuffix.ToString();
                 }
             }
             catch (Exception ex)
