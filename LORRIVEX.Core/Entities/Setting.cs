@@ -200,7 +200,7 @@ namespace LORRIVEX.Core.Entities
             DateTime result = defaultValue;
             try
             {
-                string[] textouts = new string[]
+                string[] formats = new string[]
                     { "M/d/yyyy h:mm:ss tt",
                       "M/d/yyyy h:mm tt",
                       "MM/dd/yyyy hh:mm:ss",
@@ -212,13 +212,13 @@ namespace LORRIVEX.Core.Entities
                       "MM/dd/yyyy hh:mm",
                       "M/dd/yyyy hh:mm",
                       "HH:mm:ss"};
-                DateTime wert;
-                if ((!string.IsNullOrEmpty(Value)) && DateTime.TryParseExact(Value, textouts, new CultureInfo("en-US"), 
-                    DateTimeStyles.None, out wert))
+                DateTime parsedTime;
+                if ((!string.IsNullOrEmpty(Value)) && DateTime.TryParseExact(Value, formats, new CultureInfo("en-US"), 
+                    DateTimeStyles.None, out parsedTime))
                 {
-                    int hour = wert.Hour;
-                    int minutes = wert.Minute;
-                    int seconds = wert.Second;
+                    int hour = parsedTime.Hour;
+                    int minutes = parsedTime.Minute;
+                    int seconds = parsedTime.Second;
 
                     // The date part is always today's local date, not the date in the text, and
                     // the kind is Utc even though DateTime.Now is local.

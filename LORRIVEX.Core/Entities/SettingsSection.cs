@@ -387,10 +387,10 @@ namespace LORRIVEX.Core.Entities
         public string GetStringSetting(string settingName, string defaultValue)
         {
             string result = defaultValue;
-            Setting wert = GetSetting(settingName, defaultValue);
-            if (wert != null)
+            Setting setting = GetSetting(settingName, defaultValue);
+            if (setting != null)
             {
-                result = wert.GetString();
+                result = setting.GetString();
             }
             return result;
         }
@@ -400,10 +400,10 @@ namespace LORRIVEX.Core.Entities
         /// </summary>
         public void SetStringSetting(string settingName, string value)
         {
-            Setting wert = GetSetting(settingName, value);
-            if (wert != null)
+            Setting setting = GetSetting(settingName, value);
+            if (setting != null)
             {
-                wert.Value = value;
+                setting.Value = value;
             }
         }
         /// <summary>
@@ -412,19 +412,19 @@ namespace LORRIVEX.Core.Entities
         public bool GetBoolSetting(string settingName, bool defaultValue)
         {
             bool result = defaultValue;
-            Setting wert = GetSetting(settingName, defaultValue.ToString());
-            if (wert != null)
+            Setting setting = GetSetting(settingName, defaultValue.ToString());
+            if (setting != null)
             {
-                result = wert.GetBool();
+                result = setting.GetBool();
             }
             return result;
         }
         public void SetBoolSetting(string settingName, bool value)
         {
-            Setting wert = GetSetting(settingName, value.ToString());
-            if (wert != null)
+            Setting setting = GetSetting(settingName, value.ToString());
+            if (setting != null)
             {
-                wert.Value = value.ToString();
+                setting.Value = value.ToString();
             }
         }
         /// <summary>
@@ -432,22 +432,22 @@ namespace LORRIVEX.Core.Entities
         /// </summary>
         public int GetIntSetting(string settingName, int defaultValue)
         {
-            Setting? wert;
+            Setting? setting;
             int result = defaultValue;
-            wert = GetSetting(settingName, defaultValue.ToString());
-            if (wert != null)
+            setting = GetSetting(settingName, defaultValue.ToString());
+            if (setting != null)
             {
-                result = wert.GetInt();
+                result = setting.GetInt();
             }
             return result;
         }
         public void SetIntSetting(string settingName, int value)
         {
-            Setting wert = GetSetting(settingName, value.ToString());
+            Setting setting = GetSetting(settingName, value.ToString());
 
-            if (wert != null)
+            if (setting != null)
             {
-                wert.Value = value.ToString();
+                setting.Value = value.ToString();
             }
         }
         /// <summary>
@@ -455,21 +455,21 @@ namespace LORRIVEX.Core.Entities
         /// </summary>
         public UInt32 GetUIntSetting(string settingName, UInt32 defaultValue)
         {
-            Setting? wert;
+            Setting? setting;
             UInt32 result = defaultValue;
-            wert = GetSetting(settingName, defaultValue.ToString());
-            if (wert != null)
+            setting = GetSetting(settingName, defaultValue.ToString());
+            if (setting != null)
             {
-                result = wert.GetUInt();
+                result = setting.GetUInt();
             }
             return result;
         }
         public void SetUIntSetting(string settingName, UInt32 value)
         {
-            Setting wert = GetSetting(settingName, value.ToString());
-            if (wert != null)
+            Setting setting = GetSetting(settingName, value.ToString());
+            if (setting != null)
             {
-                wert.Value = value.ToString();
+                setting.Value = value.ToString();
             }
         }
         #endregion
@@ -485,9 +485,9 @@ namespace LORRIVEX.Core.Entities
                 {
                     section.Value.Save();
                 }
-                foreach (KeyValuePair<string, Setting> section in Settings)
+                foreach (KeyValuePair<string, Setting> setting in Settings)
                 {
-                    section.Value.Save();
+                    setting.Value.Save();
                 }
                 _isChanged = false;
             }
