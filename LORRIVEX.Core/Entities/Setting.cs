@@ -104,8 +104,7 @@ namespace LORRIVEX.Core.Entities
         #region Methods
         public string GetString()
         {
-            string result = Value;
-            return result;
+            return Value;
         }
         /// <summary>
         /// An empty or unparseable value yields false, with only a debug log; callers cannot tell a
@@ -266,8 +265,7 @@ namespace LORRIVEX.Core.Entities
         }
         public override string ToString()
         {
-            string result = "";
-            return result;
+            return "";
         }
         /// <summary>
         /// Clears only the changed flag; nothing is written anywhere and no PropertyChanged is

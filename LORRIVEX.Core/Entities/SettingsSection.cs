@@ -377,8 +377,7 @@ namespace LORRIVEX.Core.Entities
         }
         public override string ToString()
         {
-            string result = "";
-            return result;
+            return "";
         }
         #region Wrappers
         /// <summary>
