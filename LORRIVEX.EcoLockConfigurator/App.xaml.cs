@@ -251,7 +251,7 @@ namespace LORRIVEX.EcoLockConfigurator
             services.AddSingleton<UpdateManager>();
 
             #region Messaging
-            services.AddSingleton<IMessanger, Messenger>();
+            services.AddSingleton<IMessenger, Messenger>();
             #endregion
             #endregion
 

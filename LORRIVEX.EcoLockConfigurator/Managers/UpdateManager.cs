@@ -26,16 +26,16 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
         private readonly AppConfig _config;
         private readonly OneDriveUpdateService _oneDriveManager;
         private readonly ILogger _logger;
-        private readonly IMessanger _messanger;
+        private readonly IMessenger _messenger;
         private readonly FileAccessService _fileManager;
 
-        public UpdateManager(OneDriveUpdateService oneDriveManager, FileAccessService fileManager, IOptions<AppConfig> config, ILogger<OneDriveUpdateService> logger, IMessanger messanger)
+        public UpdateManager(OneDriveUpdateService oneDriveManager, FileAccessService fileManager, IOptions<AppConfig> config, ILogger<OneDriveUpdateService> logger, IMessenger messenger)
         {
             _logger = logger;
             _config = config.Value;
             _oneDriveManager = oneDriveManager;
             _fileManager = fileManager;
-            _messanger = messanger;
+            _messenger = messenger;
         }
 
         public async Task UpdateOneDriveFiles()
@@ -247,7 +247,7 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
                 };
             }
             
-            _messanger.Send(status, "ApplicationStatus");
+            _messenger.Send(status, "ApplicationStatus");
         }
     }
 }

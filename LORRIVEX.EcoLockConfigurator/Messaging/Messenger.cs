@@ -8,7 +8,7 @@ namespace LORRIVEX.EcoLockConfigurator.Messaging
     /// <summary>
     /// Routes messages by message type and bus name; the empty string is the default bus.
     /// </summary>
-    public class Messenger : IMessanger
+    public class Messenger : IMessenger
     {
         /// <summary>
         /// Keyed first by message type, then by bus name; each bus holds its callbacks in order of

@@ -15,7 +15,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel;
 public class ApplicationViewModel : ViewModelBase
 {
     private readonly ILogger _logger;
-    private readonly IMessanger _messanger;
+    private readonly IMessenger _messanger;
     private INavigationEntry _currentNavigationEntry;
     private IUIManager _uIManager;
     private bool _navigationBarEnabled = true;
@@ -75,7 +75,7 @@ public class ApplicationViewModel : ViewModelBase
     public ApplicationViewModel(IList<INavigationEntry> navigationEntries,
         ILogger<ApplicationViewModel> logger,
         IUIManager uIManager,
-        IMessanger messanger,
+        IMessenger messanger,
         ThirdPartyLicensesViewModel thirdPartyLicensesViewModel)
     {
         NavigationEntries = new(navigationEntries);

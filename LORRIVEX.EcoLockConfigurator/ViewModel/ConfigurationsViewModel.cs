@@ -30,7 +30,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
     public class ConfigurationsViewModel : ViewModelBase, INavigationEntry, IDropTarget
     {
         #region private fields
-        private IMessanger _messanger;
+        private IMessenger _messanger;
         private readonly ILogger<ConfigurationsViewModel> _logger;
         private readonly IUIManager _uIManager;
         private readonly PersistenceManager _persistenceManager;
@@ -94,7 +94,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         public ObservableCollection<ConfigurationFolderViewModel> FolderPath { get; } = new ObservableCollection<ConfigurationFolderViewModel>();
 
         public ConfigurationsViewModel(ILogger<ConfigurationsViewModel> logger,
-                                       IMessanger messanger,
+                                       IMessenger messanger,
                                        PersistenceManager persistenceManager,
                                        IUIManager uIManager,
                                        EcoLockService lockService)

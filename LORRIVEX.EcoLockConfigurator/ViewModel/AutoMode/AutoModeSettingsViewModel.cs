@@ -73,7 +73,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
         public ICommand LoadConfigurationCommand { get; }
         public ICommand StartAutoModeCommand { get; }
 
-        public AutoModeSettingsViewModel(AutoModeHelper autoModeHelper, FileAccessService fileAccessService, IMessanger messanger, IUIManager uIManager)
+        public AutoModeSettingsViewModel(AutoModeHelper autoModeHelper, FileAccessService fileAccessService, IMessenger messanger, IUIManager uIManager)
         {
             _autoModeHelper = autoModeHelper;
             _fileAccessService = fileAccessService;

@@ -24,7 +24,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         private readonly EcoLockService _lockService;
         private readonly IUIManager _uiManager;
         private readonly ILogger _logger;
-        private readonly IMessanger _messanger;
+        private readonly IMessenger _messanger;
         private RelayCommand _adjustAntennaCommand;
         private RelayCommand _setTimeCommand;
         private RelayCommand _setTimeZoneCommand;
@@ -135,7 +135,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             _lockService.CurrentSelectedCommunicator?.Protocol == CommunicationProtocol.G7 &&
             _lockService.Ready;
 
-        public CommandsTabViewModel(EcoLockService lockService, IUIManager uIManager, ILogger<CommandsTabViewModel> logger, IMessanger messanger)
+        public CommandsTabViewModel(EcoLockService lockService, IUIManager uIManager, ILogger<CommandsTabViewModel> logger, IMessenger messanger)
         {
             _lockService = lockService;
             _uiManager = uIManager;

@@ -36,7 +36,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         private readonly ILogger<ConfigurationTabViewModel> _logger;
 
         private readonly IUIManager _uIManager;
-        private readonly IMessanger _messanger;
+        private readonly IMessenger _messanger;
         private readonly ConfigFileImportExport _configFileImprotExport;
         private readonly EcoLockService _lockService;
 
@@ -545,7 +545,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         public ConfigurationTabViewModel(
             EcoLockService lockService,
             IUIManager uIManager,
-            IMessanger messanger,
+            IMessenger messanger,
             ConfigFileImportExport configFileImprotExport,
             ILogger<ConfigurationTabViewModel> logger
         )
