@@ -109,7 +109,7 @@ namespace LORRIVEX.EcoLockConfigurator
             _logger.LogInformation($"======================> APPLICATION STARTED ({assemblyVersion.InformationalVersion}) <======================");
 
             // Can end the process with exit code -1, so it runs before the main window is shown.
-            CheckPrerequisits();
+            CheckPrerequisites();
 
             if (_appsettingsErrorsToWrite.Any())
             {
@@ -324,7 +324,7 @@ namespace LORRIVEX.EcoLockConfigurator
         /// Stops the app when the ApplicationData folder cannot be created or no options are bound;
         /// each case shows a message before exiting.
         /// </summary>
-        private void CheckPrerequisits()
+        private void CheckPrerequisites()
         {
             var options = ServiceProvider.GetRequiredService<IOptions<AppConfig>>()?.Value;
             if (options != null)
