@@ -9,7 +9,7 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
     public interface IUIManager
     {
         ApplicationViewModel ApplicationViewModel { set; }
-        event EventHandler NavigationbarChangedEvent;
+        event EventHandler NavigationBarChangedEvent;
         NavigationItemType LastNavigationItem { get; set; }
         bool NavigationBarEnabled { get; set; }
 
@@ -22,7 +22,7 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
 
         string SelectFile(string filter = null);
         string SelectFileToSave(string filter = null, string filename = null, string folderPath = null);
-        string SelectFoldertoSave(string filter = null, string folderName = null, string folderPath = null);
+        string SelectFolderToSave(string filter = null, string folderName = null, string folderPath = null);
         void SetMouseCursorBusy(bool isBusy = true);
         void Maximize();
         void ResetLastWindowState();

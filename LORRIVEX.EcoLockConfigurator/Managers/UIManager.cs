@@ -18,7 +18,7 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
         private WindowState _lastWindowState;
 
         public ApplicationViewModel ApplicationViewModel { private get; set; }
-        public event EventHandler NavigationbarChangedEvent;
+        public event EventHandler NavigationBarChangedEvent;
         public NavigationItemType LastNavigationItem { get; set; }
         public bool NavigationBarEnabled { get; set; }
 
@@ -113,7 +113,7 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
         /// Does nothing and returns null unless folderPath is set; folderPath serves only as that
         /// switch, and filter is not used.
         /// </summary>
-        public string SelectFoldertoSave(string filter = null, string folderName = null, string folderPath = null)
+        public string SelectFolderToSave(string filter = null, string folderName = null, string folderPath = null)
         {
             using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
             {
@@ -206,7 +206,7 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
         {
             NavigationBarEnabled = value;
             // Throws a NullReferenceException when nobody has subscribed to the event.
-            NavigationbarChangedEvent(this, null);
+            NavigationBarChangedEvent(this, null);
         }
 
         public void SwitchNavigationItem(NavigationItemType itemType)

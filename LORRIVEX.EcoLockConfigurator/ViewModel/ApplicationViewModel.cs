@@ -86,7 +86,7 @@ public class ApplicationViewModel : ViewModelBase
         // Hands this instance to the UI manager before subscribing, so the manager can reach the
         // view model from its first event.
         _uIManager.ApplicationViewModel = this;
-        _uIManager.NavigationbarChangedEvent += UiManagerChangeNavigationBar;
+        _uIManager.NavigationBarChangedEvent += UiManagerChangeNavigationBar;
         _messanger = messanger;
         _messanger.Register<ApplicationStatusUpdateMessage>(this, UpdateApplicationStatus, "ApplicationStatus");
         _licensesViewModel = thirdPartyLicensesViewModel;
