@@ -85,25 +85,24 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
             if (folderPath != null)
             {
                 filename = filename + ".csv";
-                var file = Path.Combine(folderPath, filename);
-                return file;
+                return Path.Combine(folderPath, filename);
             }
-            SaveFileDialog openFileDialog = new()
+            SaveFileDialog saveFileDialog = new()
             {
 
             };
 
             if (filter != null)
             {
-                openFileDialog.Filter = filter;
+                saveFileDialog.Filter = filter;
             }
 
             // A null filename leaves the name field empty.
-            openFileDialog.FileName = filename;
+            saveFileDialog.FileName = filename;
 
-            if (openFileDialog.ShowDialog() == true)
+            if (saveFileDialog.ShowDialog() == true)
             {
-                return openFileDialog.FileName;
+                return saveFileDialog.FileName;
             }
 
             return null;
@@ -121,14 +120,14 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
                 if (folderPath != null)
                 {
                     var path = "";
-                    string specialPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                    string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                     // This checks that the Desktop's drive root exists, so the suggested folder
                     // can be created there.
-                    bool pathCheck = Directory.Exists(Directory.GetDirectoryRoot(specialPath));
-                    if (pathCheck == true)
+                    bool desktopDriveExists = Directory.Exists(Directory.GetDirectoryRoot(desktopPath));
+                    if (desktopDriveExists == true)
                     {
                         //Create a new folder which showen in the browserdialog -> auto
-                        path = specialPath + "\\" + folderName;
+                        path = desktopPath + "\\" + folderName;
                         // The folder named folderName is created on the Desktop before the dialog
                         // opens, so it can be preselected.
                         Directory.CreateDirectory(path);
@@ -137,8 +136,8 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
                     if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         var selectedPath = dialog.SelectedPath;
-                        var SelectedPathArray = dialog.SelectedPath.Split("\\");
-                        var lastEntry = SelectedPathArray[SelectedPathArray.Length - 1];
+                        var selectedPathParts = dialog.SelectedPath.Split("\\");
+                        var lastEntry = selectedPathParts[selectedPathParts.Length - 1];
                         // Choosing the suggested folder, or any folder with the same last name,
                         // keeps it.
                         if (lastEntry == folderName)
