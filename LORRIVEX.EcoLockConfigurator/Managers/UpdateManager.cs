@@ -115,12 +115,12 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
             try
             {
                 SendUpdateMessage("Updating description files", true);
-                var localfiles = _fileManager.GetLanguageConfigurationFilePaths();
-                var localconfigfile = _fileManager.GetConfigurationFilePaths();
-                var onedriveFilesMultiLangList = _oneDriveManager.GetConfigruationFilePaths("lock_configuration_language");
+                var localLanguageFiles = _fileManager.GetLanguageConfigurationFilePaths();
+                var localConfigurationFiles = _fileManager.GetConfigurationFilePaths();
+                var oneDriveFilesMultiLangList = _oneDriveManager.GetConfigruationFilePaths("lock_configuration_language");
                 var oneDriveFilesMappingList = _oneDriveManager.GetConfigruationFilePaths("Configuration");
-                await SyncConfigurationDescriptionFiles(localfiles, onedriveFilesMultiLangList).ConfigureAwait(false);
-                await SyncConfigurationDescriptionFiles(localconfigfile, oneDriveFilesMappingList).ConfigureAwait(false);
+                await SyncConfigurationDescriptionFiles(localLanguageFiles, oneDriveFilesMultiLangList).ConfigureAwait(false);
+                await SyncConfigurationDescriptionFiles(localConfigurationFiles, oneDriveFilesMappingList).ConfigureAwait(false);
                 SendUpdateMessage(null, true);
             }
             catch (Exception e)
@@ -151,7 +151,7 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
         private async Task UpdateLockFirmwareFiles()
         {
             // This dictionary is only filled and is never read.
-            Dictionary<int, List<LocalFirmwareFile>> actuallFWs = new Dictionary<int, List<LocalFirmwareFile>>();
+            Dictionary<int, List<LocalFirmwareFile>> firmwareFilesByLockType = new Dictionary<int, List<LocalFirmwareFile>>();
 
             // Each lock type is handled on its own, so one failing type does not stop the others.
             foreach (int lockType in OneDriveConnector.FirmwareAccess.LockTypeFwFolder.LookupTable.Keys)
@@ -159,7 +159,7 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
                 try
                 {
                     SendUpdateMessage("Updating lock firmware", true);
-                    actuallFWs.Add(lockType, await _oneDriveManager.UpdateFirmwareFilesForLockType(lockType));
+                    firmwareFilesByLockType.Add(lockType, await _oneDriveManager.UpdateFirmwareFilesForLockType(lockType));
                     SendUpdateMessage(null, true);
                 }
                 catch (Exception e)
