@@ -39,13 +39,13 @@ namespace LORRIVEX.EcoLockConfigurator.Messaging
         {
             if (message is T)
             {
-                T messageType = (T)message;
+                T typedMessage = (T)message;
 
                 // A collected recipient makes this return false instead of calling into an object
                 // that no longer exists.
                 if (Recipient?.Target is object target && _action.TryGetValue(target, out var action) && action != null)
                 {
-                    action(messageType);
+                    action(typedMessage);
                     return true;
                 }
 
