@@ -28,7 +28,7 @@ namespace LORRIVEX.EcoLockConfigurator.View
         /// Each header's Tag is bound to its content, so the header text is passed on as the sort
         /// key. The DataContext must be a ConfigurationsViewModel, or the cast throws.
         /// </summary>
-        private void Columnheader_Click(object sender, RoutedEventArgs e)
+        private void ColumnHeader_Click(object sender, RoutedEventArgs e)
         {
             var name = (sender as GridViewColumnHeader).Tag.ToString();
             ((ConfigurationsViewModel)DataContext).StartSorting(name);
