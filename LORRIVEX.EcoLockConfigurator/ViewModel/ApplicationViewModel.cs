@@ -15,7 +15,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel;
 public class ApplicationViewModel : ViewModelBase
 {
     private readonly ILogger _logger;
-    private readonly IMessanger _messanger;
+    private readonly IMessenger _messanger;
     private INavigationEntry _currentNavigationEntry;
     private IUIManager _uIManager;
     private bool _navigationBarEnabled = true;
@@ -75,7 +75,7 @@ public class ApplicationViewModel : ViewModelBase
     public ApplicationViewModel(IList<INavigationEntry> navigationEntries,
         ILogger<ApplicationViewModel> logger,
         IUIManager uIManager,
-        IMessanger messanger,
+        IMessenger messanger,
         ThirdPartyLicensesViewModel thirdPartyLicensesViewModel)
     {
         NavigationEntries = new(navigationEntries);
@@ -86,7 +86,7 @@ public class ApplicationViewModel : ViewModelBase
         // Hands this instance to the UI manager before subscribing, so the manager can reach the
         // view model from its first event.
         _uIManager.ApplicationViewModel = this;
-        _uIManager.NavigationbarChangedEvent += UiManagerChangeNavigationBar;
+        _uIManager.NavigationBarChangedEvent += UiManagerChangeNavigationBar;
         _messanger = messanger;
         _messanger.Register<ApplicationStatusUpdateMessage>(this, UpdateApplicationStatus, "ApplicationStatus");
         _licensesViewModel = thirdPartyLicensesViewModel;
