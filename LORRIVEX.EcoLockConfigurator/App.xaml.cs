@@ -19,7 +19,7 @@ using LORRIVEX.EcoLockConfigurator.Managers;
 using LORRIVEX.EcoLockConfigurator.Messaging;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector;
 using LORRIVEX.EcoLockConfigurator.OneDriveFiles;
-using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces;
+using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess;
 using LORRIVEX.EcoLockConfigurator.Persistence;
 using LORRIVEX.EcoLockConfigurator.Settings;
 using LORRIVEX.EcoLockConfigurator.Utils;

@@ -1,7 +1,7 @@
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.Exceptions;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.Firmware;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.FirmwareAccess;
-using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces;
+using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess;
 using LORRIVEX.EcoLockConfigurator.Settings;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;

@@ -13,7 +13,7 @@ using System.Linq;
 using System.Collections.Generic;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.Firmware;
-using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces;
+using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess;
 
 namespace LORRIVEX.EcoLockConfigurator.Managers
 {

@@ -5,7 +5,7 @@ using LORRIVEX.EcoLockConfigurator.OneDriveConnector;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.Firmware;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.FirmwareAccess;
 using LORRIVEX.EcoLockConfigurator.OneDriveFiles;
-using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces;
+using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess;
 using LORRIVEX.EcoLockConfigurator.Settings;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;

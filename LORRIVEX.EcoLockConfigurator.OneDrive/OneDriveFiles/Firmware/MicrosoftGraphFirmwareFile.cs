@@ -1,4 +1,4 @@
-using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces;
+using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess;
 
 namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.Firmware
 {

@@ -1,4 +1,4 @@
-namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces
+namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess
 {
     /// <summary>
     /// Starts at zero, so its numbers differ from the matching FirmwareType values.

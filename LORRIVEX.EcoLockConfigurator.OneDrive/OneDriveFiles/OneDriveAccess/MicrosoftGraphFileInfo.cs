@@ -1,7 +1,7 @@
 using Microsoft.Kiota.Abstractions.Serialization;
 using Microsoft.Graph.Models;
 
-namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces
+namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess
 {
     /// <summary>
     /// One archive file; Path is relative to the archive's "HW/" folder.

@@ -4,7 +4,7 @@ using LORRIVEX.EcoLockConfigurator.Utils;
 using Microsoft.Graph;
 using Microsoft.Kiota.Abstractions.Authentication;
 
-namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces
+namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess
 {
  
     /// <summary>
