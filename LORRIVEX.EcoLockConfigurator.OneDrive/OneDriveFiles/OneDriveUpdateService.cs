@@ -60,7 +60,7 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles
             return await _microsoftGraphClient.GetFileInfos();
         }
 
-        public List<MicrosoftGraphFileInfo> GetConfigruationFilePaths(string configFileName)
+        public List<MicrosoftGraphFileInfo> GetConfigurationFilePaths(string configFileName)
         {
             // SearchForFiles ignores its expression and levels arguments and only matches the
             // folder text within each file's archive path.
@@ -124,9 +124,9 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles
             return localFwFiles;
         }
 
-        public async Task DownloadFile(MicrosoftGraphFileInfo mgFile, string desintationPath)
+        public async Task DownloadFile(MicrosoftGraphFileInfo mgFile, string destinationPath)
         {
-            await _microsoftGraphClient.DownloadFileAsync(mgFile, desintationPath);
+            await _microsoftGraphClient.DownloadFileAsync(mgFile, destinationPath);
         }
 
         public async Task<List<LocalFirmwareFile>> UpdateFirmwareFilesForLockType(int lockType)

@@ -117,8 +117,8 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
                 SendUpdateMessage("Updating description files", true);
                 var localfiles = _fileManager.GetLanguageConfigurationFilePaths();
                 var localconfigfile = _fileManager.GetConfigurationFilePaths();
-                var onedriveFilesMultiLangList = _oneDriveManager.GetConfigruationFilePaths("lock_configuration_language");
-                var oneDriveFilesMappingList = _oneDriveManager.GetConfigruationFilePaths("Configuration");
+                var onedriveFilesMultiLangList = _oneDriveManager.GetConfigurationFilePaths("lock_configuration_language");
+                var oneDriveFilesMappingList = _oneDriveManager.GetConfigurationFilePaths("Configuration");
                 await SyncConfigurationDescriptionFiles(localfiles, onedriveFilesMultiLangList).ConfigureAwait(false);
                 await SyncConfigurationDescriptionFiles(localconfigfile, oneDriveFilesMappingList).ConfigureAwait(false);
                 SendUpdateMessage(null, true);

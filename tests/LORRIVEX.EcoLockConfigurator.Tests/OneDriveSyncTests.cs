@@ -71,8 +71,8 @@ public class OneDriveSyncTests : IDisposable
             await _files.RefreshLocalFirmwareList();
             return false;
         }
-        foreach (var (local, archive) in new[] { (_files.GetLanguageConfigurationFilePaths(), _oneDrive.GetConfigruationFilePaths("lock_configuration_language")),
-                                                (_files.GetConfigurationFilePaths(), _oneDrive.GetConfigruationFilePaths("Configuration")) })
+        foreach (var (local, archive) in new[] { (_files.GetLanguageConfigurationFilePaths(), _oneDrive.GetConfigurationFilePaths("lock_configuration_language")),
+                                                (_files.GetConfigurationFilePaths(), _oneDrive.GetConfigurationFilePaths("Configuration")) })
         {
             local.ForEach(File.Delete);
             foreach (var file in archive) await _oneDrive.DownloadFile(file, _dir + "appdata/" + file.Name);
@@ -127,7 +127,7 @@ public class OneDriveSyncTests : IDisposable
         Assert.Contains("9.9.9", File.ReadAllText(Local("LORRIVEX ECO.Lock_71x0_FISO/1.2.0/lock.info"))); // unchanged in the archive: not fetched again
         Assert.Equal("1.2.0 1.4.0", Versions(_files.LockFirmwaresByType[51]));
         Assert.Equal(("3.2", "1.0.2", "2.1.0"), (Versions(_files.ReaderFirmwares), Versions(_files.BleQuinticFirmwares), Versions(_files.HIDSEFirmwares)));
-        Assert.Single(_oneDrive.GetConfigruationFilePaths("Reader_module"));
+        Assert.Single(_oneDrive.GetConfigurationFilePaths("Reader_module"));
     }
 
     [Fact]
