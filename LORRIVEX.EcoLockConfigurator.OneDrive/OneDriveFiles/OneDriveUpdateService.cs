@@ -215,17 +215,17 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles
             }
         }
 
-        private bool IsOutdatedFile(MicrosoftGraphFileInfo oneDriveFiles, string localFile)
+        private bool IsOutdatedFile(MicrosoftGraphFileInfo oneDriveFile, string localFile)
         {
             // A name mismatch always forces a download.
-            if (!localFile.EndsWith(oneDriveFiles.Name)) return true;
+            if (!localFile.EndsWith(oneDriveFile.Name)) return true;
 
             FileInfo file = new FileInfo(localFile);
 
             // Creation time is compared, so a file rewritten in place keeps its older creation
             // time and stays outdated until its archive change stamp is older.
-            if (file.CreationTime < oneDriveFiles.LastChanged //date of creation is older than the lastChange-Stamp from mircrosft Graph
-                || file.Length != oneDriveFiles.Size) //or file has a different size
+            if (file.CreationTime < oneDriveFile.LastChanged //date of creation is older than the lastChange-Stamp from mircrosft Graph
+                || file.Length != oneDriveFile.Size) //or file has a different size
                 return true;
 
             return false;
