@@ -15,22 +15,22 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess
         private GraphServiceClient? _microsoftGraphClient;
         private List<MicrosoftGraphFileInfo>? _listMicrosoftGraphFiles;
 
-        private async Task SearchAndGetFileInfoRecursiv(string documentDriveId, Microsoft.Graph.Models.DriveItem childDriveitem, MicrosoftGraphFileInfo infoFile)
+        private async Task SearchAndGetFileInfoRecursive(string documentDriveId, Microsoft.Graph.Models.DriveItem childDriveItem, MicrosoftGraphFileInfo infoFile)
         {
             // Folders have no File facet, so they are walked depth first; every file found is
             // added to the shared index.
-            if (childDriveitem.File == null)
+            if (childDriveItem.File == null)
             {
-                var foundChildren = await _microsoftGraphClient!.Drives[documentDriveId].Items[childDriveitem.Id].Children.GetAsync();
+                var foundChildren = await _microsoftGraphClient!.Drives[documentDriveId].Items[childDriveItem.Id].Children.GetAsync();
                 foreach (var child in foundChildren!.Value!)
                 {
-                    await SearchAndGetFileInfoRecursiv(documentDriveId, child, infoFile);
+                    await SearchAndGetFileInfoRecursive(documentDriveId, child, infoFile);
                 }
             }
             else //found firmware file
             {
-                var temp = childDriveitem.ParentReference!.Path!.Split('/');
-                string folderName = temp[temp.Count() - 1];
+                var pathSegments = childDriveItem.ParentReference!.Path!.Split('/');
+                string folderName = pathSegments[pathSegments.Count() - 1];
 
                 // A folder counts as a version when its name without dots parses as an integer,
                 // e.g. "1.2.0" becomes 120.
@@ -45,12 +45,12 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess
                 {
                     Version = infoFile.Version, //version is folder name in onedrive archive -> can be set over parents alot only once
                     LockTypeName = infoFile.LockTypeName,
-                    Path = childDriveitem.ParentReference.Path.IndexOf("HW/") < 0 ? childDriveitem.ParentReference.Path : childDriveitem.ParentReference.Path.Remove(0, childDriveitem.ParentReference.Path.IndexOf("HW/") + 3),
-                    Name = childDriveitem.Name!,
-                    OneDriveID = childDriveitem.Id!,
-                    Size = (long)childDriveitem.Size!,
-                    LastChanged = (DateTime)childDriveitem.LastModifiedDateTime!.Value.LocalDateTime,
-                    WebURLDownloadPath = childDriveitem.AdditionalData["@microsoft.graph.downloadUrl"].ToString()!
+                    Path = childDriveItem.ParentReference.Path.IndexOf("HW/") < 0 ? childDriveItem.ParentReference.Path : childDriveItem.ParentReference.Path.Remove(0, childDriveItem.ParentReference.Path.IndexOf("HW/") + 3),
+                    Name = childDriveItem.Name!,
+                    OneDriveID = childDriveItem.Id!,
+                    Size = (long)childDriveItem.Size!,
+                    LastChanged = childDriveItem.LastModifiedDateTime!.Value.LocalDateTime,
+                    WebURLDownloadPath = childDriveItem.AdditionalData["@microsoft.graph.downloadUrl"].ToString()!
                 });
             }
         }
@@ -70,17 +70,17 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess
                 var hwDriveItems = await _microsoftGraphClient.Drives[documentDrive].Items[hwFolderId].Children.GetAsync();
 
 
-                foreach (var x in swDriveItems!.Value!)
+                foreach (var swDriveItem in swDriveItems!.Value!)
                 {
                     // A fresh info object per top folder keeps a version from one branch from
                     // leaking into another.
                     MicrosoftGraphFileInfo infoFile = new MicrosoftGraphFileInfo(); //with every parent-folder data are overwritten -> to prevent wrong data the fileInfo is to shared outside
-                    await SearchAndGetFileInfoRecursiv(documentDrive, x, infoFile);
+                    await SearchAndGetFileInfoRecursive(documentDrive, swDriveItem, infoFile);
                 }
-                foreach (var x in hwDriveItems!.Value!)
+                foreach (var hwDriveItem in hwDriveItems!.Value!)
                 {
                     MicrosoftGraphFileInfo infoFile = new MicrosoftGraphFileInfo(); //with every parent-folder data are overwritten -> to prevent wrong data the fileInfo is to shared outside
-                    await SearchAndGetFileInfoRecursiv(documentDrive, x, infoFile);
+                    await SearchAndGetFileInfoRecursive(documentDrive, hwDriveItem, infoFile);
                 }
                 return true;
             }
