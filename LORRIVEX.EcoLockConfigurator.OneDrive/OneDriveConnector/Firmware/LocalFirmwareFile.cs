@@ -24,7 +24,7 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveConnector.Firmware
         /// </summary>
         public FirmwareType FirmwareTypeConverter(string filePath)
         {
-            string[] folders = filePath.Replace("\\", "/").Split("/").ToList().ToArray();
+            string[] folders = filePath.Replace("\\", "/").Split("/");
             string searchStringLockFirmware = "lock_firmware";
 
 
@@ -33,9 +33,9 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveConnector.Firmware
 
             // If "lock_firmware" is missing, IndexOf gives -1 and this reads the first path
             // segment instead.
-            string deceidingFolder = folders[indexOfLockFirmware +1];
+            string decidingFolder = folders[indexOfLockFirmware +1];
 
-            switch (deceidingFolder)
+            switch (decidingFolder)
             {
                 case "BLE_module":
                     return FirmwareType.BLE;
@@ -50,7 +50,7 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveConnector.Firmware
                 default:
                     // Any folder named exactly like a lock type in the lookup table counts as lock
                     // firmware.
-                    if (FirmwareAccess.LockTypeFwFolder.LookupTable.ContainsValue(deceidingFolder))
+                    if (FirmwareAccess.LockTypeFwFolder.LookupTable.ContainsValue(decidingFolder))
                     {
                         return FirmwareType.Lock;
                     }
