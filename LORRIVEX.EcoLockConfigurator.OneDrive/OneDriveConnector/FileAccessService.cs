@@ -257,7 +257,7 @@ public class FileAccessService
             try
             {
                 ConfigurationDescriptionByHelpId =
-                    (JObject.Parse(File.ReadAllText(selectedFilePath)).SelectToken("configuration_help_text") as JToken)!
+                    JObject.Parse(File.ReadAllText(selectedFilePath)).SelectToken("configuration_help_text")!
                     .ToObject<Dictionary<int, string>>();
             }
             catch
@@ -285,7 +285,7 @@ public class FileAccessService
         // The second-to-last path segment is the parent folder of the file.
         string possibleVersion = folders[folders.Count() - 2];
 
-        if (int.TryParse(possibleVersion.Replace(".", ""), out var test))
+        if (int.TryParse(possibleVersion.Replace(".", ""), out _))
         {
             version = possibleVersion;
             return true;
@@ -300,7 +300,7 @@ public class FileAccessService
     /// </summary>
     private List<LocalFirmwareFile> GetLocalFiles(string path)
     {
-        List<LocalFirmwareFile> locaFirmwareFiles = new List<LocalFirmwareFile>();
+        List<LocalFirmwareFile> localFirmwareFiles = new List<LocalFirmwareFile>();
 
         if (Directory.Exists(path))
         {
@@ -331,7 +331,7 @@ public class FileAccessService
                                 files.Select(x => new FileInfo(x)).FirstOrDefault(x => x.Extension == ".info");
                             if (localFirmwareFile.FirmwareFile != null)
                             {
-                                locaFirmwareFiles.Add(localFirmwareFile);
+                                localFirmwareFiles.Add(localFirmwareFile);
                             }
                         }
                     }
@@ -339,11 +339,11 @@ public class FileAccessService
 
                 if (subDirectories.Count() > 0)
                 {
-                    locaFirmwareFiles.AddRange(GetLocalFiles(directoryPath));
+                    localFirmwareFiles.AddRange(GetLocalFiles(directoryPath));
                 }
             }
         }
-        return locaFirmwareFiles;
+        return localFirmwareFiles;
     }
 
     /// <summary>
