@@ -49,7 +49,7 @@ public static class CSVFileWriter
     /// </summary>
     /// <typeparam name="T">type of the written elements</typeparam>
     /// <param name="list">the values to write to the csv file</param>
-    public static string GetCSVString<T>(ICollection<T> list, bool includeNumber = false, bool autoModeHistroy = false)
+    public static string GetCSVString<T>(ICollection<T> list, bool includeNumber = false, bool autoModeHistory = false)
     {
 
         // Output layout: optional basic-data header and value rows, then a column header row, then
@@ -63,7 +63,7 @@ public static class CSVFileWriter
 
         // When this flag is set, the basic-data header and values are skipped and only the table
         // is written.
-        if(!autoModeHistroy)
+        if(!autoModeHistory)
         {
             // basic data header titles
             foreach (var element in memberList)
