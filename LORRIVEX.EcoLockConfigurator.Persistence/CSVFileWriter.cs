@@ -93,21 +93,21 @@ public static class CSVFileWriter
                 // empty line.
                 if (i < 1)
                 {
-                    foreach (var attribute in dataElement.GetType().GetProperties())
+                    foreach (var property in dataElement.GetType().GetProperties())
                     {
-                        CSVHeaderAttribute csvAttribute = (CSVHeaderAttribute)new List<object>(attribute.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVHeaderAttribute);
+                        CSVHeaderAttribute csvAttribute = (CSVHeaderAttribute)new List<object>(property.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVHeaderAttribute);
                         if (csvAttribute != null && csvAttribute.BasicData)
                         {
-                            object val = attribute.GetValue(dataElement);
-                            if (val != null)
+                            object value = property.GetValue(dataElement);
+                            if (value != null)
                             {
-                                if (new List<object>(attribute.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVTypeConverterAttribute) is CSVTypeConverterAttribute ctc)
+                                if (new List<object>(property.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVTypeConverterAttribute) is CSVTypeConverterAttribute typeConverter)
                                 {
-                                    builder.Append(ctc.Convert(val));
+                                    builder.Append(typeConverter.Convert(value));
                                 }
                                 else
                                 {
-                                    builder.Append(val.ToString());
+                                    builder.Append(value.ToString());
                                 }
                             }
                             else
@@ -155,22 +155,22 @@ public static class CSVFileWriter
 
             // Values follow property declaration order, the same order used for the header row, so
             // columns line up only when every element has the first element's type.
-            foreach (var attribute in dataElement.GetType().GetProperties())
+            foreach (var property in dataElement.GetType().GetProperties())
             {
-                var val = attribute.GetValue(dataElement);
-                var typeconverter = new List<object>(attribute.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVTypeConverterAttribute) as CSVTypeConverterAttribute;
-                var csvAttribute = new List<object>(attribute.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVHeaderAttribute) as CSVHeaderAttribute;
+                var value = property.GetValue(dataElement);
+                var typeConverter = new List<object>(property.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVTypeConverterAttribute) as CSVTypeConverterAttribute;
+                var csvAttribute = new List<object>(property.GetCustomAttributes(true)).FirstOrDefault(o => o is CSVHeaderAttribute) as CSVHeaderAttribute;
                 if (csvAttribute != null && !csvAttribute.BasicData)
                 {
-                    if (val != null)
+                    if (value != null)
                     {
-                        if (typeconverter != null && !csvAttribute.BasicData)
+                        if (typeConverter != null && !csvAttribute.BasicData)
                         {
-                            builder.Append(typeconverter.Convert(val));
+                            builder.Append(typeConverter.Convert(value));
                         }
                         else if (!csvAttribute.BasicData)
                         {
-                            builder.Append(val.ToString());
+                            builder.Append(value.ToString());
                         }
                         builder.Append(";");
                     }
@@ -200,28 +200,28 @@ public static class CSVFileWriter
 
         bool operatingMode = false;
 
-        foreach (var val in values)
+        foreach (var value in values)
         {
             // The value after an "Operating Mode" entry is written as the parsed mode name.
             if(operatingMode == true)
             {
                 // Throws if the value after the label is not an integer.
-                var opMode = Int32.Parse(val);
+                var opMode = Int32.Parse(value);
                 builder.Append(OperationModeParser.ParseMode(opMode)).Append(";");
                 operatingMode = false;
                 continue;
             }
 
-            if (val != null)
+            if (value != null)
             {
-                if(val == "Operating Mode")
+                if(value == "Operating Mode")
                 {
                     operatingMode = true;
-                    builder.Append(val.ToString());
+                    builder.Append(value.ToString());
                 }
                 else
                 {
-                    builder.Append(val.ToString());
+                    builder.Append(value.ToString());
                 }
                 
             }
