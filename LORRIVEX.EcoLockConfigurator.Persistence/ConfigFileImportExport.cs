@@ -59,9 +59,7 @@ public class ConfigFileImportExport
         {
             // Any deserialization failure becomes FileParsingException; "null" as file content
             // returns null instead of throwing.
-            LockConfiguration parsedConfig = JsonConvert.DeserializeObject<LockConfiguration>(jsonString);
-
-            return parsedConfig;
+            return JsonConvert.DeserializeObject<LockConfiguration>(jsonString);
         } catch
         {
             throw new FileParsingException(filePath);
