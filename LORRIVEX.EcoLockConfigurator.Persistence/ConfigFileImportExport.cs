@@ -83,31 +83,31 @@ public class ConfigFileImportExport
             // Each tag is expected once; a missing tag makes Item(0) null, and the resulting
             // exception becomes FileParsingException.
             string deviceModelID = doc.GetElementsByTagName("devicemodelid").Item(0).InnerText;
-            string desc = doc.GetElementsByTagName("description").Item(0).InnerText;
+            string description = doc.GetElementsByTagName("description").Item(0).InnerText;
             // The configuration element holds an envelope JSON whose Payload is the actual
             // configuration response.
             G7Communication.EcoLockCommunication.Commands.ReadConfiguration.ConfigurationResponse configurationResponse =
                 JToken.Parse(doc.GetElementsByTagName("configuration").Item(0).InnerText).ToObject<G7Communication.EcoLockCommunication.Envelope>().Payload.ToObject<G7Communication.EcoLockCommunication.Commands.ReadConfiguration.ConfigurationResponse>();
-            JArray jArray = JArray.Parse(doc.GetElementsByTagName("configurationgroupnames").Item(0).InnerText);
+            JArray configurationGroupNames = JArray.Parse(doc.GetElementsByTagName("configurationgroupnames").Item(0).InnerText);
             // used to correct the GID from hex string to int array
-            foreach (JToken jToken in jArray)
+            foreach (JToken groupName in configurationGroupNames)
             {
-                var gid = jToken.SelectToken("GID");
+                var gid = groupName.SelectToken("GID");
                 var replacement = JArray.FromObject(CreateArrayFromHexGid(gid.Value<string>()));
-                // Replacing in place mutates jArray, so the group response built below sees the
-                // int arrays, for example "0A1F" becomes [10, 31].
+                // Replacing in place mutates configurationGroupNames, so the group response built
+                // below sees the int arrays, for example "0A1F" becomes [10, 31].
                 gid.Replace(replacement);
             }
 
             var result = CommandModelMapper.GetConfigurationFromResponse(
                 new JObject
                 {
-                    ["values"] = jArray
+                    ["values"] = configurationGroupNames
                 }.ToObject<G7Communication.EcoLockCommunication.Commands.ReadConfiguration.ConfigurationGroupResponse>(),
                 configurationResponse,
                 int.Parse(deviceModelID));
             // The description comes from the XML file, not from the parsed configuration.
-            result.ConfigurationDescription = desc;
+            result.ConfigurationDescription = description;
             return result;
         } catch
         {
