@@ -80,15 +80,15 @@ public class PersistenceManager
         using (var db = new LiteDatabase(_dbFile))
         {
             var folders = db.GetCollection<ConfigurationFolder>("folders");
-            var f = folders.Include(x => x.Configurations)
+            var storedFolder = folders.Include(x => x.Configurations)
                 .Include(x => x.ChildFolders)
                 .Include(x => x.Parent).FindById(folder.Id);
             // Only the name and timestamp are taken from the argument; children, configurations
             // and parent keep their stored values.
-            f.Name = folder.Name;
-            f.LastUpdated = DateTime.Now;
+            storedFolder.Name = folder.Name;
+            storedFolder.LastUpdated = DateTime.Now;
             
-            folders.Update(f);
+            folders.Update(storedFolder);
         }
     }
     
@@ -169,35 +169,35 @@ public class PersistenceManager
         var configurations = db.GetCollection<ConfigurationContainer>("configurations");
         var folders = db.GetCollection<ConfigurationFolder>("folders");
 
-        var parent = folders.Include(x => x.Configurations)
+        var folder = folders.Include(x => x.Configurations)
             .Include(x => x.ChildFolders)
             .Include(x => x.Parent)
             .FindById(folderId);
         
-        foreach (var childConfig in parent.ChildFolders)
+        foreach (var childFolder in folder.ChildFolders)
         {
-            DeleteFolderRecursive(childConfig.Id, db);
+            DeleteFolderRecursive(childFolder.Id, db);
         }
         
-        foreach (var config in parent.Configurations)
+        foreach (var config in folder.Configurations)
         {
             configurations.Delete(config.Id);
         }
 
         // The root has no parent, so deleting it skips unlinking and removes only the record.
-        if(parent.Parent != null)
+        if(folder.Parent != null)
         {
-            var actualParent = folders.Include(x => x.Configurations)
+            var parent = folders.Include(x => x.Configurations)
                 .Include(x => x.ChildFolders)
                 .Include(x => x.Parent)
-                .FindById(parent.Parent.Id);
+                .FindById(folder.Parent.Id);
             // Remove relies on ConfigurationFolder.Equals, which matches on id, LastUpdated and
             // Name.
-            actualParent.ChildFolders.Remove(parent);
-            folders.Update(actualParent);
+            parent.ChildFolders.Remove(folder);
+            folders.Update(parent);
         }
         
-        folders.Delete(parent.Id);
+        folders.Delete(folder.Id);
     }
 
     public void DeleteConfiguration(int configurationId)
