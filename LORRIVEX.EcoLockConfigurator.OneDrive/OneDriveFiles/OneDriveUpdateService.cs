@@ -1,7 +1,7 @@
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.Exceptions;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.Firmware;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.FirmwareAccess;
-using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces;
+using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess;
 using LORRIVEX.EcoLockConfigurator.Settings;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -60,7 +60,7 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles
             return await _microsoftGraphClient.GetFileInfos();
         }
 
-        public List<MicrosoftGraphFileInfo> GetConfigruationFilePaths(string configFileName)
+        public List<MicrosoftGraphFileInfo> GetConfigurationFilePaths(string configFileName)
         {
             // SearchForFiles ignores its expression and levels arguments and only matches the
             // folder text within each file's archive path.
@@ -124,9 +124,9 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles
             return localFwFiles;
         }
 
-        public async Task DownloadFile(MicrosoftGraphFileInfo mgFile, string desintationPath)
+        public async Task DownloadFile(MicrosoftGraphFileInfo mgFile, string destinationPath)
         {
-            await _microsoftGraphClient.DownloadFileAsync(mgFile, desintationPath);
+            await _microsoftGraphClient.DownloadFileAsync(mgFile, destinationPath);
         }
 
         public async Task<List<LocalFirmwareFile>> UpdateFirmwareFilesForLockType(int lockType)
@@ -215,17 +215,17 @@ namespace LORRIVEX.EcoLockConfigurator.OneDriveFiles
             }
         }
 
-        private bool IsOutdatedFile(MicrosoftGraphFileInfo oneDriveFiles, string localFile)
+        private bool IsOutdatedFile(MicrosoftGraphFileInfo oneDriveFile, string localFile)
         {
             // A name mismatch always forces a download.
-            if (!localFile.EndsWith(oneDriveFiles.Name)) return true;
+            if (!localFile.EndsWith(oneDriveFile.Name)) return true;
 
             FileInfo file = new FileInfo(localFile);
 
             // Creation time is compared, so a file rewritten in place keeps its older creation
             // time and stays outdated until its archive change stamp is older.
-            if (file.CreationTime < oneDriveFiles.LastChanged //date of creation is older than the lastChange-Stamp from mircrosft Graph
-                || file.Length != oneDriveFiles.Size) //or file has a different size
+            if (file.CreationTime < oneDriveFile.LastChanged //date of creation is older than the lastChange-Stamp from mircrosft Graph
+                || file.Length != oneDriveFile.Size) //or file has a different size
                 return true;
 
             return false;

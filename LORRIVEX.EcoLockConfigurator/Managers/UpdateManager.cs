@@ -13,7 +13,7 @@ using System.Linq;
 using System.Collections.Generic;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel;
 using LORRIVEX.EcoLockConfigurator.OneDriveConnector.Firmware;
-using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAcces;
+using LORRIVEX.EcoLockConfigurator.OneDriveFiles.OneDriveAccess;
 
 namespace LORRIVEX.EcoLockConfigurator.Managers
 {
@@ -117,8 +117,8 @@ namespace LORRIVEX.EcoLockConfigurator.Managers
                 SendUpdateMessage("Updating description files", true);
                 var localLanguageFiles = _fileManager.GetLanguageConfigurationFilePaths();
                 var localConfigurationFiles = _fileManager.GetConfigurationFilePaths();
-                var oneDriveFilesMultiLangList = _oneDriveManager.GetConfigruationFilePaths("lock_configuration_language");
-                var oneDriveFilesMappingList = _oneDriveManager.GetConfigruationFilePaths("Configuration");
+                var oneDriveFilesMultiLangList = _oneDriveManager.GetConfigurationFilePaths("lock_configuration_language");
+                var oneDriveFilesMappingList = _oneDriveManager.GetConfigurationFilePaths("Configuration");
                 await SyncConfigurationDescriptionFiles(localLanguageFiles, oneDriveFilesMultiLangList).ConfigureAwait(false);
                 await SyncConfigurationDescriptionFiles(localConfigurationFiles, oneDriveFilesMappingList).ConfigureAwait(false);
                 SendUpdateMessage(null, true);
