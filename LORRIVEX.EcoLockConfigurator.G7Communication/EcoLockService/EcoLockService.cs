@@ -210,7 +210,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
                 if (currentEcoLockConfiguration.LockType != config.LockType)
                 {
-                    throw new LockConfigurationMissmatchException(config, currentEcoLockConfiguration);
+                    throw new LockConfigurationMismatchException(config, currentEcoLockConfiguration);
                 }
 
                 // Cards are written before the configuration session opens. The first card the

@@ -99,7 +99,7 @@ public class LockJobsTests
         Assert.Equal((1, 9), ((int)read.GetItem(GetLockNumberGroupId, GetLockNumberItemId)!.Value, (int)read.GetItem([1, 2], 2)!.Value));
 
         read.LockType = 57;
-        await Assert.ThrowsAsync<LockConfigurationMissmatchException>(() => Service.WriteLockConfigurationAsync(read));
+        await Assert.ThrowsAsync<LockConfigurationMismatchException>(() => Service.WriteLockConfigurationAsync(read));
     }
 
     [Fact]

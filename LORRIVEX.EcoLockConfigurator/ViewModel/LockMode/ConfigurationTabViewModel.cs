@@ -833,7 +833,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                     exception = ex;
                     error = ERROR_PARAMETERS_NOT_APPLIED;
                 }
-                catch (LockConfigurationMissmatchException ex)
+                catch (LockConfigurationMismatchException ex)
                 {
                     exception = ex;
                     error = ERROR_LOCK_CONFIGURATION_MISSMATCH;
@@ -872,12 +872,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                         this._uIManager.SetMouseCursorBusy(false);
                         break;
                     case ERROR_LOCK_CONFIGURATION_MISSMATCH:
-                        LockConfigurationMissmatchException lockConfigurationMissmatchException = (LockConfigurationMissmatchException)exception;
+                        LockConfigurationMismatchException lockConfigurationMismatchException = (LockConfigurationMismatchException)exception;
                         this._uIManager.SetMouseCursorBusy(false);
                         await _uIManager.ShowMessage(new InformationDialogViewModel()
                         {
                             Title = "Lock type mismatch",
-                            Message = "Configuration of lock type " + EcoLockTypeConverter.GetDescriptionFromInt(((LockConfiguration)lockConfigurationMissmatchException.ConfigA).LockType) + " is not compatible with current lock",
+                            Message = "Configuration of lock type " + EcoLockTypeConverter.GetDescriptionFromInt(((LockConfiguration)lockConfigurationMismatchException.ConfigA).LockType) + " is not compatible with current lock",
                             OkText = "OK"
                         });
                         break;

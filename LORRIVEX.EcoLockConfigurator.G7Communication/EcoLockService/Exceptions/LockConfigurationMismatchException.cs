@@ -9,32 +9,32 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.Exceptions
     /// fills ConfigA and ConfigB; the others leave them null.
     /// </summary>
     [Serializable]
-    public class LockConfigurationMissmatchException : Exception
+    public class LockConfigurationMismatchException : Exception
     {
         public LockConfiguration ConfigA { get; }
 
         public LockConfiguration ConfigB { get; }
 
 
-        public LockConfigurationMissmatchException()
+        public LockConfigurationMismatchException()
         {
         }
         
-        public LockConfigurationMissmatchException(string message) : base(message)
+        public LockConfigurationMismatchException(string message) : base(message)
         {
         }
         
-        public LockConfigurationMissmatchException(LockConfiguration configA, LockConfiguration configB)
+        public LockConfigurationMismatchException(LockConfiguration configA, LockConfiguration configB)
         {
             this.ConfigA = configA;
             this.ConfigB = configB;
         }
 
-        public LockConfigurationMissmatchException(string message, Exception innerException) : base(message, innerException)
+        public LockConfigurationMismatchException(string message, Exception innerException) : base(message, innerException)
         {
         }
 
-        protected LockConfigurationMissmatchException(SerializationInfo info, StreamingContext context) : base(info, context)
+        protected LockConfigurationMismatchException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }
