@@ -260,7 +260,7 @@ namespace LORRIVEX.EcoLockConfigurator
             services.AddSingleton<EcoLockService>();
             services.AddSingleton<AutoModeHelper>();
             services.AddSingleton<FirmwareUpdateHelper>();
-            services.AddSingleton<PeripheralFirmwareUpdateHepler>();
+            services.AddSingleton<PeripheralFirmwareUpdateHelper>();
             services.AddSingleton<HidUpdateHelper>();
             #endregion
 

@@ -32,7 +32,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
         private readonly ILogger _logger;
         private readonly SerialPortManager _manager;
         private readonly FirmwareUpdateHelper _fwHelper;
-        private readonly PeripheralFirmwareUpdateHepler _peripheralFwHelper;
+        private readonly PeripheralFirmwareUpdateHelper _peripheralFwHelper;
         private readonly HidUpdateHelper _hidUpdateHelper;
 
         private readonly HashSet<EcoLockCommunicator> _availableCommunicators;
@@ -52,7 +52,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
         public event EventHandler<EcoLockChangedEvent>? EcoLockChanged;
 
-        public EcoLockService(SerialPortManager serialPortManager, FirmwareUpdateHelper firmwareUpdateHelper, PeripheralFirmwareUpdateHepler peripheralFwHelper, HidUpdateHelper hidUpdateHelper, ILoggerFactory loggerFactory)
+        public EcoLockService(SerialPortManager serialPortManager, FirmwareUpdateHelper firmwareUpdateHelper, PeripheralFirmwareUpdateHelper peripheralFwHelper, HidUpdateHelper hidUpdateHelper, ILoggerFactory loggerFactory)
         {
             _loggerFactory = loggerFactory;
             _logger = loggerFactory.CreateLogger<EcoLockService>();

@@ -36,7 +36,7 @@ public sealed class LockChain : IDisposable
         services.AddSingleton<EcoLockService>();
         services.AddSingleton<AutoModeHelper>();
         services.AddSingleton<FirmwareUpdateHelper>();
-        services.AddSingleton<PeripheralFirmwareUpdateHepler>();
+        services.AddSingleton<PeripheralFirmwareUpdateHelper>();
         services.AddSingleton<HidUpdateHelper>();
         Services = services.BuildServiceProvider();
         // Built now, so that it listens to the port manager before any lock is plugged in.

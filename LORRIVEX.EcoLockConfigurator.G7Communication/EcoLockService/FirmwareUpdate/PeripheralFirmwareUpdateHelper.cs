@@ -17,7 +17,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
     /// reports progress in percent. It keeps per-run state in fields, so one instance must not run
     /// two updates at once.
     /// </summary>
-    public class PeripheralFirmwareUpdateHepler
+    public class PeripheralFirmwareUpdateHelper
     {
         /// <summary>
         /// Total byte count that progress percentages are measured against; it stays zero until a
