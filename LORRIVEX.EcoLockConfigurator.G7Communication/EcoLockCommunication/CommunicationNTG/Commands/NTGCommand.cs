@@ -75,7 +75,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         public uint SourceAddress { get; set; }
         /// <summary>
         /// Describes if data length is a block value.
-        /// By setting the DataLenghtAsBlock to true the maximum data length is enabled.
+        /// By setting LengthAsBlocks to true the maximum data length is enabled.
         /// </summary>
         public bool LengthAsBlocks
         {
@@ -84,7 +84,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
             {
                 _dataLengthAsBlocks = value;
                 // Refresh data length values.
-                SetDataLenghtValues();
+                SetDataLengthValues();
             }
         }
         /// <summary>
@@ -110,7 +110,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                 {
                     _commandData = value;
                     // Refresh data length values.
-                    SetDataLenghtValues();
+                    SetDataLengthValues();
                 }
             }
         }
@@ -271,7 +271,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                     bytes.Add(Convert.ToByte(TransactionNumber & 0XFF));
                     bytes.Add(Convert.ToByte((TransactionNumber & 0XFF00) / 0x100));
                 }
-                // Add data lenght.
+                // Add data length.
                 byte[] data;
                 // In block mode the exact byte count precedes the data so the receiver can drop
                 // the padding.
@@ -557,7 +557,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         /// <summary>
         /// Refresh data length values.
         /// </summary>
-        private void SetDataLenghtValues()
+        private void SetDataLengthValues()
         {
             if (Data != null)
             {
