@@ -361,28 +361,28 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
         /// configuration. Each pair holds the lock's item first and the applied item second. Items
         /// missing from the applied configuration are not reported.
         /// </summary>
-        public static List<Tuple<Property, Property>> CheckForParameterMissmatch(LockConfiguration lockConfig, LockConfiguration appliedConfiguration)
+        public static List<Tuple<Property, Property>> CheckForParameterMismatch(LockConfiguration lockConfig, LockConfiguration appliedConfiguration)
         {
-            List<Tuple<Property, Property>> parameterMissmatch = new List<Tuple<Property, Property>>();
+            List<Tuple<Property, Property>> parameterMismatch = new List<Tuple<Property, Property>>();
 
             foreach (Property item in lockConfig.GetAllConfigurationItems())
             {
-                if (!item.ReadOnly) // a readonly parameter cannot have a Missmatch
+                if (!item.ReadOnly) // a readonly parameter cannot have a mismatch
                 {
                     // An item is looked up by group id and item id, so items with the same name in
                     // different groups are kept apart.
-                    Property appliedConfiguration_item = appliedConfiguration.GetItem(item.GroupId, item.ItemId);
+                    Property appliedItem = appliedConfiguration.GetItem(item.GroupId, item.ItemId);
 
                     // The values are compared with != on their declared type. Items are reported
                     // only when an applied item is found.
-                    if (appliedConfiguration_item != null && (item.Value != appliedConfiguration_item.Value))
+                    if (appliedItem != null && (item.Value != appliedItem.Value))
                     {
-                        parameterMissmatch.Add(new Tuple<Property, Property>(item, appliedConfiguration_item));
+                        parameterMismatch.Add(new Tuple<Property, Property>(item, appliedItem));
                     }
                 }
             }
 
-            return parameterMissmatch;
+            return parameterMismatch;
         }
     }
 }

@@ -242,7 +242,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     currentEcoLockConfiguration = null;
 
                 List<WriteConfigurationRequest> parameterRequests = CommandModelMapper.GetWriteConfigurationRequestsFromConfiguration(config, currentEcoLockConfiguration);
-                List<Tuple<WriteConfigurationResponse, WriteConfigurationRequest>> notAccepptedParameters = new();
+                List<Tuple<WriteConfigurationResponse, WriteConfigurationRequest>> notAcceptedParameters = new();
                 foreach (var writeConfigurationRequest in parameterRequests)
                 {
                     WriteConfigurationResponse writeParameterResponse = await communicator.SendRequestAsync<WriteConfigurationResponse, WriteConfigurationRequest>(writeConfigurationRequest, -1).ConfigureAwait(false);
@@ -250,7 +250,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     // is still closed with EndConfiguration before the error is reported.
                     if (writeParameterResponse.State != 0)
                     {
-                        notAccepptedParameters.Add(new Tuple<WriteConfigurationResponse, WriteConfigurationRequest>(writeParameterResponse, writeConfigurationRequest));
+                        notAcceptedParameters.Add(new Tuple<WriteConfigurationResponse, WriteConfigurationRequest>(writeParameterResponse, writeConfigurationRequest));
                     }
                 }
 
@@ -259,16 +259,16 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 if (endConfigResponse.State != 0)
                     throw new LockDidNotAcceptCommandException(endConfigRequest, endConfigResponse);
 
-                if (notAccepptedParameters.Count != 0)
-                    throw new ParametersNotAppliedToConfigurationException(notAccepptedParameters);
+                if (notAcceptedParameters.Count != 0)
+                    throw new ParametersNotAppliedToConfigurationException(notAcceptedParameters);
 
                 // After the session, the lock is re-read and compared against the requested
                 // config. Values the lock accepted but stored differently surface as
                 // IncorrectValueException.
                 await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
-                List<Tuple<Property, Property>> missmatchedParameters = CommandModelMapper.CheckForParameterMissmatch(this.CurrentEcoLock!.Configuration, config);
-                if (missmatchedParameters.Count > 0)
-                    throw new IncorrectValueException(missmatchedParameters);
+                List<Tuple<Property, Property>> mismatchedParameters = CommandModelMapper.CheckForParameterMismatch(this.CurrentEcoLock!.Configuration, config);
+                if (mismatchedParameters.Count > 0)
+                    throw new IncorrectValueException(mismatchedParameters);
             }
             finally
             {

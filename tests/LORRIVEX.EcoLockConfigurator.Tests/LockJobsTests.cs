@@ -94,7 +94,7 @@ public class LockJobsTests
 
         var refused = await Assert.ThrowsAsync<ParametersNotAppliedToConfigurationException>(() => Service.WriteLockConfigurationAsync(config));
 
-        Assert.Equal([GetLockNumberItemId], refused.NotAccepptedParameters.Select(p => p.Item2.ItemId));
+        Assert.Equal([GetLockNumberItemId], refused.NotAcceptedParameters.Select(p => p.Item2.ItemId));
         LockConfiguration read = await Service.ReadLockConfigurationAsync(56);
         Assert.Equal((1, 9), ((int)read.GetItem(GetLockNumberGroupId, GetLockNumberItemId)!.Value, (int)read.GetItem([1, 2], 2)!.Value));
 

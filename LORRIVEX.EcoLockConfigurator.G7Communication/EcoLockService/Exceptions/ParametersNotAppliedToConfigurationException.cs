@@ -9,14 +9,14 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.Exceptions
     /// </summary>
     public class ParametersNotAppliedToConfigurationException : Exception
     {
-        public List<Tuple<WriteConfigurationResponse, WriteConfigurationRequest>> NotAccepptedParameters { get; }
+        public List<Tuple<WriteConfigurationResponse, WriteConfigurationRequest>> NotAcceptedParameters { get; }
 
         /// <summary>
         /// The list is stored as passed in, so later changes made by the caller show up here.
         /// </summary>
-        public ParametersNotAppliedToConfigurationException(List<Tuple<WriteConfigurationResponse, WriteConfigurationRequest>> notAccepptedParameters)
+        public ParametersNotAppliedToConfigurationException(List<Tuple<WriteConfigurationResponse, WriteConfigurationRequest>> notAcceptedParameters)
         {
-            NotAccepptedParameters = notAccepptedParameters;
+            NotAcceptedParameters = notAcceptedParameters;
         }
 
         public ParametersNotAppliedToConfigurationException() { }
