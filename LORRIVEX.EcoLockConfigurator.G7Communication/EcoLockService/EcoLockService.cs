@@ -96,7 +96,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -125,7 +125,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -144,7 +144,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -166,7 +166,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -186,7 +186,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -265,14 +265,14 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 // After the session, the lock is re-read and compared against the requested
                 // config. Values the lock accepted but stored differently surface as
                 // IncorrectValueException.
-                await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
                 List<Tuple<Property, Property>> mismatchedParameters = CommandModelMapper.CheckForParameterMismatch(this.CurrentEcoLock!.Configuration, config);
                 if (mismatchedParameters.Count > 0)
                     throw new IncorrectValueException(mismatchedParameters);
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -297,7 +297,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -381,23 +381,23 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
 
                 if (communicator == this.CurrentSelectedCommunicator)
-                    await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                    await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
 
                 communicator = await RestartLockAsync(communicator: communicator, tracker: tracker).ConfigureAwait(false);
                 _logger.LogInformation($"{communicator}: Reader firmware update done");
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
         /// <summary>
-        /// The same routine handles the BLE firmware and, when bleBootlaoderUpdate is set, the BLE
+        /// The same routine handles the BLE firmware and, when bleBootloaderUpdate is set, the BLE
         /// bootloader. The skip check always compares against BLE_FW using the firmware parameters'
         /// version.
         /// </summary>
-        public async Task UpdateBLESilabsFirmwareAsync(bool bleBootlaoderUpdate, Action<FirmwareUpdateProgress>? progressCallback,
+        public async Task UpdateBLESilabsFirmwareAsync(bool bleBootloaderUpdate, Action<FirmwareUpdateProgress>? progressCallback,
             FirmwareUpdateParameters parameters, FirmwareUpdateParameters bootloaderParameters,
             EcoLockCommunicator? communicator = null, ExecutionTracker? tracker = null, UpdateResult? result = null)
         {
@@ -406,7 +406,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             string? bootloaderFile = null;
             bool skip = parameters.SkipIfAlreadyInstalled;
 
-            if (bleBootlaoderUpdate)
+            if (bleBootloaderUpdate)
             {
                 bootloaderFile = bootloaderParameters.FwFile;
             }
@@ -421,7 +421,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 if (communicator == null)
                     communicator = CurrentSelectedCommunicator;
 
-                if (!bleBootlaoderUpdate)
+                if (!bleBootloaderUpdate)
                 {
                     _logger.LogInformation($"{communicator}: Update BLE Silabes Firmware");
                     progressCallback?.Invoke(new FirmwareUpdateProgress("Update BLE Silabes Firmware"));
@@ -447,7 +447,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 await _peripheralFwHelper.DoBLESilabsFirmwareUpdateAsync(communicator, fwFile, progressCallback, bootloaderFile).ConfigureAwait(false);
 
                 if (communicator == this.CurrentSelectedCommunicator)
-                    await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                    await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
 
                 _logger.LogInformation($"{communicator}: BLE Firmware update done");
             }
@@ -458,7 +458,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -492,7 +492,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 await _peripheralFwHelper.DoBleFirmwareUpdateAsync(communicator, fwFile, progressCallback, this.CurrentEcoLock).ConfigureAwait(false);
 
                 if (communicator == this.CurrentSelectedCommunicator)
-                    await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                    await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
 
                 _logger.LogInformation($"{communicator}: BLE Firmware update done");
             }
@@ -503,7 +503,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -522,7 +522,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -541,7 +541,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -570,7 +570,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
         public async Task<List<SystemBooking>> ReadSystemBookingsAsync(EcoLockCommunicator? communicator = null, ExecutionTracker? tracker = null)
@@ -588,7 +588,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -621,11 +621,11 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     throw new DateTimeNotSetException(dateTimeRequest, dateTimeResponse);
 
                 if (communicator == this.CurrentSelectedCommunicator)
-                    await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                    await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -646,7 +646,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -664,7 +664,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -696,7 +696,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             {
                 this.EcoLockChanged -= WaitForLockChangeEventHandler;
                 _initializedWaitHandler = false;
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -718,7 +718,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -793,7 +793,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -895,7 +895,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
             return monitorFile;
         }
@@ -932,15 +932,15 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     communicator = CurrentSelectedCommunicator;
 
                 _logger.LogInformation($"{communicator}: Battery Alarm reset");
-                BatteryAlarmResetRequest bateryAlarmRequest = new();
-                BatteryAlarmResetResponse bateryAlarmResponse = await communicator.SendRequestAsync<BatteryAlarmResetResponse, BatteryAlarmResetRequest>(bateryAlarmRequest, -1).ConfigureAwait(false);
+                BatteryAlarmResetRequest batteryAlarmRequest = new();
+                BatteryAlarmResetResponse batteryAlarmResponse = await communicator.SendRequestAsync<BatteryAlarmResetResponse, BatteryAlarmResetRequest>(batteryAlarmRequest, -1).ConfigureAwait(false);
                 // As with the antenna adjustment, state 0x02 counts as accepted.
-                if (bateryAlarmResponse.State != (Byte)0 && bateryAlarmResponse.State != (Byte)0x02)
-                    throw new LockDidNotAcceptCommandException(bateryAlarmRequest, bateryAlarmResponse);
+                if (batteryAlarmResponse.State != (Byte)0 && batteryAlarmResponse.State != (Byte)0x02)
+                    throw new LockDidNotAcceptCommandException(batteryAlarmRequest, batteryAlarmResponse);
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -1030,7 +1030,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -1055,22 +1055,22 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
         /// <summary>
         /// Waits in up to three steps for a lock to drop off the bus and come back. First it waits
-        /// up to disconnectTimout for a disconnect; if none comes, it forces the port removal
+        /// up to disconnectTimeout for a disconnect; if none comes, it forces the port removal
         /// itself. Then it waits a fixed 4000 ms for a reconnect. If that fails, it polls the ports
         /// manually and waits up to connectionTimeout more. With the defaults the worst case is
         /// 3000 + 4000 + 5000 = 12000 ms before it gives up.
         /// </summary>
-        public async Task WaitForLockAsync(ExecutionTracker? tracker = null, int disconnectTimout = 3000, int connectionTimeout = 5000)
+        public async Task WaitForLockAsync(ExecutionTracker? tracker = null, int disconnectTimeout = 3000, int connectionTimeout = 5000)
         {
             try
             {
                 tracker = await EnterExecutionAsync(tracker).ConfigureAwait(false);
-                _logger.LogInformation($"Wait for lock to disconnect {disconnectTimout}ms");
+                _logger.LogInformation($"Wait for lock to disconnect {disconnectTimeout}ms");
 
                 InitWaitHandler();
 
                 Boolean lockDisconnected = false;
-                if (await _disconnectSemaphore.WaitAsync(disconnectTimout).ConfigureAwait(false))
+                if (await _disconnectSemaphore.WaitAsync(disconnectTimeout).ConfigureAwait(false))
                 {
                     lockDisconnected = true;
                 }
@@ -1124,11 +1124,11 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 // exceptions, so the next InitWaitHandler attaches exactly one handler again.
                 this.EcoLockChanged -= WaitForLockChangeEventHandler;
                 _initializedWaitHandler = false;
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
-        private async Task AcutallizeCurrentEcoLock(ExecutionTracker tracker)
+        private async Task ActualizeCurrentEcoLock(ExecutionTracker tracker)
         {
             tracker = await EnterExecutionAsync(tracker).ConfigureAwait(false);
             try
@@ -1139,7 +1139,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -1238,7 +1238,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
         /// blocking tracker. An extra call would release a slot that was never taken, and
         /// SemaphoreSlim(1,1) throws when released past its maximum.
         /// </summary>
-        public void LeaveExectuion(ExecutionTracker? tracker)
+        public void LeaveExecution(ExecutionTracker? tracker)
         {
             // A null tracker is not handled here. That happens when a caller's finally block runs
             // after EnterExecutionAsync threw before assigning the tracker.

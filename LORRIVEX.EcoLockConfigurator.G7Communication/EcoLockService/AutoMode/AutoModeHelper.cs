@@ -216,7 +216,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
             }
             finally
             {
-                _lockService.LeaveExectuion(tracker);
+                _lockService.LeaveExecution(tracker);
                 _autoModeExitSempahore.Release();
             }
         }
