@@ -32,7 +32,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
         /// Released once in the finally of StartAutoModeAsync, so EndAutoMode returns only after
         /// the loop has left the service execution.
         /// </summary>
-        private readonly SemaphoreSlim _autoModeExitSempahore = new SemaphoreSlim(0, 1);
+        private readonly SemaphoreSlim _autoModeExitSemaphore = new SemaphoreSlim(0, 1);
 
         public event EventHandler<AutoModeChangedEventArgs> AutoModeEventHandler;
         public bool ShouldRetryUpdate { get; set; }
@@ -71,8 +71,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
         /// successful run.
         /// </summary>
         public AutoModeTask LockNumberUpdateTask { get; set; } = new AutoModeTask("Lock Number Update") { Value = 1 };
-        public AutoModeTask SetDateTiemAdjustemntTask { get; set; } = new AutoModeTask("Set Date and Time") { Value = 1 };
-        public AutoModeTask AntennaAdjustemnetTask { get; set; } = new AutoModeTask("Start Antenna Adjustment after Disconnecting");
+        public AutoModeTask SetDateTimeAdjustmentTask { get; set; } = new AutoModeTask("Set Date and Time") { Value = 1 };
+        public AutoModeTask AntennaAdjustmentTask { get; set; } = new AutoModeTask("Start Antenna Adjustment after Disconnecting");
 
 
         public List<AutoModeTask> TaskList { get; set; } = new List<AutoModeTask>();
@@ -96,8 +96,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
             TaskList.Add(BleSTM32WBFirmwareTask);
             TaskList.Add(RestartLockTask);
             TaskList.Add(ConfigurationUpdateTask);
-            TaskList.Add(SetDateTiemAdjustemntTask);
-            TaskList.Add(AntennaAdjustemnetTask);
+            TaskList.Add(SetDateTimeAdjustmentTask);
+            TaskList.Add(AntennaAdjustmentTask);
         }
 
         /// <summary>
@@ -217,7 +217,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
             finally
             {
                 _lockService.LeaveExecution(tracker);
-                _autoModeExitSempahore.Release();
+                _autoModeExitSemaphore.Release();
             }
         }
 
@@ -440,22 +440,22 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
             }
 
             // Runs for every lock whenever not yet successful; its DoTask is not checked here.
-            if (SetDateTiemAdjustemntTask.TaskStatus != Status.Successful)
+            if (SetDateTimeAdjustmentTask.TaskStatus != Status.Successful)
             {
                 _logger.LogDebug("------------------ set date time ----------------");
 
-                await SetDateTiemAdjustemntTask.Execute(
+                await SetDateTimeAdjustmentTask.Execute(
                                                        () => _lockService.SetTimeAsync
                                                             (TimeZoneDateHelper.GetCorrectLocalTime(DateTime.Now, SelectedTimeZone), true, null, tracker));
 
                 OnAutoModeChanged();
             }
 
-            if (AntennaAdjustemnetTask.DoTask && AntennaAdjustemnetTask.TaskStatus != Status.Successful)
+            if (AntennaAdjustmentTask.DoTask && AntennaAdjustmentTask.TaskStatus != Status.Successful)
             {
                 _logger.LogDebug("------------------ start antenna adjustment ----------------");
 
-                await AntennaAdjustemnetTask.Execute(
+                await AntennaAdjustmentTask.Execute(
                                                     async () => await _lockService.DoAntennaAdjustmentAfterDisconnect(null, tracker).ConfigureAwait(false));
 
                 OnAutoModeChanged();
@@ -483,7 +483,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
             _running = false;
             _connectSemaphore.Release();
             _disconnectSemaphore.Release();
-            await _autoModeExitSempahore.WaitAsync().ConfigureAwait(false);
+            await _autoModeExitSemaphore.WaitAsync().ConfigureAwait(false);
             _disconnectSemaphore = new SemaphoreSlim(0, 1);
             _connectSemaphore = new SemaphoreSlim(0, 1);
         }

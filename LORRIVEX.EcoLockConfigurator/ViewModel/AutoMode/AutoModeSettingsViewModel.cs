@@ -111,8 +111,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
             // A copy, because the helper writes each lock's number into the configuration.
             _autoModeHelper.ConfigurationUpdateTask.SetExecution(Configuration != null, Configuration?.GetConfiguration().Clone());
             _autoModeHelper.LockNumberUpdateTask.SetExecution(DoLockNumberUpdate, StartLockNumber);
-            _autoModeHelper.SetDateTiemAdjustemntTask.SetExecution(DoSetDateTime, SelectedTimeZone);
-            _autoModeHelper.AntennaAdjustemnetTask.SetExecution(DoAntennaAdjustment);
+            _autoModeHelper.SetDateTimeAdjustmentTask.SetExecution(DoSetDateTime, SelectedTimeZone);
+            _autoModeHelper.AntennaAdjustmentTask.SetExecution(DoAntennaAdjustment);
             _autoModeHelper.SelectedTimeZone = SelectedTimeZone;
 
             Parent?.StartAutoMode();
