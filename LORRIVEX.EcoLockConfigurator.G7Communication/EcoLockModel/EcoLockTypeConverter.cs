@@ -132,15 +132,15 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel
         /// <summary>
         /// determines for ble update between new or old commands by checking the lock type: only used when a delivery information is required
         /// </summary>
-        /// <param name="locktypeId"></param>
+        /// <param name="lockTypeId"></param>
         /// <param name="firmwareVersion"></param>
         /// <returns></returns>
-        public static bool BLEUpdateUseNewCommandDecider(int locktypeId, string firmwareVersion)
+        public static bool BLEUpdateUseNewCommandDecider(int lockTypeId, string firmwareVersion)
         {
             // Lock types absent from the table always use the old commands.
-            if (BLECommandDecider.ContainsKey(locktypeId))
+            if (BLECommandDecider.ContainsKey(lockTypeId))
             {
-                var version = BLECommandDecider[locktypeId];
+                var version = BLECommandDecider[lockTypeId];
                 var parsedVersion = VersionHelper.SafeParseVersion(version);
                 var bleFirmware = VersionHelper.SafeParseVersion(firmwareVersion);
 
@@ -174,13 +174,13 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel
             return description;
         }
 
-        public static string? GetDescriptionFromArticelNumber(string articelNumber)
+        public static string? GetDescriptionFromArticleNumber(string articleNumber)
         {
-            string? description = articelNumber;
+            string? description = articleNumber;
 
             // An unparsable number leaves 0, which maps to "Unknown" rather than returning the
             // input text.
-            int.TryParse(articelNumber, out var result);
+            int.TryParse(articleNumber, out var result);
 
             if (LockTypeToName.TryGetValue(result, out var name))
                 description = name;

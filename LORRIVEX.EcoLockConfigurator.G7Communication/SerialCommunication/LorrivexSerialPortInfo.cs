@@ -8,10 +8,10 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
     {
         public string PortName { get; internal set; }
 
-        public int MaxBoudRate { get; internal set; }
+        public int MaxBaudRate { get; internal set; }
         public override string ToString()
         {
-            return PortName + " - maxBoudRate:" + MaxBoudRate.ToString();
+            return PortName + " - maxBoudRate:" + MaxBaudRate.ToString();
         }
     }
 }

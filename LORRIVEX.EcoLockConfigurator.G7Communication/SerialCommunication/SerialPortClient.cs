@@ -15,7 +15,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
         private const Parity DEFAULT_PARITY = Parity.None;
         private const StopBits DEFAULT_STOP = StopBits.One;
         private const int DEFAULT_DATABITS = 8;
-        private const int DEFAULT_BOUDRATE = 115200;
+        private const int DEFAULT_BAUDRATE = 115200;
         private const int DEFAULT_TIMEOUT = 4000;
 
         private readonly SerialPort _serialPort;
@@ -40,7 +40,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
         {
             _logger = logger;
 
-            _serialPort = new SerialPort(comPort, DEFAULT_BOUDRATE, DEFAULT_PARITY, DEFAULT_DATABITS, DEFAULT_STOP);
+            _serialPort = new SerialPort(comPort, DEFAULT_BAUDRATE, DEFAULT_PARITY, DEFAULT_DATABITS, DEFAULT_STOP);
             _serialPort.DataReceived += SerialPortDataReceived;
             _serialPort.ReadTimeout = DEFAULT_TIMEOUT;
             _serialPort.WriteTimeout = DEFAULT_TIMEOUT;

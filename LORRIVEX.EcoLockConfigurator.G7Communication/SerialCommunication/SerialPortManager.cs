@@ -10,7 +10,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
     /// </summary>
     public class SerialPortManager
     {
-        private const int DEFAULT_BOUDRATE = 115200;
+        private const int DEFAULT_BAUDRATE = 115200;
 
         public event EventHandler<SerialPortChangedEventArgs> SerialPortChanged = (e, o) => { };
 

@@ -80,38 +80,38 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.AutoMode
         public bool ReaderUpdateSkipped { get; private set; }
 
         /// <summary>
-        /// Merges two snapshots: non-null values in updatArgs win and missing ones fall back to
-        /// oldArgs. updatArgs must not be null, because Status and the skip flags are read from it
+        /// Merges two snapshots: non-null values in updateArgs win and missing ones fall back to
+        /// oldArgs. updateArgs must not be null, because Status and the skip flags are read from it
         /// directly.
         /// </summary>
-        public AutoModeChangedEventArgs(AutoModeChangedEventArgs oldArgs, AutoModeChangedEventArgs updatArgs)
+        public AutoModeChangedEventArgs(AutoModeChangedEventArgs oldArgs, AutoModeChangedEventArgs updateArgs)
         {
-            Status = updatArgs.Status;
-            SerialNumber = updatArgs?.SerialNumber ?? oldArgs?.SerialNumber;
-            FwVersion = updatArgs?.FwVersion ?? oldArgs?.FwVersion;
-            BLE_FW = updatArgs?.BLE_FW ?? oldArgs?.BLE_FW;
-            LockType = updatArgs?.LockType ?? oldArgs?.LockType;
-            HardwareVersion = updatArgs?.HardwareVersion ?? oldArgs?.HardwareVersion;
-            BLEChipType = updatArgs?.BLEChipType ?? oldArgs?.BLEChipType;
-            ReaderFwVersion = updatArgs?.ReaderFwVersion ?? oldArgs?.ReaderFwVersion;
-            LC_ReaderFwVersion = updatArgs?.LC_ReaderFwVersion ?? oldArgs?.LC_ReaderFwVersion;
-            BootloaderVersion = updatArgs?.BootloaderVersion ?? oldArgs?.BootloaderVersion;
-            BLE_BL = updatArgs?.BLE_BL ?? oldArgs?.BLE_BL;
+            Status = updateArgs.Status;
+            SerialNumber = updateArgs?.SerialNumber ?? oldArgs?.SerialNumber;
+            FwVersion = updateArgs?.FwVersion ?? oldArgs?.FwVersion;
+            BLE_FW = updateArgs?.BLE_FW ?? oldArgs?.BLE_FW;
+            LockType = updateArgs?.LockType ?? oldArgs?.LockType;
+            HardwareVersion = updateArgs?.HardwareVersion ?? oldArgs?.HardwareVersion;
+            BLEChipType = updateArgs?.BLEChipType ?? oldArgs?.BLEChipType;
+            ReaderFwVersion = updateArgs?.ReaderFwVersion ?? oldArgs?.ReaderFwVersion;
+            LC_ReaderFwVersion = updateArgs?.LC_ReaderFwVersion ?? oldArgs?.LC_ReaderFwVersion;
+            BootloaderVersion = updateArgs?.BootloaderVersion ?? oldArgs?.BootloaderVersion;
+            BLE_BL = updateArgs?.BLE_BL ?? oldArgs?.BLE_BL;
 
-            if (updatArgs != null && updatArgs.LockNumber > 0)
+            if (updateArgs != null && updateArgs.LockNumber > 0)
             {
-                LockNumber = updatArgs.LockNumber;
+                LockNumber = updateArgs.LockNumber;
             }
             else
             {
-                // oldArgs must not be null when updatArgs has no positive lock number.
+                // oldArgs must not be null when updateArgs has no positive lock number.
                 LockNumber = oldArgs.LockNumber;
             }
 
-            // The skip flags always come from updatArgs, so the newest run decides them.
-            FwUpdateSkipped = updatArgs.FwUpdateSkipped;
-            BleUpdateSkipped = updatArgs.BleUpdateSkipped;
-            ReaderUpdateSkipped = updatArgs.ReaderUpdateSkipped;
+            // The skip flags always come from updateArgs, so the newest run decides them.
+            FwUpdateSkipped = updateArgs.FwUpdateSkipped;
+            BleUpdateSkipped = updateArgs.BleUpdateSkipped;
+            ReaderUpdateSkipped = updateArgs.ReaderUpdateSkipped;
         }
     }
 }

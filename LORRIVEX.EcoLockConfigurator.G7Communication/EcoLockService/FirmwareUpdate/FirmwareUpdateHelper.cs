@@ -161,29 +161,29 @@ public class FirmwareUpdateHelper
             fwFile.Read(buffer, 0, 4);
             bool isEncrypted = BitConverter.ToUInt32(buffer) != 0;
             fwFile.Position += headerSize - 24u;
-            var boostrapheader = new byte[bootloaderHeaderLength];
-            fwFile.Read(boostrapheader, 0, boostrapheader.Length);
+            var bootloaderHeader = new byte[bootloaderHeaderLength];
+            fwFile.Read(bootloaderHeader, 0, bootloaderHeader.Length);
 
-            firmwareFile.BootloaderHeaderByte = boostrapheader;
-            byte[] boostrapdata = new byte[bootloaderDataLength];
-            fwFile.Read(boostrapdata, 0, boostrapdata.Length);
+            firmwareFile.BootloaderHeaderByte = bootloaderHeader;
+            byte[] bootloaderData = new byte[bootloaderDataLength];
+            fwFile.Read(bootloaderData, 0, bootloaderData.Length);
 
-            firmwareFile.BootloaderDataByte = boostrapdata;
+            firmwareFile.BootloaderDataByte = bootloaderData;
 
-            var firmareheader = new byte[firmwareHeaderLength];
-            fwFile.Read(firmareheader, 0, firmareheader.Length);
+            var firmwareHeader = new byte[firmwareHeaderLength];
+            fwFile.Read(firmwareHeader, 0, firmwareHeader.Length);
 
             byte[] firmwareData = new byte[firmwareDataLength];
             fwFile.Read(firmwareData, 0, firmwareData.Length);
             firmwareFile.FirmwareDataByte = firmwareData;
 
-            firmwareFile.FirmwareHeaderByte = firmareheader;
-            firmwareFile.FirmwareHeaderData = ByteArrayToString(firmareheader);
-            firmwareFile.BootloaderHeaderData = ByteArrayToString(boostrapheader);
+            firmwareFile.FirmwareHeaderByte = firmwareHeader;
+            firmwareFile.FirmwareHeaderData = ByteArrayToString(firmwareHeader);
+            firmwareFile.BootloaderHeaderData = ByteArrayToString(bootloaderHeader);
 
             if (isEncrypted)
             {
-                firmwareFile.BootloaderDataByte = DecryptFirmware(boostrapdata);
+                firmwareFile.BootloaderDataByte = DecryptFirmware(bootloaderData);
                 firmwareFile.FirmwareDataByte = DecryptFirmware(firmwareData);
             }
 
@@ -213,8 +213,8 @@ public class FirmwareUpdateHelper
                 firmwareFile.FirmwareData.Add(ByteArrayToString(chunk));
             }
 
-            var alldata = File.ReadAllBytes(filename);
-            firmwareFile.Data.Write(alldata, 0, alldata.Length);
+            var allData = File.ReadAllBytes(filename);
+            firmwareFile.Data.Write(allData, 0, allData.Length);
             firmwareFile.Data.Position = 0;
             return firmwareFile;
         }

@@ -37,7 +37,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
         private bool validData;
 
         private int maxLineNumberSnmp;
-        private int maxLineNumberApdi;
+        private int maxLineNumberApdu;
 
         private int indexSnmp;
         private int indexApdu;

@@ -119,7 +119,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
                 int chunkCopySize = updateFileChunk.Length - 5;
                 string termNull = "\0";
 
-                var requstSilabs = new BLEFirmwareUpdateRequestNEW();
+                var silabsRequest = new BLEFirmwareUpdateRequestNEW();
 
                 if(!string.IsNullOrEmpty(bootloaderFile))
                 {
@@ -153,25 +153,25 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
                         chunkCopySize = updateFileBuf.Length - buffOffset;
                     }
                     Buffer.BlockCopy(updateFileBuf, buffOffset, updateFileChunk, 5, chunkCopySize);
-                    requstSilabs.Data = BitConverter.ToString(updateFileChunk).Replace("-", "");
+                    silabsRequest.Data = BitConverter.ToString(updateFileChunk).Replace("-", "");
 
                     // Zeroes the data area so a short last chunk does not send bytes left over
                     // from the previous chunk.
                     Array.Clear(updateFileChunk, 5, updateFileChunk.Length - 5);
 
-                    var response = await communicator.SendRequestAsync<BLEFirmwareUpdateResponseNEW, BLEFirmwareUpdateRequestNEW>(requstSilabs).ConfigureAwait(false);
+                    var response = await communicator.SendRequestAsync<BLEFirmwareUpdateResponseNEW, BLEFirmwareUpdateRequestNEW>(silabsRequest).ConfigureAwait(false);
                     if (response.State != 0)
                         throw new BleFirmwareTransmissionException($"BLE module did not accept the block at {buffOffset}");
 
                     buffOffset += chunkCopySize;
 
-                    Console.WriteLine(requstSilabs.ToString());
+                    Console.WriteLine(silabsRequest.ToString());
 
 
                     if (buffOffset == updateFileBuf.Length)
                     {
                         // queue zero packet
-                        requstSilabs.Data = termNull;
+                        silabsRequest.Data = termNull;
                     }
 
                     // Progress is reported after each chunk, once the offset has moved past it.
@@ -186,15 +186,15 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
                     updateFileChunk[1] = 0;
                     updateFileChunk[2] = 0;
                     updateFileChunk[3] = 3;
-                    requstSilabs.Data = BitConverter.ToString(updateFileChunk).Replace("-", "");
+                    silabsRequest.Data = BitConverter.ToString(updateFileChunk).Replace("-", "");
 
-                    string tempDataBootloader = requstSilabs.Data.ToString();
+                    string tempDataBootloader = silabsRequest.Data.ToString();
                     tempDataBootloader = tempDataBootloader.Replace("\r", string.Empty).Replace("\n", string.Empty).Replace(" ", string.Empty);
 
-                    requstSilabs.Data = tempDataBootloader;
+                    silabsRequest.Data = tempDataBootloader;
 
 
-                    await communicator.SendRequestAsync<BLEFirmwareUpdateResponseNEW, BLEFirmwareUpdateRequestNEW>(requstSilabs).ConfigureAwait(false);
+                    await communicator.SendRequestAsync<BLEFirmwareUpdateResponseNEW, BLEFirmwareUpdateRequestNEW>(silabsRequest).ConfigureAwait(false);
 
                     // recursive call fw file flash
                     firstProgressLength = updateFileBuf.Length;
@@ -212,14 +212,14 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
                     updateFileChunk[1] = 0;
                     updateFileChunk[2] = 0;
                     updateFileChunk[3] = 0;
-                    requstSilabs.Data = BitConverter.ToString(updateFileChunk).Replace("-", "") + ("\0");
+                    silabsRequest.Data = BitConverter.ToString(updateFileChunk).Replace("-", "") + ("\0");
 
-                    string tempData = requstSilabs.Data.ToString();
+                    string tempData = silabsRequest.Data.ToString();
                     tempData = tempData.Replace("\r", string.Empty).Replace("\n", string.Empty).Replace(" ",string.Empty);
 
-                    requstSilabs.Data = tempData;
+                    silabsRequest.Data = tempData;
 
-                    await communicator.SendRequestAsync<BLEFirmwareUpdateResponseNEW, BLEFirmwareUpdateRequestNEW>(requstSilabs).ConfigureAwait(false);
+                    await communicator.SendRequestAsync<BLEFirmwareUpdateResponseNEW, BLEFirmwareUpdateRequestNEW>(silabsRequest).ConfigureAwait(false);
                 }
 
             }

@@ -10,7 +10,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
     public class InitializeRequest : IRequest
     {
         [JsonProperty("DelWLst")]
-        public bool DeltetWhiteList { get; set; } = false;
+        public bool DeleteWhiteList { get; set; } = false;
         [JsonProperty("DelM")]
         public bool DeleteMasterCards { get; set; } = true;
         [JsonProperty("DelALst")]

@@ -22,17 +22,17 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         /// With no article number, a missing type (-1 or less) counts as unsupported; otherwise the
         /// value is checked against UnsupportedTypeEnum.
         /// </summary>
-        public bool UnsupportedType(string articelNumber = null, int typeID = -1)
+        public bool UnsupportedType(string articleNumber = null, int typeID = -1)
         {
-            if(string.IsNullOrWhiteSpace(articelNumber))
+            if(string.IsNullOrWhiteSpace(articleNumber))
             {
                 return typeID <= -1 || Enum.IsDefined(typeof(UnsupportedTypeEnum), typeID);
             }
             else
             {
                 // The article number has to be decimal digits; int.Parse throws for anything else.
-                int artID = int.Parse(articelNumber);
-                return Enum.IsDefined(typeof(UnsupportedTypeEnum), artID);
+                int articleId = int.Parse(articleNumber);
+                return Enum.IsDefined(typeof(UnsupportedTypeEnum), articleId);
             }
         }
 

@@ -12,7 +12,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public FirmwareUpdateStart StartDownloadMode { get; private set; }
 
-        public FirmwarData FWUpdate { get; private set; }
+        public FirmwareData FWUpdate { get; private set; }
 
         public ReaderType Readertype { get; set; } = ReaderType.Mifare;
 
@@ -34,7 +34,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         /// </summary>
         public void SetFwData(string firmwareData)
         {
-            FWUpdate = new FirmwarData
+            FWUpdate = new FirmwareData
             {
                 FWImageData = firmwareData
             };
@@ -49,7 +49,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
             public int SizeFWImage { get; set; }
         }
 
-        public class FirmwarData
+        public class FirmwareData
         {
             public string FWImageData { get; set; }
         }
