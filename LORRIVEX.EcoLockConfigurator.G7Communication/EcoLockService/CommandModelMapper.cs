@@ -74,16 +74,16 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                         resultLock.BLEChipType = BLEChipType.None;
                     }
                     break;
-                case 1:
+                case (int)BLEChipType.Quintic:
                     resultLock.BLEChipType = BLEChipType.Quintic;
                     break;
-                case 2:
+                case (int)BLEChipType.NRF52:
                     resultLock.BLEChipType = BLEChipType.NRF52;
                     break;
-                case 3:
+                case (int)BLEChipType.Silabs:
                     resultLock.BLEChipType = BLEChipType.Silabs;
                     break;
-                case 4:
+                case (int)BLEChipType.STM32WB:
                     resultLock.BLEChipType = BLEChipType.STM32WB;
                     break;
                 default:
