@@ -96,7 +96,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication
         {
             if (protocol == CommunicationProtocol.NTG)
             {
-                await SendNtgRequestAsync<NTGCommand, NTGCommand>(new NTGCommand((ushort)0x0800), 4000).ConfigureAwait(false);
+                await SendNtgRequestAsync<NTGCommand, NTGCommand>(new NTGCommand((ushort)NTGCommandCodes.GetDeviceInformation), 4000).ConfigureAwait(false);
                 Protocol = CommunicationProtocol.NTG;
                 return;
             }

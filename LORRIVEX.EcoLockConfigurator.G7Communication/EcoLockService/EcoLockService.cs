@@ -87,7 +87,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 _logger.LogInformation($"{communicator}: Read Lock default informations");
 
 
-                EcoLockCommunication.CommunicationNTG.Commands.NTGCommand req = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)0x0800) { };
+                EcoLockCommunication.CommunicationNTG.Commands.NTGCommand req = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)EcoLockCommunication.CommunicationNTG.Commands.NTGCommandCodes.GetDeviceInformation) { };
                 EcoLockCommunication.CommunicationNTG.Commands.NTGCommand res = await communicator.SendNtgRequestAsync<EcoLockCommunication.CommunicationNTG.Commands.NTGCommand, EcoLockCommunication.CommunicationNTG.Commands.NTGCommand>(req, 5000);
 
                 deviceInfo.FromByteArray(res.Data);
@@ -911,7 +911,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 communicator = CurrentSelectedCommunicator;
 
 
-            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand req = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)0x0901) { };
+            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand req = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)EcoLockCommunication.CommunicationNTG.Commands.NTGCommandCodes.ExitBootloader) { };
             EcoLockCommunication.CommunicationNTG.Commands.NTGCommand response = await communicator.SendNtgRequestAsync<EcoLockCommunication.CommunicationNTG.Commands.NTGCommand, EcoLockCommunication.CommunicationNTG.Commands.NTGCommand>(req, -1).ConfigureAwait(false);
 
             if (response.Data == null || response.Data.Length == 0 || (response.Data[0] != 0x00 && response.Data[0] != 0x01))
@@ -994,7 +994,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                         case CommunicationProtocol.NTG:
 
                             _logger.LogInformation($"{communicator}: Switch to normal mode");
-                            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand exitBootloaderRequest = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)0x0901) { };
+                            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand exitBootloaderRequest = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)EcoLockCommunication.CommunicationNTG.Commands.NTGCommandCodes.ExitBootloader) { };
                             EcoLockCommunication.CommunicationNTG.Commands.NTGCommand NTGresponse = await communicator.SendNtgRequestAsync<EcoLockCommunication.CommunicationNTG.Commands.NTGCommand, EcoLockCommunication.CommunicationNTG.Commands.NTGCommand>(exitBootloaderRequest, -1).ConfigureAwait(false);
 
                             // An NTG reply whose first data byte is 0x00 or 0x01 counts as

@@ -1,3 +1,4 @@
+using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.CommunicationNTG.Commands;
 using LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication.Exceptions;
 using Microsoft.Extensions.Logging;
 using System.IO.Ports;
@@ -50,7 +51,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
         /// <summary>
         /// Sends a null-terminated ASCII command and returns the text up to the next null byte.
         /// </summary>
-        public async Task<string> SendCommandAsync(string requestString, int timeout = 4000)
+        public async Task<string> SendCommandAsync(string requestString, int timeout = DEFAULT_TIMEOUT)
         {
 			await _sendReceiveSemaphore.WaitAsync().ConfigureAwait(false);
 			// Timeouts below 4000 ms are raised to 4000; a longer value is kept.
@@ -145,7 +146,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
         /// Sends raw bytes and returns the payload of one framed reply (ESC STX ... ESC ETX) with
         /// the markers removed.
         /// </summary>
-        public async Task<byte[]> SendByteArrayAsync(byte[] data, int timeout = 4000) 
+        public async Task<byte[]> SendByteArrayAsync(byte[] data, int timeout = DEFAULT_TIMEOUT) 
         {
 			await _sendReceiveSemaphore.WaitAsync().ConfigureAwait(false);
 			if (timeout < DEFAULT_TIMEOUT)
@@ -323,7 +324,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
                         {
                             // ESC (27) followed by ETX (3) ends the frame; the ESC already stored is
                             // removed from the payload.
-                            if (!_currentReceiveContainer.EndFound && buffer[i] == 3 && _currentReceiveContainer.LastReceivedChar == 27)
+                            if (!_currentReceiveContainer.EndFound && buffer[i] == (byte)NtgTransmissionChars.EndTX && _currentReceiveContainer.LastReceivedChar == (byte)NtgTransmissionChars.Tag)
                             {
                                 _currentReceiveContainer.EndFound = true;
                                 if (_currentReceiveContainer.ByteArrayBuffer.Count > 0)
@@ -341,13 +342,13 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
 
                             // The start check runs after the add step, so the STX of ESC STX is not
                             // stored.
-                            if (!_currentReceiveContainer.StartFound && buffer[i] == 2 && _currentReceiveContainer.LastReceivedChar == 27)
+                            if (!_currentReceiveContainer.StartFound && buffer[i] == (byte)NtgTransmissionChars.StartTX && _currentReceiveContainer.LastReceivedChar == (byte)NtgTransmissionChars.Tag)
                             {
                                 _currentReceiveContainer.StartFound = true;
                             }
 
                             // A doubled ESC is one escaped data byte, so it cannot start a marker pair.
-                            _currentReceiveContainer.LastReceivedChar = buffer[i] == 27 && _currentReceiveContainer.LastReceivedChar == 27 ? (byte)0 : buffer[i];
+                            _currentReceiveContainer.LastReceivedChar = buffer[i] == (byte)NtgTransmissionChars.Tag && _currentReceiveContainer.LastReceivedChar == (byte)NtgTransmissionChars.Tag ? (byte)0 : buffer[i];
 
                         }
                     }

@@ -94,7 +94,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         /// <summary>
         /// Defines the command identification code.
         /// </summary>
-        public ushort CommandCode { get; set; } = 0xFFFF;
+        public ushort CommandCode { get; set; } = (ushort)NTGCommandCodes.NotSet;
         /// <summary>
         /// Contains the command data.
         /// </summary>
@@ -224,11 +224,11 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                 // same bits back.
                 if (!IsRequest)
                 {
-                    b = Convert.ToByte(b | 0x80);
+                    b = Convert.ToByte(b | (byte)NtgTypesOfService.Response);
                 }
                 if (IsIncorrectCommand)
                 {
-                    b = Convert.ToByte(b | 0x40);
+                    b = Convert.ToByte(b | (byte)NtgTypesOfService.ErrorOnRequest);
                 }
                 bytes.Add(b);
                 // Add destination address.
@@ -396,9 +396,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                     // Command code.
                     CommandCode = Convert.ToUInt16((commandContent[2] * 256) + commandContent[3]);
                     // Request/response flag.
-                    IsRequest = (commandContent[4] & 0x80) == 0;
+                    IsRequest = (commandContent[4] & (byte)NtgTypesOfService.Response) == 0;
                     // Incorrect flag.
-                    IsIncorrectCommand = (commandContent[4] & 0x40) == 0x40;
+                    IsIncorrectCommand = (commandContent[4] & (byte)NtgTypesOfService.ErrorOnRequest) == (byte)NtgTypesOfService.ErrorOnRequest;
                     currentByte = 5;
                     // The frame has to match the computed length exactly; extra or missing bytes
                     // are rejected.
