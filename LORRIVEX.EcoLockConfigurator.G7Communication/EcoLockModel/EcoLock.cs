@@ -107,14 +107,14 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel
             if (Configuration is null)
                 return false;
 
-            var c = Configuration.GetItem(SpecialProperties.SiteKeyGroupId, SpecialProperties.SiteKeyItemID);
+            var siteKeyItem = Configuration.GetItem(SpecialProperties.SiteKeyGroupId, SpecialProperties.SiteKeyItemID);
             // A configuration without a site key item counts as still in delivery condition.
-            if (c is null)
+            if (siteKeyItem is null)
                 return true;
 
             // Compares with == on a dynamic value, so the outcome depends on the run-time types of
             // both sides.
-            return c.Value == SpecialProperties.DefaultSiteKey;
+            return siteKeyItem.Value == SpecialProperties.DefaultSiteKey;
         }
 
         /// <summary>

@@ -188,11 +188,11 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             {
                 // Contains and Remove compare items with Property's Equals. Each old item that
                 // matches a new one is dropped, so nothing that already matches is written again.
-                oldConfiguration.GetAllConfigurationItems().ForEach(oItem =>
+                oldConfiguration.GetAllConfigurationItems().ForEach(oldItem =>
                 {
-                    if (itemsToUpdate.Contains(oItem))
+                    if (itemsToUpdate.Contains(oldItem))
                     {
-                        itemsToUpdate.Remove(oItem);
+                        itemsToUpdate.Remove(oldItem);
                     }
                 });
             }                
@@ -204,14 +204,14 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 {
                     // A request carries only the group id, item id, value and type. Name and
                     // limits are not sent to the lock.
-                    WriteConfigurationRequest war = new WriteConfigurationRequest()
+                    WriteConfigurationRequest request = new WriteConfigurationRequest()
                     {
                         GroupId = item.GroupId,
                         ItemId = item.ItemId,
                         Value = item.Value,
                         Type = item.Type
                     };
-                    requests.Add(war);
+                    requests.Add(request);
                 }
             }
 

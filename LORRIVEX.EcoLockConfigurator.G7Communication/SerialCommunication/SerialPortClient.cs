@@ -70,13 +70,13 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
 				_serialPort.DiscardInBuffer();
 				_serialPort.DiscardOutBuffer();
 
-				var ba = Encoding.ASCII.GetBytes(requestString + '\0');
+				var requestBytes = Encoding.ASCII.GetBytes(requestString + '\0');
 				try
 				{
 					// The flag goes up before Write, because a fast device could answer before the
 					// call returns.
 					_waitingForSemaphore = true;
-					_serialPort.Write(ba, 0, ba.Length);
+					_serialPort.Write(requestBytes, 0, requestBytes.Length);
 				}
 				catch (Exception e)
 				{
@@ -318,9 +318,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
                         // The buffer is sized from BytesToRead at this moment; further bytes are
                         // handled on the next loop pass.
                         var buffer = new byte[_serialPort.BytesToRead];
-                        var bytes = _serialPort.Read(buffer, 0, buffer.Length);
+                        var bytesRead = _serialPort.Read(buffer, 0, buffer.Length);
 
-                        for (var i = 0; i < bytes; i++)
+                        for (var i = 0; i < bytesRead; i++)
                         {
                             // ESC (27) followed by ETX (3) ends the frame; the ESC already stored is
                             // removed from the payload.

@@ -90,10 +90,10 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
                     }
                 }
 
-                foreach (var p in removePortList)
+                foreach (var removedPort in removePortList)
                 {
-                    _availablePorts.Remove(p.Key);
-                    SerialPortChanged.Invoke(this, new SerialPortChangedEventArgs(SerialPortChangedEventArgs.EventType.Disconnected, p.Value));
+                    _availablePorts.Remove(removedPort.Key);
+                    SerialPortChanged.Invoke(this, new SerialPortChangedEventArgs(SerialPortChangedEventArgs.EventType.Disconnected, removedPort.Value));
                 }
 
                 foreach (var port in addPortList)
@@ -129,7 +129,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
         {
             using var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE Description = 'LORRIVEX ECO.Side Lock 7000 Serial Port' OR DeviceID LIKE \"USB\\\\VID_13E7&PID_6000%\"");
 
-            var ret = new List<String>();
+            var ports = new List<String>();
 
             foreach (var queryObj in searcher.Get())
             {
@@ -138,11 +138,11 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.SerialCommunication
 
                 if (match.Success)
                 {
-                    ret.Add(match.Groups[1].ToString());
+                    ports.Add(match.Groups[1].ToString());
                 }
             }
 
-            return ret;
+            return ports;
 
         }
 

@@ -117,9 +117,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuratio
                     previousPropertyGroup = currentPropertyGroup;
                     // A newly created group is given the id path up to this level and an empty
                     // name.
-                    var tmp = new PropertyGroup(groupId[..(i + 1)],"");
-                    currentPropertyGroup.Add(groupId[i], tmp);
-                    currentPropertyGroup = tmp.PropertyGroups;
+                    var newGroup = new PropertyGroup(groupId[..(i + 1)],"");
+                    currentPropertyGroup.Add(groupId[i], newGroup);
+                    currentPropertyGroup = newGroup.PropertyGroups;
                 }
             }
 

@@ -20,21 +20,21 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuratio
             /// <summary>
             /// Default null arguments are dereferenced, so calling without a card entry throws.
             /// </summary>
-            public PersonalLockerCard(CardEntry cards = null)
+            public PersonalLockerCard(CardEntry cardEntry = null)
         {
            
 
-            cardId = cards.cardId;
-            IdType = cards.id;
+            cardId = cardEntry.cardId;
+            IdType = cardEntry.id;
 
         }
 
         /// <summary>
         /// This overload sets only the card id; IdType stays 0 and name stays null.
         /// </summary>
-        public PersonalLockerCard(PersonalCardEntry cards = null)
+        public PersonalLockerCard(PersonalCardEntry cardEntry = null)
         {
-            cardId = cards.CarrierIdentifier; 
+            cardId = cardEntry.CarrierIdentifier; 
         }
     }
 

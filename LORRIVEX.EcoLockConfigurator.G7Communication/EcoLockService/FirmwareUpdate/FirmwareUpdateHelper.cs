@@ -260,5 +260,5 @@ public class FirmwareUpdateHelper
         return stream.ToArray();
     }
 
-    private string ByteArrayToString(byte[] ba) => BitConverter.ToString(ba).Replace("-", "");
+    private string ByteArrayToString(byte[] bytes) => BitConverter.ToString(bytes).Replace("-", "");
 }

@@ -187,7 +187,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         /// <returns>Returns the NtgCommand as a list of bytes</returns>
         public byte[] ToByteArray(bool addTransmissionChars)
         {
-            byte b = 0;
+            byte currentByte = 0;
             if (this.Data != null)
             {
                 List<byte> bytes = new List<byte>();
@@ -199,7 +199,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                 {
                     // Bit 7 of the length byte marks the length as a count of 16-byte blocks
                     // instead of bytes.
-                    b = 0x80;
+                    currentByte = 0x80;
                     // 128 value activate blocks length.
                     dataLength = Convert.ToByte(Math.Ceiling(Convert.ToDecimal(this.Data.Length / (decimal)_dataBlockSize)));
                 }
@@ -213,24 +213,24 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                 {
                     throw new Exception("The length of the data is not valid for the current properties.");
                 }
-                b = Convert.ToByte(b | dataLength);
-                bytes.Add(b);
+                currentByte = Convert.ToByte(currentByte | dataLength);
+                bytes.Add(currentByte);
                 // The command code is written high byte first, unlike the addresses and numbers
                 // that follow.
                 bytes.Add(Convert.ToByte((CommandCode & 0XFF00) / 0x100));
                 bytes.Add(Convert.ToByte(CommandCode & 0XFF));
-                b = 0;
+                currentByte = 0;
                 // Bit 7 set marks a response and bit 6 an incorrect command; the parser reads the
                 // same bits back.
                 if (!IsRequest)
                 {
-                    b = Convert.ToByte(b | (byte)NtgTypesOfService.Response);
+                    currentByte = Convert.ToByte(currentByte | (byte)NtgTypesOfService.Response);
                 }
                 if (IsIncorrectCommand)
                 {
-                    b = Convert.ToByte(b | (byte)NtgTypesOfService.ErrorOnRequest);
+                    currentByte = Convert.ToByte(currentByte | (byte)NtgTypesOfService.ErrorOnRequest);
                 }
-                bytes.Add(b);
+                bytes.Add(currentByte);
                 // Add destination address.
                 switch (_destinationAddressLength)
                 {

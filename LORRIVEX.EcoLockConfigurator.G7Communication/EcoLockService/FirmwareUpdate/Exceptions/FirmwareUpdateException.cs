@@ -10,16 +10,16 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
     [Serializable]
     public class FirmwareUpdateException : Exception
     {
-        private LockDidNotReconnectException ex;
+        private LockDidNotReconnectException reconnectException;
 
         public FirmwareUpdateException() : base() { }
 
         /// <summary>
         /// This overload leaves Message at the default text and InnerException null.
         /// </summary>
-        public FirmwareUpdateException(LockDidNotReconnectException ex)
+        public FirmwareUpdateException(LockDidNotReconnectException reconnectException)
         {
-            this.ex = ex;
+            this.reconnectException = reconnectException;
         }
 
         public FirmwareUpdateException(string message) : base(message) { }
