@@ -617,7 +617,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
                 EcoLockCommunication.CommunicationG7.Commands.TimeCommands.SetDateTimeRequest dateTimeRequest = new() { Date = dateTime };
                 EcoLockCommunication.CommunicationG7.Commands.TimeCommands.SetDateTimeResponse dateTimeResponse = await communicator.SendRequestAsync<EcoLockCommunication.CommunicationG7.Commands.TimeCommands.SetDateTimeResponse, EcoLockCommunication.CommunicationG7.Commands.TimeCommands.SetDateTimeRequest>(dateTimeRequest, -1).ConfigureAwait(false);
-                if (dateTimeResponse.State != (Byte)0)
+                if (dateTimeResponse.State != 0)
                     throw new DateTimeNotSetException(dateTimeRequest, dateTimeResponse);
 
                 if (communicator == this.CurrentSelectedCommunicator)
@@ -689,7 +689,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     EcoLockCommunication.CommunicationG7.Commands.InitializeRequest>(request, -1).ConfigureAwait(false);
 
                 await WaitForLockAsync(tracker).ConfigureAwait(false);
-                if (result.State != (Byte)0)
+                if (result.State != 0)
                     throw new LockDidNotAcceptCommandException(request, result);
             }
             finally
@@ -713,7 +713,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 _logger.LogInformation($"{communicator}: Antenna adjustment");
                 AntennaAdjustmentRequest antennaRequest = new();
                 AntennaAdjustmentResponse antennaResponse = await communicator.SendRequestAsync<AntennaAdjustmentResponse, AntennaAdjustmentRequest>(antennaRequest, -1).ConfigureAwait(false);
-                if (antennaResponse.State != (Byte)0 && antennaResponse.State != (Byte)0x02)
+                if (antennaResponse.State != 0 && antennaResponse.State != 0x02)
                     throw new LockDidNotAcceptCommandException(antennaRequest, antennaResponse);
             }
             finally
@@ -935,7 +935,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 BatteryAlarmResetRequest batteryAlarmRequest = new();
                 BatteryAlarmResetResponse batteryAlarmResponse = await communicator.SendRequestAsync<BatteryAlarmResetResponse, BatteryAlarmResetRequest>(batteryAlarmRequest, -1).ConfigureAwait(false);
                 // As with the antenna adjustment, state 0x02 counts as accepted.
-                if (batteryAlarmResponse.State != (Byte)0 && batteryAlarmResponse.State != (Byte)0x02)
+                if (batteryAlarmResponse.State != 0 && batteryAlarmResponse.State != 0x02)
                     throw new LockDidNotAcceptCommandException(batteryAlarmRequest, batteryAlarmResponse);
             }
             finally
@@ -988,7 +988,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                                 resetRequest = new ResetDeviceRequest { Mode = null, Delay = 50 };
 
                             ResetDeviceResponse resetResponse = await communicator.SendRequestAsync<ResetDeviceResponse, ResetDeviceRequest>(resetRequest, -1).ConfigureAwait(false);
-                            if (resetResponse.State != (Byte)0)
+                            if (resetResponse.State != 0)
                                 throw new CouldNotResetDeviceException(resetRequest, resetResponse);
                             break;
                         case CommunicationProtocol.NTG:
@@ -1181,10 +1181,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 await CurrentSelectedCommunicator.ValidateProtocol().ConfigureAwait(false);
                 if (CurrentSelectedCommunicator.Protocol == CommunicationProtocol.NTG)
                 {
-                    EcoLockCommunication.CommunicationNTG.Commands.NTGDeviceInfo? deviceInfo = null;
                     // A fresh tracker is passed here on purpose. It takes the execution semaphore,
                     // so it waits for any other operation that is still running.
-                    deviceInfo = await ReadDeviceInformationViaNTG(null, new ExecutionTracker()).ConfigureAwait(false);
+                    EcoLockCommunication.CommunicationNTG.Commands.NTGDeviceInfo deviceInfo = await ReadDeviceInformationViaNTG(null, new ExecutionTracker()).ConfigureAwait(false);
                     this.UnsupportedLockType = deviceInfo.UnsupportedType(deviceInfo.ArticleNumber);
                     EcoLockChanged?.Invoke(this, new EcoLockChangedEvent(new EcoLock(EcoLockStatus.Bootloader), deviceInfo));
                 }

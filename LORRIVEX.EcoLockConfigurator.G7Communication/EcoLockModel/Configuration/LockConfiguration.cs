@@ -168,8 +168,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuratio
             // Deep copy made by a Newtonsoft JSON round trip; a new GUID is not created unless the
             // serializer leaves it unset.
             string jsonString = JsonConvert.SerializeObject(this);
-            var clonedObsObservableData = JsonConvert.DeserializeObject<LockConfiguration>(jsonString);
-            return clonedObsObservableData;
+            return JsonConvert.DeserializeObject<LockConfiguration>(jsonString);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService.FirmwareUp
 
                 var resp = await communicator.SendRequestAsync<ReaderFirmwareUpdateResponse, ReaderFirmwareUpdateRequest>(reqPacket).ConfigureAwait(false);
                 // For example, with a file of 1000 bytes and 640 bytes sent this reports 64.
-                progressCallback?.Invoke(new FirmwareUpdateProgress("Reader Update", (int)((double)(100d / fwImage.Length) * pos)));
+                progressCallback?.Invoke(new FirmwareUpdateProgress("Reader Update", (int)((100d / fwImage.Length) * pos)));
 
                 if(resp.State != 0)
                 {

@@ -502,13 +502,12 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         {
             CRCAlgorithms algorithm = CRCAlgorithm;
             // Calculate CRC.
-            ushort currentCRC = algorithm switch
+            return algorithm switch
             {
                 CRCAlgorithms.CCITT => CRCGenerator.CalculateCCITTCRC(dataBytes, computeReverse: false),
                 CRCAlgorithms.CRC16 => CRCGenerator.CalculateCRC16CRC(dataBytes, computeReverse: false),
                 _ => CRCGenerator.CalculateISOIEC13239CRC(dataBytes, computeReverse: false),
             };
-            return currentCRC;
         }
         /// <summary>
         /// Gets the type of command header.
