@@ -536,8 +536,8 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
                 _logger.LogInformation($"{communicator}: Read Error-Bookings");
 
-                EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsResponse errorbookingsResponse = await communicator.SendRequestAsync<EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsResponse, EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsRequest>(new EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsRequest(), -1).ConfigureAwait(false);
-                return CommandModelMapper.GetErrorBookingsFromErrorBookingsResponse(errorbookingsResponse, this.CurrentEcoLock);
+                EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsResponse errorBookingsResponse = await communicator.SendRequestAsync<EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsResponse, EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsRequest>(new EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsRequest(), -1).ConfigureAwait(false);
+                return CommandModelMapper.GetErrorBookingsFromErrorBookingsResponse(errorBookingsResponse, this.CurrentEcoLock);
             }
             finally
             {
@@ -995,13 +995,13 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
                             _logger.LogInformation($"{communicator}: Switch to normal mode");
                             EcoLockCommunication.CommunicationNTG.Commands.NTGCommand exitBootloaderRequest = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)EcoLockCommunication.CommunicationNTG.Commands.NTGCommandCodes.ExitBootloader) { };
-                            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand NTGresponse = await communicator.SendNtgRequestAsync<EcoLockCommunication.CommunicationNTG.Commands.NTGCommand, EcoLockCommunication.CommunicationNTG.Commands.NTGCommand>(exitBootloaderRequest, -1).ConfigureAwait(false);
+                            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand ntgResponse = await communicator.SendNtgRequestAsync<EcoLockCommunication.CommunicationNTG.Commands.NTGCommand, EcoLockCommunication.CommunicationNTG.Commands.NTGCommand>(exitBootloaderRequest, -1).ConfigureAwait(false);
 
                             // An NTG reply whose first data byte is 0x00 or 0x01 counts as
                             // accepted. Empty or missing data counts as a failure.
-                            if (NTGresponse.Data == null || NTGresponse.Data.Length == 0 || (NTGresponse.Data[0] != 0x00 && NTGresponse.Data[0] != 0x01))
+                            if (ntgResponse.Data == null || ntgResponse.Data.Length == 0 || (ntgResponse.Data[0] != 0x00 && ntgResponse.Data[0] != 0x01))
                             {
-                                throw new CouldNotResetDeviceException(exitBootloaderRequest, NTGresponse);
+                                throw new CouldNotResetDeviceException(exitBootloaderRequest, ntgResponse);
                             }
 
                             break;
