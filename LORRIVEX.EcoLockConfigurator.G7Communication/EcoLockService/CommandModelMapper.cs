@@ -99,15 +99,15 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
         /// <summary>
         /// Creates deck of personal cards out of command response.
         /// </summary>
-        /// <param name="card">Command response.</param>
+        /// <param name="response">Command response.</param>
         /// <returns>Personal cards deck.</returns>
-        public static PersonalLockerCardsDeck GetPersonalLockerCardDatasFromResponse(PersonalLockerCardResponse card)
+        public static PersonalLockerCardsDeck GetPersonalLockerCardDatasFromResponse(PersonalLockerCardResponse response)
         {
             // Each card entry is added to the deck in the order the reply lists it. An empty card
             // list gives an empty deck.
             PersonalLockerCardsDeck deck = new PersonalLockerCardsDeck();
 
-            foreach (PersonalLockerCardResponse.CardEntry cardEntry in card.cardData)
+            foreach (PersonalLockerCardResponse.CardEntry cardEntry in response.cardData)
             {
                 PersonalLockerCard newCard = new PersonalLockerCard(cardEntry);
 
