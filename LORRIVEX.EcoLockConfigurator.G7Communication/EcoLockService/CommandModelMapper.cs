@@ -74,16 +74,16 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                         resultLock.BLEChipType = BLEChipType.None;
                     }
                     break;
-                case 1:
+                case (int)BLEChipType.Quintic:
                     resultLock.BLEChipType = BLEChipType.Quintic;
                     break;
-                case 2:
+                case (int)BLEChipType.NRF52:
                     resultLock.BLEChipType = BLEChipType.NRF52;
                     break;
-                case 3:
+                case (int)BLEChipType.Silabs:
                     resultLock.BLEChipType = BLEChipType.Silabs;
                     break;
-                case 4:
+                case (int)BLEChipType.STM32WB:
                     resultLock.BLEChipType = BLEChipType.STM32WB;
                     break;
                 default:
@@ -99,15 +99,15 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
         /// <summary>
         /// Creates deck of personal cards out of command response.
         /// </summary>
-        /// <param name="card">Command response.</param>
+        /// <param name="response">Command response.</param>
         /// <returns>Personal cards deck.</returns>
-        public static PersonalLockerCardsDeck GetPersonalLockerCardDatasFromResponse(PersonalLockerCardResponse card)
+        public static PersonalLockerCardsDeck GetPersonalLockerCardDatasFromResponse(PersonalLockerCardResponse response)
         {
             // Each card entry is added to the deck in the order the reply lists it. An empty card
             // list gives an empty deck.
             PersonalLockerCardsDeck deck = new PersonalLockerCardsDeck();
 
-            foreach (PersonalLockerCardResponse.CardEntry cardEntry in card.cardData)
+            foreach (PersonalLockerCardResponse.CardEntry cardEntry in response.cardData)
             {
                 PersonalLockerCard newCard = new PersonalLockerCard(cardEntry);
 
@@ -188,11 +188,11 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             {
                 // Contains and Remove compare items with Property's Equals. Each old item that
                 // matches a new one is dropped, so nothing that already matches is written again.
-                oldConfiguration.GetAllConfigurationItems().ForEach(oItem =>
+                oldConfiguration.GetAllConfigurationItems().ForEach(oldItem =>
                 {
-                    if (itemsToUpdate.Contains(oItem))
+                    if (itemsToUpdate.Contains(oldItem))
                     {
-                        itemsToUpdate.Remove(oItem);
+                        itemsToUpdate.Remove(oldItem);
                     }
                 });
             }                
@@ -204,14 +204,14 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 {
                     // A request carries only the group id, item id, value and type. Name and
                     // limits are not sent to the lock.
-                    WriteConfigurationRequest war = new WriteConfigurationRequest()
+                    WriteConfigurationRequest request = new WriteConfigurationRequest()
                     {
                         GroupId = item.GroupId,
                         ItemId = item.ItemId,
                         Value = item.Value,
                         Type = item.Type
                     };
-                    requests.Add(war);
+                    requests.Add(request);
                 }
             }
 
@@ -361,28 +361,28 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
         /// configuration. Each pair holds the lock's item first and the applied item second. Items
         /// missing from the applied configuration are not reported.
         /// </summary>
-        public static List<Tuple<Property, Property>> CheckForParameterMissmatch(LockConfiguration lockConfig, LockConfiguration appliedConfiguration)
+        public static List<Tuple<Property, Property>> CheckForParameterMismatch(LockConfiguration lockConfig, LockConfiguration appliedConfiguration)
         {
-            List<Tuple<Property, Property>> parameterMissmatch = new List<Tuple<Property, Property>>();
+            List<Tuple<Property, Property>> parameterMismatch = new List<Tuple<Property, Property>>();
 
             foreach (Property item in lockConfig.GetAllConfigurationItems())
             {
-                if (!item.ReadOnly) // a readonly parameter cannot have a Missmatch
+                if (!item.ReadOnly) // a readonly parameter cannot have a mismatch
                 {
                     // An item is looked up by group id and item id, so items with the same name in
                     // different groups are kept apart.
-                    Property appliedConfiguration_item = appliedConfiguration.GetItem(item.GroupId, item.ItemId);
+                    Property appliedItem = appliedConfiguration.GetItem(item.GroupId, item.ItemId);
 
                     // The values are compared with != on their declared type. Items are reported
                     // only when an applied item is found.
-                    if (appliedConfiguration_item != null && (item.Value != appliedConfiguration_item.Value))
+                    if (appliedItem != null && (item.Value != appliedItem.Value))
                     {
-                        parameterMissmatch.Add(new Tuple<Property, Property>(item, appliedConfiguration_item));
+                        parameterMismatch.Add(new Tuple<Property, Property>(item, appliedItem));
                     }
                 }
             }
 
-            return parameterMissmatch;
+            return parameterMismatch;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
         private readonly ILogger _logger;
         private readonly SerialPortManager _manager;
         private readonly FirmwareUpdateHelper _fwHelper;
-        private readonly PeripheralFirmwareUpdateHepler _peripheralFwHelper;
+        private readonly PeripheralFirmwareUpdateHelper _peripheralFwHelper;
         private readonly HidUpdateHelper _hidUpdateHelper;
 
         private readonly HashSet<EcoLockCommunicator> _availableCommunicators;
@@ -52,7 +52,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
         public event EventHandler<EcoLockChangedEvent>? EcoLockChanged;
 
-        public EcoLockService(SerialPortManager serialPortManager, FirmwareUpdateHelper firmwareUpdateHelper, PeripheralFirmwareUpdateHepler peripheralFwHelper, HidUpdateHelper hidUpdateHelper, ILoggerFactory loggerFactory)
+        public EcoLockService(SerialPortManager serialPortManager, FirmwareUpdateHelper firmwareUpdateHelper, PeripheralFirmwareUpdateHelper peripheralFwHelper, HidUpdateHelper hidUpdateHelper, ILoggerFactory loggerFactory)
         {
             _loggerFactory = loggerFactory;
             _logger = loggerFactory.CreateLogger<EcoLockService>();
@@ -87,7 +87,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 _logger.LogInformation($"{communicator}: Read Lock default informations");
 
 
-                EcoLockCommunication.CommunicationNTG.Commands.NTGCommand req = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)0x0800) { };
+                EcoLockCommunication.CommunicationNTG.Commands.NTGCommand req = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)EcoLockCommunication.CommunicationNTG.Commands.NTGCommandCodes.GetDeviceInformation) { };
                 EcoLockCommunication.CommunicationNTG.Commands.NTGCommand res = await communicator.SendNtgRequestAsync<EcoLockCommunication.CommunicationNTG.Commands.NTGCommand, EcoLockCommunication.CommunicationNTG.Commands.NTGCommand>(req, 5000);
 
                 deviceInfo.FromByteArray(res.Data);
@@ -96,7 +96,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -125,7 +125,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -144,7 +144,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -166,7 +166,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -186,7 +186,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -210,7 +210,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
                 if (currentEcoLockConfiguration.LockType != config.LockType)
                 {
-                    throw new LockConfigurationMissmatchException(config, currentEcoLockConfiguration);
+                    throw new LockConfigurationMismatchException(config, currentEcoLockConfiguration);
                 }
 
                 // Cards are written before the configuration session opens. The first card the
@@ -242,7 +242,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     currentEcoLockConfiguration = null;
 
                 List<WriteConfigurationRequest> parameterRequests = CommandModelMapper.GetWriteConfigurationRequestsFromConfiguration(config, currentEcoLockConfiguration);
-                List<Tuple<WriteConfigurationResponse, WriteConfigurationRequest>> notAccepptedParameters = new();
+                List<Tuple<WriteConfigurationResponse, WriteConfigurationRequest>> notAcceptedParameters = new();
                 foreach (var writeConfigurationRequest in parameterRequests)
                 {
                     WriteConfigurationResponse writeParameterResponse = await communicator.SendRequestAsync<WriteConfigurationResponse, WriteConfigurationRequest>(writeConfigurationRequest, -1).ConfigureAwait(false);
@@ -250,7 +250,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     // is still closed with EndConfiguration before the error is reported.
                     if (writeParameterResponse.State != 0)
                     {
-                        notAccepptedParameters.Add(new Tuple<WriteConfigurationResponse, WriteConfigurationRequest>(writeParameterResponse, writeConfigurationRequest));
+                        notAcceptedParameters.Add(new Tuple<WriteConfigurationResponse, WriteConfigurationRequest>(writeParameterResponse, writeConfigurationRequest));
                     }
                 }
 
@@ -259,20 +259,20 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 if (endConfigResponse.State != 0)
                     throw new LockDidNotAcceptCommandException(endConfigRequest, endConfigResponse);
 
-                if (notAccepptedParameters.Count != 0)
-                    throw new ParametersNotAppliedToConfigurationException(notAccepptedParameters);
+                if (notAcceptedParameters.Count != 0)
+                    throw new ParametersNotAppliedToConfigurationException(notAcceptedParameters);
 
                 // After the session, the lock is re-read and compared against the requested
                 // config. Values the lock accepted but stored differently surface as
                 // IncorrectValueException.
-                await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
-                List<Tuple<Property, Property>> missmatchedParameters = CommandModelMapper.CheckForParameterMissmatch(this.CurrentEcoLock!.Configuration, config);
-                if (missmatchedParameters.Count > 0)
-                    throw new IncorrectValueException(missmatchedParameters);
+                await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                List<Tuple<Property, Property>> mismatchedParameters = CommandModelMapper.CheckForParameterMismatch(this.CurrentEcoLock!.Configuration, config);
+                if (mismatchedParameters.Count > 0)
+                    throw new IncorrectValueException(mismatchedParameters);
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -297,7 +297,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -381,23 +381,23 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
 
                 if (communicator == this.CurrentSelectedCommunicator)
-                    await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                    await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
 
                 communicator = await RestartLockAsync(communicator: communicator, tracker: tracker).ConfigureAwait(false);
                 _logger.LogInformation($"{communicator}: Reader firmware update done");
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
         /// <summary>
-        /// The same routine handles the BLE firmware and, when bleBootlaoderUpdate is set, the BLE
+        /// The same routine handles the BLE firmware and, when bleBootloaderUpdate is set, the BLE
         /// bootloader. The skip check always compares against BLE_FW using the firmware parameters'
         /// version.
         /// </summary>
-        public async Task UpdateBLESilabsFirmwareAsync(bool bleBootlaoderUpdate, Action<FirmwareUpdateProgress>? progressCallback,
+        public async Task UpdateBLESilabsFirmwareAsync(bool bleBootloaderUpdate, Action<FirmwareUpdateProgress>? progressCallback,
             FirmwareUpdateParameters parameters, FirmwareUpdateParameters bootloaderParameters,
             EcoLockCommunicator? communicator = null, ExecutionTracker? tracker = null, UpdateResult? result = null)
         {
@@ -406,7 +406,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             string? bootloaderFile = null;
             bool skip = parameters.SkipIfAlreadyInstalled;
 
-            if (bleBootlaoderUpdate)
+            if (bleBootloaderUpdate)
             {
                 bootloaderFile = bootloaderParameters.FwFile;
             }
@@ -421,7 +421,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 if (communicator == null)
                     communicator = CurrentSelectedCommunicator;
 
-                if (!bleBootlaoderUpdate)
+                if (!bleBootloaderUpdate)
                 {
                     _logger.LogInformation($"{communicator}: Update BLE Silabes Firmware");
                     progressCallback?.Invoke(new FirmwareUpdateProgress("Update BLE Silabes Firmware"));
@@ -447,7 +447,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 await _peripheralFwHelper.DoBLESilabsFirmwareUpdateAsync(communicator, fwFile, progressCallback, bootloaderFile).ConfigureAwait(false);
 
                 if (communicator == this.CurrentSelectedCommunicator)
-                    await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                    await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
 
                 _logger.LogInformation($"{communicator}: BLE Firmware update done");
             }
@@ -458,7 +458,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -492,7 +492,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 await _peripheralFwHelper.DoBleFirmwareUpdateAsync(communicator, fwFile, progressCallback, this.CurrentEcoLock).ConfigureAwait(false);
 
                 if (communicator == this.CurrentSelectedCommunicator)
-                    await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                    await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
 
                 _logger.LogInformation($"{communicator}: BLE Firmware update done");
             }
@@ -503,7 +503,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -522,7 +522,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -536,12 +536,12 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
                 _logger.LogInformation($"{communicator}: Read Error-Bookings");
 
-                EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsResponse errorbookingsResponse = await communicator.SendRequestAsync<EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsResponse, EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsRequest>(new EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsRequest(), -1).ConfigureAwait(false);
-                return CommandModelMapper.GetErrorBookingsFromErrorBookingsResponse(errorbookingsResponse, this.CurrentEcoLock);
+                EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsResponse errorBookingsResponse = await communicator.SendRequestAsync<EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsResponse, EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsRequest>(new EcoLockCommunication.CommunicationG7.Commands.Bookings.ErrorBookingsRequest(), -1).ConfigureAwait(false);
+                return CommandModelMapper.GetErrorBookingsFromErrorBookingsResponse(errorBookingsResponse, this.CurrentEcoLock);
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -570,7 +570,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
         public async Task<List<SystemBooking>> ReadSystemBookingsAsync(EcoLockCommunicator? communicator = null, ExecutionTracker? tracker = null)
@@ -588,7 +588,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -617,15 +617,15 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
                 EcoLockCommunication.CommunicationG7.Commands.TimeCommands.SetDateTimeRequest dateTimeRequest = new() { Date = dateTime };
                 EcoLockCommunication.CommunicationG7.Commands.TimeCommands.SetDateTimeResponse dateTimeResponse = await communicator.SendRequestAsync<EcoLockCommunication.CommunicationG7.Commands.TimeCommands.SetDateTimeResponse, EcoLockCommunication.CommunicationG7.Commands.TimeCommands.SetDateTimeRequest>(dateTimeRequest, -1).ConfigureAwait(false);
-                if (dateTimeResponse.State != (Byte)0)
+                if (dateTimeResponse.State != 0)
                     throw new DateTimeNotSetException(dateTimeRequest, dateTimeResponse);
 
                 if (communicator == this.CurrentSelectedCommunicator)
-                    await AcutallizeCurrentEcoLock(tracker).ConfigureAwait(false);
+                    await ActualizeCurrentEcoLock(tracker).ConfigureAwait(false);
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -646,7 +646,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -664,7 +664,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -689,14 +689,14 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     EcoLockCommunication.CommunicationG7.Commands.InitializeRequest>(request, -1).ConfigureAwait(false);
 
                 await WaitForLockAsync(tracker).ConfigureAwait(false);
-                if (result.State != (Byte)0)
+                if (result.State != 0)
                     throw new LockDidNotAcceptCommandException(request, result);
             }
             finally
             {
                 this.EcoLockChanged -= WaitForLockChangeEventHandler;
                 _initializedWaitHandler = false;
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -713,12 +713,12 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 _logger.LogInformation($"{communicator}: Antenna adjustment");
                 AntennaAdjustmentRequest antennaRequest = new();
                 AntennaAdjustmentResponse antennaResponse = await communicator.SendRequestAsync<AntennaAdjustmentResponse, AntennaAdjustmentRequest>(antennaRequest, -1).ConfigureAwait(false);
-                if (antennaResponse.State != (Byte)0 && antennaResponse.State != (Byte)0x02)
+                if (antennaResponse.State != 0 && antennaResponse.State != 0x02)
                     throw new LockDidNotAcceptCommandException(antennaRequest, antennaResponse);
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -793,7 +793,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -895,7 +895,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
             return monitorFile;
         }
@@ -911,7 +911,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 communicator = CurrentSelectedCommunicator;
 
 
-            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand req = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)0x0901) { };
+            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand req = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)EcoLockCommunication.CommunicationNTG.Commands.NTGCommandCodes.ExitBootloader) { };
             EcoLockCommunication.CommunicationNTG.Commands.NTGCommand response = await communicator.SendNtgRequestAsync<EcoLockCommunication.CommunicationNTG.Commands.NTGCommand, EcoLockCommunication.CommunicationNTG.Commands.NTGCommand>(req, -1).ConfigureAwait(false);
 
             if (response.Data == null || response.Data.Length == 0 || (response.Data[0] != 0x00 && response.Data[0] != 0x01))
@@ -932,15 +932,15 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                     communicator = CurrentSelectedCommunicator;
 
                 _logger.LogInformation($"{communicator}: Battery Alarm reset");
-                BatteryAlarmResetRequest bateryAlarmRequest = new();
-                BatteryAlarmResetResponse bateryAlarmResponse = await communicator.SendRequestAsync<BatteryAlarmResetResponse, BatteryAlarmResetRequest>(bateryAlarmRequest, -1).ConfigureAwait(false);
+                BatteryAlarmResetRequest batteryAlarmRequest = new();
+                BatteryAlarmResetResponse batteryAlarmResponse = await communicator.SendRequestAsync<BatteryAlarmResetResponse, BatteryAlarmResetRequest>(batteryAlarmRequest, -1).ConfigureAwait(false);
                 // As with the antenna adjustment, state 0x02 counts as accepted.
-                if (bateryAlarmResponse.State != (Byte)0 && bateryAlarmResponse.State != (Byte)0x02)
-                    throw new LockDidNotAcceptCommandException(bateryAlarmRequest, bateryAlarmResponse);
+                if (batteryAlarmResponse.State != 0 && batteryAlarmResponse.State != 0x02)
+                    throw new LockDidNotAcceptCommandException(batteryAlarmRequest, batteryAlarmResponse);
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -988,20 +988,20 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                                 resetRequest = new ResetDeviceRequest { Mode = null, Delay = 50 };
 
                             ResetDeviceResponse resetResponse = await communicator.SendRequestAsync<ResetDeviceResponse, ResetDeviceRequest>(resetRequest, -1).ConfigureAwait(false);
-                            if (resetResponse.State != (Byte)0)
+                            if (resetResponse.State != 0)
                                 throw new CouldNotResetDeviceException(resetRequest, resetResponse);
                             break;
                         case CommunicationProtocol.NTG:
 
                             _logger.LogInformation($"{communicator}: Switch to normal mode");
-                            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand exitBootloaderRequest = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)0x0901) { };
-                            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand NTGresponse = await communicator.SendNtgRequestAsync<EcoLockCommunication.CommunicationNTG.Commands.NTGCommand, EcoLockCommunication.CommunicationNTG.Commands.NTGCommand>(exitBootloaderRequest, -1).ConfigureAwait(false);
+                            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand exitBootloaderRequest = new EcoLockCommunication.CommunicationNTG.Commands.NTGCommand((ushort)EcoLockCommunication.CommunicationNTG.Commands.NTGCommandCodes.ExitBootloader) { };
+                            EcoLockCommunication.CommunicationNTG.Commands.NTGCommand ntgResponse = await communicator.SendNtgRequestAsync<EcoLockCommunication.CommunicationNTG.Commands.NTGCommand, EcoLockCommunication.CommunicationNTG.Commands.NTGCommand>(exitBootloaderRequest, -1).ConfigureAwait(false);
 
                             // An NTG reply whose first data byte is 0x00 or 0x01 counts as
                             // accepted. Empty or missing data counts as a failure.
-                            if (NTGresponse.Data == null || NTGresponse.Data.Length == 0 || (NTGresponse.Data[0] != 0x00 && NTGresponse.Data[0] != 0x01))
+                            if (ntgResponse.Data == null || ntgResponse.Data.Length == 0 || (ntgResponse.Data[0] != 0x00 && ntgResponse.Data[0] != 0x01))
                             {
-                                throw new CouldNotResetDeviceException(exitBootloaderRequest, NTGresponse);
+                                throw new CouldNotResetDeviceException(exitBootloaderRequest, ntgResponse);
                             }
 
                             break;
@@ -1030,7 +1030,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -1055,22 +1055,22 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
 
         /// <summary>
         /// Waits in up to three steps for a lock to drop off the bus and come back. First it waits
-        /// up to disconnectTimout for a disconnect; if none comes, it forces the port removal
+        /// up to disconnectTimeout for a disconnect; if none comes, it forces the port removal
         /// itself. Then it waits a fixed 4000 ms for a reconnect. If that fails, it polls the ports
         /// manually and waits up to connectionTimeout more. With the defaults the worst case is
         /// 3000 + 4000 + 5000 = 12000 ms before it gives up.
         /// </summary>
-        public async Task WaitForLockAsync(ExecutionTracker? tracker = null, int disconnectTimout = 3000, int connectionTimeout = 5000)
+        public async Task WaitForLockAsync(ExecutionTracker? tracker = null, int disconnectTimeout = 3000, int connectionTimeout = 5000)
         {
             try
             {
                 tracker = await EnterExecutionAsync(tracker).ConfigureAwait(false);
-                _logger.LogInformation($"Wait for lock to disconnect {disconnectTimout}ms");
+                _logger.LogInformation($"Wait for lock to disconnect {disconnectTimeout}ms");
 
                 InitWaitHandler();
 
                 Boolean lockDisconnected = false;
-                if (await _disconnectSemaphore.WaitAsync(disconnectTimout).ConfigureAwait(false))
+                if (await _disconnectSemaphore.WaitAsync(disconnectTimeout).ConfigureAwait(false))
                 {
                     lockDisconnected = true;
                 }
@@ -1124,11 +1124,11 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 // exceptions, so the next InitWaitHandler attaches exactly one handler again.
                 this.EcoLockChanged -= WaitForLockChangeEventHandler;
                 _initializedWaitHandler = false;
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
-        private async Task AcutallizeCurrentEcoLock(ExecutionTracker tracker)
+        private async Task ActualizeCurrentEcoLock(ExecutionTracker tracker)
         {
             tracker = await EnterExecutionAsync(tracker).ConfigureAwait(false);
             try
@@ -1139,7 +1139,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
             }
             finally
             {
-                LeaveExectuion(tracker);
+                LeaveExecution(tracker);
             }
         }
 
@@ -1181,10 +1181,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 await CurrentSelectedCommunicator.ValidateProtocol().ConfigureAwait(false);
                 if (CurrentSelectedCommunicator.Protocol == CommunicationProtocol.NTG)
                 {
-                    EcoLockCommunication.CommunicationNTG.Commands.NTGDeviceInfo? deviceInfo = null;
                     // A fresh tracker is passed here on purpose. It takes the execution semaphore,
                     // so it waits for any other operation that is still running.
-                    deviceInfo = await ReadDeviceInformationViaNTG(null, new ExecutionTracker()).ConfigureAwait(false);
+                    EcoLockCommunication.CommunicationNTG.Commands.NTGDeviceInfo deviceInfo = await ReadDeviceInformationViaNTG(null, new ExecutionTracker()).ConfigureAwait(false);
                     this.UnsupportedLockType = deviceInfo.UnsupportedType(deviceInfo.ArticleNumber);
                     EcoLockChanged?.Invoke(this, new EcoLockChangedEvent(new EcoLock(EcoLockStatus.Bootloader), deviceInfo));
                 }
@@ -1238,7 +1237,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
         /// blocking tracker. An extra call would release a slot that was never taken, and
         /// SemaphoreSlim(1,1) throws when released past its maximum.
         /// </summary>
-        public void LeaveExectuion(ExecutionTracker? tracker)
+        public void LeaveExecution(ExecutionTracker? tracker)
         {
             // A null tracker is not handled here. That happens when a caller's finally block runs
             // after EnterExecutionAsync threw before assigning the tracker.

@@ -117,9 +117,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuratio
                     previousPropertyGroup = currentPropertyGroup;
                     // A newly created group is given the id path up to this level and an empty
                     // name.
-                    var tmp = new PropertyGroup(groupId[..(i + 1)],"");
-                    currentPropertyGroup.Add(groupId[i], tmp);
-                    currentPropertyGroup = tmp.PropertyGroups;
+                    var newGroup = new PropertyGroup(groupId[..(i + 1)],"");
+                    currentPropertyGroup.Add(groupId[i], newGroup);
+                    currentPropertyGroup = newGroup.PropertyGroups;
                 }
             }
 
@@ -168,8 +168,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel.Configuratio
             // Deep copy made by a Newtonsoft JSON round trip; a new GUID is not created unless the
             // serializer leaves it unset.
             string jsonString = JsonConvert.SerializeObject(this);
-            var clonedObsObservableData = JsonConvert.DeserializeObject<LockConfiguration>(jsonString);
-            return clonedObsObservableData;
+            return JsonConvert.DeserializeObject<LockConfiguration>(jsonString);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         public uint SourceAddress { get; set; }
         /// <summary>
         /// Describes if data length is a block value.
-        /// By setting the DataLenghtAsBlock to true the maximum data length is enabled.
+        /// By setting LengthAsBlocks to true the maximum data length is enabled.
         /// </summary>
         public bool LengthAsBlocks
         {
@@ -84,7 +84,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
             {
                 _dataLengthAsBlocks = value;
                 // Refresh data length values.
-                SetDataLenghtValues();
+                SetDataLengthValues();
             }
         }
         /// <summary>
@@ -94,7 +94,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         /// <summary>
         /// Defines the command identification code.
         /// </summary>
-        public ushort CommandCode { get; set; } = 0xFFFF;
+        public ushort CommandCode { get; set; } = (ushort)NTGCommandCodes.NotSet;
         /// <summary>
         /// Contains the command data.
         /// </summary>
@@ -110,7 +110,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                 {
                     _commandData = value;
                     // Refresh data length values.
-                    SetDataLenghtValues();
+                    SetDataLengthValues();
                 }
             }
         }
@@ -187,7 +187,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         /// <returns>Returns the NtgCommand as a list of bytes</returns>
         public byte[] ToByteArray(bool addTransmissionChars)
         {
-            byte b = 0;
+            byte currentByte = 0;
             if (this.Data != null)
             {
                 List<byte> bytes = new List<byte>();
@@ -199,7 +199,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                 {
                     // Bit 7 of the length byte marks the length as a count of 16-byte blocks
                     // instead of bytes.
-                    b = 0x80;
+                    currentByte = 0x80;
                     // 128 value activate blocks length.
                     dataLength = Convert.ToByte(Math.Ceiling(Convert.ToDecimal(this.Data.Length / (decimal)_dataBlockSize)));
                 }
@@ -213,24 +213,24 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                 {
                     throw new Exception("The length of the data is not valid for the current properties.");
                 }
-                b = Convert.ToByte(b | dataLength);
-                bytes.Add(b);
+                currentByte = Convert.ToByte(currentByte | dataLength);
+                bytes.Add(currentByte);
                 // The command code is written high byte first, unlike the addresses and numbers
                 // that follow.
                 bytes.Add(Convert.ToByte((CommandCode & 0XFF00) / 0x100));
                 bytes.Add(Convert.ToByte(CommandCode & 0XFF));
-                b = 0;
+                currentByte = 0;
                 // Bit 7 set marks a response and bit 6 an incorrect command; the parser reads the
                 // same bits back.
                 if (!IsRequest)
                 {
-                    b = Convert.ToByte(b | 0x80);
+                    currentByte = Convert.ToByte(currentByte | (byte)NtgTypesOfService.Response);
                 }
                 if (IsIncorrectCommand)
                 {
-                    b = Convert.ToByte(b | 0x40);
+                    currentByte = Convert.ToByte(currentByte | (byte)NtgTypesOfService.ErrorOnRequest);
                 }
-                bytes.Add(b);
+                bytes.Add(currentByte);
                 // Add destination address.
                 switch (_destinationAddressLength)
                 {
@@ -271,7 +271,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                     bytes.Add(Convert.ToByte(TransactionNumber & 0XFF));
                     bytes.Add(Convert.ToByte((TransactionNumber & 0XFF00) / 0x100));
                 }
-                // Add data lenght.
+                // Add data length.
                 byte[] data;
                 // In block mode the exact byte count precedes the data so the receiver can drop
                 // the padding.
@@ -396,9 +396,9 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
                     // Command code.
                     CommandCode = Convert.ToUInt16((commandContent[2] * 256) + commandContent[3]);
                     // Request/response flag.
-                    IsRequest = (commandContent[4] & 0x80) == 0;
+                    IsRequest = (commandContent[4] & (byte)NtgTypesOfService.Response) == 0;
                     // Incorrect flag.
-                    IsIncorrectCommand = (commandContent[4] & 0x40) == 0x40;
+                    IsIncorrectCommand = (commandContent[4] & (byte)NtgTypesOfService.ErrorOnRequest) == (byte)NtgTypesOfService.ErrorOnRequest;
                     currentByte = 5;
                     // The frame has to match the computed length exactly; extra or missing bytes
                     // are rejected.
@@ -502,13 +502,12 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         {
             CRCAlgorithms algorithm = CRCAlgorithm;
             // Calculate CRC.
-            ushort currentCRC = algorithm switch
+            return algorithm switch
             {
                 CRCAlgorithms.CCITT => CRCGenerator.CalculateCCITTCRC(dataBytes, computeReverse: false),
                 CRCAlgorithms.CRC16 => CRCGenerator.CalculateCRC16CRC(dataBytes, computeReverse: false),
                 _ => CRCGenerator.CalculateISOIEC13239CRC(dataBytes, computeReverse: false),
             };
-            return currentCRC;
         }
         /// <summary>
         /// Gets the type of command header.
@@ -557,7 +556,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication.Comm
         /// <summary>
         /// Refresh data length values.
         /// </summary>
-        private void SetDataLenghtValues()
+        private void SetDataLengthValues()
         {
             if (Data != null)
             {
