@@ -16,9 +16,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.About
         /// <summary>
         /// False when the file is missing, unreadable or lists nothing.
         /// </summary>
-        public bool ThirdPartyLicensesAvailabe => ThirdPartyLicenses?.Count > 0;
+        public bool ThirdPartyLicensesAvailable => ThirdPartyLicenses?.Count > 0;
 
-        public ObservableCollection<ThirdParyLicenseViewModel> ThirdPartyLicenses { get; } = new ObservableCollection<ThirdParyLicenseViewModel>();
+        public ObservableCollection<ThirdPartyLicenseViewModel> ThirdPartyLicenses { get; } = new ObservableCollection<ThirdPartyLicenseViewModel>();
         private string _licenseOverviewPath;
         private readonly ILogger _logger;
 
@@ -65,6 +65,6 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.About
     public class LicenseOverview
     {
         [JsonProperty("Licenses")]
-        public System.Collections.Generic.List<ThirdParyLicenseViewModel> Licenses { get; set; }
+        public System.Collections.Generic.List<ThirdPartyLicenseViewModel> Licenses { get; set; }
     }
 }

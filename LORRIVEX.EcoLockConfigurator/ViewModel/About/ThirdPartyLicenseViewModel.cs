@@ -7,7 +7,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.About
     /// <summary>
     /// One entry of the license JSON file, plus display texts built from it.
     /// </summary>
-    public class ThirdParyLicenseViewModel : ViewModelBase
+    public class ThirdPartyLicenseViewModel : ViewModelBase
     {
         [JsonProperty]
         public string Name { get; set; }
