@@ -30,8 +30,8 @@ namespace LORRIVEX.EcoLockConfigurator.View
             {
                 Title = "Close Application",
                 Message = $"Are you sure you want to exit? Unsaved changes will be lost.",
-                AccpetText = "OK",
-                CacnelText = "Cancel",
+                AcceptText = "OK",
+                CancelText = "Cancel",
                 CommandToExecuteByDecline = new EcoLockConfigurator.Common.RelayCommand(_ =>
                 {
                     e.Cancel = true;

@@ -92,8 +92,8 @@ public class AutoModeViewModel : ViewModelBase, INavigationEntry
         {
             Message = "Firmware Update failed, try again?",
             Title = "AutoMode Update Error",
-            AccpetText = "OK",
-            CacnelText = "Cancel",
+            AcceptText = "OK",
+            CancelText = "Cancel",
             CommandToExecute = new RelayCommand((obj) => { callBack.Invoke(); })
         });
     }

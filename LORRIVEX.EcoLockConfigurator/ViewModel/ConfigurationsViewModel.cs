@@ -364,8 +364,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     {
                         Title = "Delete Folder",
                         Message = "This folder contains elements. Are you sure that you want to permanently delete the selected element?",
-                        AccpetText = "Delete",
-                        CacnelText = "Cancel",
+                        AcceptText = "Delete",
+                        CancelText = "Cancel",
                         CommandToExecute = new RelayCommand(_ =>
                         {
                             // The delete runs only when the user accepts the dialog. The current
@@ -387,8 +387,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                 {
                     Title = "Delete Configuration",
                     Message = "Are you sure that you want to permanently delete the selected configuration?",
-                    AccpetText = "Delete",
-                    CacnelText = "Cancel",
+                    AcceptText = "Delete",
+                    CancelText = "Cancel",
                     CommandToExecute = new RelayCommand(_ =>
                     {
                         _persistenceManager.DeleteConfiguration(containerModel.ConfigContainer.Id);

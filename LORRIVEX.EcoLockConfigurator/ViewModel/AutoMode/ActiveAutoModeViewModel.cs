@@ -304,8 +304,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
                 {
                     Title = "Confirmation",
                     Message = "Do you want to save history before exit?",
-                    AccpetText = "Save",
-                    CacnelText = "Don't save",
+                    AcceptText = "Save",
+                    CancelText = "Don't save",
                     CommandToExecuteByDecline = new RelayCommand(_ => { ExitAutoMode(); }),
                     CommandToExecute = new RelayCommand(async _ =>
                     {

@@ -13,8 +13,8 @@ public class ConfirmationDialogViewModel : BaseDialogViewModel
 
 	public string Message { get; set; }
 
-	public string AccpetText { get; set; }
-	public string CacnelText { get; set; }
+	public string AcceptText { get; set; }
+	public string CancelText { get; set; }
 
 	public ICommand DeclineCommand { get; }
 

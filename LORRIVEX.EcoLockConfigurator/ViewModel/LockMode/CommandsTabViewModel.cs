@@ -260,8 +260,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 {
                     Title = "Set Time",
                     Message = "Which time do you want to use?",
-                    AccpetText = "Custom Time",
-                    CacnelText = "PC Time",
+                    AcceptText = "Custom Time",
+                    CancelText = "PC Time",
                     CommandToExecuteByDecline = new RelayCommand(async _ =>
                     {
                         // Sent as the PC shows it; SetTimeAsync takes the daylight saving hour off.
@@ -338,8 +338,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             {
                 Title = "Reset lock?",
                 Message = "Do you really want to reset the lock? Following data will be reseted: Master Cards, Personal Cards, Configuration.",
-                AccpetText = "YES",
-                CacnelText = "NO",
+                AcceptText = "YES",
+                CancelText = "NO",
                 CommandToExecute = new RelayCommand(async _ =>
                 {
                     try
@@ -374,8 +374,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             {
                 Title = "Reset Battery alarm?",
                 Message = "Do you really want to reset the Battery alarm?.",
-                AccpetText = "YES",
-                CacnelText = "NO",
+                AcceptText = "YES",
+                CancelText = "NO",
                 CommandToExecute = new RelayCommand(async (a) =>
                 {
                     try
