@@ -225,7 +225,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 // model must exist, which the constructor guarantees.
                 if (_onetooneCopy != value)
                 {
-                    this.CurrentPersonalCardsDataViewModel.ShowPerosnalCardsView = value;
+                    this.CurrentPersonalCardsDataViewModel.ShowPersonalCardsView = value;
                     _onetooneCopy = value;
                     OnPropertyChanged(nameof(OnetoOneCopy));
                 }

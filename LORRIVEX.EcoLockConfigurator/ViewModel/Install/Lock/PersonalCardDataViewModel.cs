@@ -11,7 +11,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.Install.Lock;
 /// </summary>
 public class PersonalCardDataViewModel : ViewModelBase
 {
-    private bool _showPerosnalCardsView;
+    private bool _showPersonalCardsView;
 
     /// <summary>
     /// The deck passed to the lock service on write; null while no cards were read.
@@ -20,14 +20,14 @@ public class PersonalCardDataViewModel : ViewModelBase
 
     public ObservableCollection<PersonalLockerCard> Cards { get; } = new();
 
-    public bool ShowPerosnalCardsView
+    public bool ShowPersonalCardsView
     {
-        get => _showPerosnalCardsView;
+        get => _showPersonalCardsView;
         set
         {
-            if (_showPerosnalCardsView != value)
+            if (_showPersonalCardsView != value)
             {
-                _showPerosnalCardsView = value;
+                _showPersonalCardsView = value;
                 OnPropertyChanged();
             }
         }
