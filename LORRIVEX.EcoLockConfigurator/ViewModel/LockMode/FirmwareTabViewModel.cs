@@ -54,10 +54,10 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// </summary>
         private const string FILETYPEFILTER = "Firmware File (*.enc)|*.enc";
         private const string READERFILETYPEFILTER = "Reader Firmware (*.dat)|*.dat";
-        private const string QuinTicBLEFILETYPEFILTER = "BLE Quintic Firmware (*.bin)|*.bin";
-        private const string SilabsBLEFILTERTYPEFILTER = " BLE Silabes Firmware (*.gbl)|*.gbl";
-        private const string STM32WBBLEFILTERTYPEFILTER = " BLE STM32WB Firmware (*.gbl)|*.gbl";
-        private const string BLEBootloaderTYPFILTER = "BLE Bootloader (*.gbl)|*.gbl";
+        private const string QuinticBLEFILETYPEFILTER = "BLE Quintic Firmware (*.bin)|*.bin";
+        private const string SilabsBLEFILETYPEFILTER = " BLE Silabes Firmware (*.gbl)|*.gbl";
+        private const string STM32WBBLEFILETYPEFILTER = " BLE STM32WB Firmware (*.gbl)|*.gbl";
+        private const string BLEBootloaderTYPEFILTER = "BLE Bootloader (*.gbl)|*.gbl";
         private const string HIDSEFILETYPEFILTER = "HID SE Firmware (*.enc)|*.enc";
         private readonly ILogger _logger;
         private readonly FileAccessService _fileAccessService;
@@ -68,26 +68,26 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         private FirmwareFileViewModel _customFirmware;
         private FirmwareFileViewModel _customReaderFirmware;
         private FirmwareFileViewModel _customHIDSEFirmware;
-        private FirmwareFileViewModel _customBleQuitnechFirmware;
+        private FirmwareFileViewModel _customBleQuinticFirmware;
         private FirmwareFileViewModel _customBleSTM32WBFirmware;
         private FirmwareFileViewModel _customBleSilabsFirmware;
         private FirmwareFileViewModel _customBleBootloader;
 
 
-        private FirmwareFileViewModel _lastSelectedFirmewarFile;
-        private FirmwareFileViewModel _lastSelectedReaderFirmewarFile;
-        private FirmwareFileViewModel _lastSelectedHIDSEFirmewarFile;
-        private FirmwareFileViewModel _lastSelectedBLEQUinticFirmewarFile;
+        private FirmwareFileViewModel _lastSelectedFirmwareFile;
+        private FirmwareFileViewModel _lastSelectedReaderFirmwareFile;
+        private FirmwareFileViewModel _lastSelectedHIDSEFirmwareFile;
+        private FirmwareFileViewModel _lastSelectedBLEQuinticFirmwareFile;
         private FirmwareFileViewModel _lastSelectedBLESTM32WBFirmwareFile;
-        private FirmwareFileViewModel _lastSelectedBLESilabsFirmewarFile;
+        private FirmwareFileViewModel _lastSelectedBLESilabsFirmwareFile;
         private FirmwareFileViewModel _lastSelectedBLEBootloader;
 
-        private FirmwareFileViewModel _currentSelectedFirmewarFile;
+        private FirmwareFileViewModel _currentSelectedFirmwareFile;
         private FirmwareFileViewModel _currentSelectedReaderFirmwareFile;
         private FirmwareFileViewModel _currentSelectedHIDSEFirmwareFile;
         private FirmwareFileViewModel _currentSelectedBLESTM32WBFirmwareFile;
-        private FirmwareFileViewModel _currentSelectedBLEQuinticFirmewarFile;
-        private FirmwareFileViewModel _currentSelectedBLESilabsFirmewarFile;
+        private FirmwareFileViewModel _currentSelectedBLEQuinticFirmwareFile;
+        private FirmwareFileViewModel _currentSelectedBLESilabsFirmwareFile;
         private FirmwareFileViewModel _currentSelectedBLEBootloader;
 
 
@@ -114,7 +114,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
         private bool _readerUpdatePossible;
         private bool _bleUpdatePossible;
-        private BLEChipType _bleTypeName;
+        private BLEChipType _bleChipType;
         private bool _BLEBootloaderUpdatePossible;
         private bool _doBLEBootloaderUpdate;
         private bool _HIDSEUpdatePossible;
@@ -123,20 +123,20 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
         public string TabName => "Firmware";
 
-        public FirmwareFileViewModel CurrentSelectedFirmewarFile
+        public FirmwareFileViewModel CurrentSelectedFirmwareFile
         {
-            get => _currentSelectedFirmewarFile;
+            get => _currentSelectedFirmwareFile;
             // Null clears the current selection but keeps the last non-null one. The list refresh
             // uses that to restore the user's choice after the items are rebuilt.
             set
             {
-                _currentSelectedFirmewarFile = value;
-                if (_currentSelectedFirmewarFile != null)
+                _currentSelectedFirmwareFile = value;
+                if (_currentSelectedFirmwareFile != null)
                 {
-                    _lastSelectedFirmewarFile = _currentSelectedFirmewarFile;
+                    _lastSelectedFirmwareFile = _currentSelectedFirmwareFile;
                 }
 
-                OnPropertyChanged(nameof(CurrentSelectedFirmewarFile));
+                OnPropertyChanged(nameof(CurrentSelectedFirmwareFile));
             }
         }
 
@@ -148,7 +148,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 _currentSelectedHIDSEFirmwareFile = value;
                 if (_currentSelectedHIDSEFirmwareFile != null)
                 {
-                    _lastSelectedHIDSEFirmewarFile = _currentSelectedHIDSEFirmwareFile;
+                    _lastSelectedHIDSEFirmwareFile = _currentSelectedHIDSEFirmwareFile;
                 }
 
                 OnPropertyChanged(nameof(CurrentSelectedHIDSEFirmwareFile));
@@ -163,7 +163,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 _currentSelectedReaderFirmwareFile = value;
                 if (_currentSelectedReaderFirmwareFile != null)
                 {
-                    _lastSelectedReaderFirmewarFile = _currentSelectedReaderFirmwareFile;
+                    _lastSelectedReaderFirmwareFile = _currentSelectedReaderFirmwareFile;
                 }
 
                 OnPropertyChanged(nameof(CurrentSelectedReaderFirmwareFile));
@@ -188,18 +188,18 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             }
         }
 
-        public FirmwareFileViewModel CurrentSelectedBLEQuinticFirmewarFile
+        public FirmwareFileViewModel CurrentSelectedBLEQuinticFirmwareFile
         {
-            get => _currentSelectedBLEQuinticFirmewarFile;
+            get => _currentSelectedBLEQuinticFirmwareFile;
             set
             {
-                _currentSelectedBLEQuinticFirmewarFile = value;
-                if (_currentSelectedBLEQuinticFirmewarFile != null)
+                _currentSelectedBLEQuinticFirmwareFile = value;
+                if (_currentSelectedBLEQuinticFirmwareFile != null)
                 {
-                    _lastSelectedBLEQUinticFirmewarFile = _currentSelectedBLEQuinticFirmewarFile;
+                    _lastSelectedBLEQuinticFirmwareFile = _currentSelectedBLEQuinticFirmwareFile;
                 }
 
-                OnPropertyChanged(nameof(CurrentSelectedBLEQuinticFirmewarFile));
+                OnPropertyChanged(nameof(CurrentSelectedBLEQuinticFirmwareFile));
             }
         }
 
@@ -218,18 +218,18 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             }
         }
 
-        public FirmwareFileViewModel CurrentSelectedBLESilabsFirmewarFile
+        public FirmwareFileViewModel CurrentSelectedBLESilabsFirmwareFile
         {
-            get => _currentSelectedBLESilabsFirmewarFile;
+            get => _currentSelectedBLESilabsFirmwareFile;
             set
             {
-                _currentSelectedBLESilabsFirmewarFile = value;
-                if (_currentSelectedBLESilabsFirmewarFile != null)
+                _currentSelectedBLESilabsFirmwareFile = value;
+                if (_currentSelectedBLESilabsFirmwareFile != null)
                 {
-                    _lastSelectedBLESilabsFirmewarFile = _currentSelectedBLESilabsFirmewarFile;
+                    _lastSelectedBLESilabsFirmwareFile = _currentSelectedBLESilabsFirmwareFile;
                 }
 
-                OnPropertyChanged(nameof(CurrentSelectedBLESilabsFirmewarFile));
+                OnPropertyChanged(nameof(CurrentSelectedBLESilabsFirmwareFile));
             }
         }
 
@@ -277,12 +277,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
         public BLEChipType BLEChipType
         {
-            get => _bleTypeName;
+            get => _bleChipType;
             set
             {
-                if (_bleTypeName != value)
+                if (_bleChipType != value)
                 {
-                    _bleTypeName = value;
+                    _bleChipType = value;
                     OnPropertyChanged(nameof(BLEChipType));
                 }
             }
@@ -347,7 +347,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
         public ICommand SelectHIDSEFileCommand =>
             _selectHIDSEFileCommand ??= new RelayCommand(
-                param => SelecetHIDSEFile());
+                param => SelectHIDSEFile());
 
         /// <summary>
         /// The Quintic and STM32WB updates share UpdateBLEFirmware and differ only in the selected
@@ -356,7 +356,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         public ICommand UpdateBLEQuinticFirmwareCommand =>
             _updateBLEQuinticFirmwareCommand ??= new RelayCommand(
                 async param =>
-                    await UpdateBLEFirmware(CurrentSelectedBLEQuinticFirmewarFile, QuinTicBLEFILETYPEFILTER),
+                    await UpdateBLEFirmware(CurrentSelectedBLEQuinticFirmwareFile, QuinticBLEFILETYPEFILTER),
                 param => CanUpdateBleQuinticFirmware());
 
         public ICommand UpdateBLESilabsFirmwareCommand =>
@@ -367,7 +367,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         public ICommand UpdateBLESTM32WBFirmwareCommand =>
             _updateBleSTM32WBFirmwareCommand ??= new RelayCommand(
                 async param =>
-                    await UpdateBLEFirmware(CurrentSelectedBleSTM32WBFirmwareFile, STM32WBBLEFILTERTYPEFILTER),
+                    await UpdateBLEFirmware(CurrentSelectedBleSTM32WBFirmwareFile, STM32WBBLEFILETYPEFILTER),
                 param => CanUpdateSTM32WBFirmware());
 
         public ICommand SelectBLEQuinticFileCommand =>
@@ -380,7 +380,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
         public ICommand SelectBLESilabsFileCommand =>
             _selectBLESilabsFileCommand ??= new RelayCommand(
-                param => SelectBLESilabesFile());
+                param => SelectBLESilabsFile());
 
         public ICommand UpdateFirmwareCommand =>
             _updateFirmwareCommand ??= new RelayCommand(
@@ -399,7 +399,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// Routes to the Silabs update with the bootloader included. It is enabled by the Silabs
         /// firmware selection, not by the bootloader selection.
         /// </summary>
-        public ICommand UpdateSelectedBLEBootladerCommand =>
+        public ICommand UpdateSelectedBLEBootloaderCommand =>
             _updateBLEBootloaderCommand ??= new RelayCommand(
                 async param => await UpdateBLESilabsFirmware(true),
                 param => CanUpdateSilabsBootloader());
@@ -423,7 +423,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         private bool CanUpdateSilabsBootloader()
         {
             return _lockService.CurrentSelectedCommunicator?.Protocol == CommunicationProtocol.USB &&
-                   _lockService.Ready && CurrentSelectedBLESilabsFirmewarFile != null;
+                   _lockService.Ready && CurrentSelectedBLESilabsFirmwareFile != null;
         }
 
         private bool CanUpdateSTM32WBFirmware()
@@ -437,14 +437,14 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         {
             return _lockService.CurrentSelectedCommunicator?.Protocol == CommunicationProtocol.USB &&
                    _lockService.Ready &&
-                   CurrentSelectedBLESilabsFirmewarFile != null;
+                   CurrentSelectedBLESilabsFirmwareFile != null;
         }
 
         private bool CanUpdateBleQuinticFirmware()
         {
             return _lockService.CurrentSelectedCommunicator?.Protocol == CommunicationProtocol.USB &&
                    _lockService.Ready &&
-                   CurrentSelectedBLEQuinticFirmewarFile != null;
+                   CurrentSelectedBLEQuinticFirmwareFile != null;
         }
 
         private bool CanUpdateHIDSEFirmware()
@@ -469,13 +469,13 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         {
             return _lockService.CurrentSelectedCommunicator != null &&
                    _lockService.Ready &&
-                   CurrentSelectedFirmewarFile != null &&
+                   CurrentSelectedFirmwareFile != null &&
                    !_lockService.UnsupportedLockType;
         }
 
         private async Task UpdateFirmware()
         {
-            if (DoesFileExistsAndIsCorrectType(CurrentSelectedFirmewarFile.FirmwareFilePath, FILETYPEFILTER))
+            if (DoesFileExistsAndIsCorrectType(CurrentSelectedFirmwareFile.FirmwareFilePath, FILETYPEFILTER))
             {
                 // A lock in delivery condition is updated without waiting for a site key. For any
                 // other lock, and also when no lock is known, the service is told to wait. The
@@ -483,7 +483,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 var waitForSiteKey = !(_lockService.CurrentEcoLock?.IsLockInDeliveryCondition() ?? false);
 
                 FirmwareUpdate = new FirmwareUpdateViewModel();
-                var fileFwVersion = _fileAccessService.GetVersion(CurrentSelectedFirmewarFile?.FirmwareFilePath);
+                var fileFwVersion = _fileAccessService.GetVersion(CurrentSelectedFirmwareFile?.FirmwareFilePath);
                 try
                 {
                     string firmwareVersionNew;
@@ -495,7 +495,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
                     var parameter = new FirmwareUpdateParameters()
                     {
-                        FwFile = CurrentSelectedFirmewarFile?.FirmwareFilePath,
+                        FwFile = CurrentSelectedFirmwareFile?.FirmwareFilePath,
                         FwVersion = fileFwVersion, SkipIfAlreadyInstalled = false
                     };
                     // ConfigureAwait(true) keeps the continuation on the UI thread. The dialogs
@@ -702,18 +702,18 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// </summary>
         private async Task UpdateBLESilabsFirmware(bool bleBootloaderUpdate)
         {
-            if (DoesSilabsFileExistsAndIsCorrectType(CurrentSelectedBLESilabsFirmewarFile.FirmwareFilePath,
-                SilabsBLEFILTERTYPEFILTER))
+            if (DoesSilabsFileExistsAndIsCorrectType(CurrentSelectedBLESilabsFirmwareFile.FirmwareFilePath,
+                SilabsBLEFILETYPEFILTER))
             {
                 FirmwareUpdate = new FirmwareUpdateViewModel();
-                var fileFwVersion = _fileAccessService.GetVersion(CurrentSelectedBLESilabsFirmewarFile?.FirmwareFilePath);
+                var fileFwVersion = _fileAccessService.GetVersion(CurrentSelectedBLESilabsFirmwareFile?.FirmwareFilePath);
                 try
                 {
                     // The bootloader check only runs when a bootloader update was requested. Its
                     // own dialog is shown before this generic error message.
                     if (bleBootloaderUpdate &&
-                        !DoesSilabsBootloaderFileExtistAndCorrectType(bleBootloaderUpdate,
-                            CurrentSelectedBLEBootloader.FirmwareFilePath, SilabsBLEFILTERTYPEFILTER))
+                        !DoesSilabsBootloaderFileExistAndCorrectType(bleBootloaderUpdate,
+                            CurrentSelectedBLEBootloader.FirmwareFilePath, SilabsBLEFILETYPEFILTER))
                     {
                         _logger.LogError("BLE with Bootloader update error: No BootloaderFile is selcted");
                         await _uiManager.ShowMessage(new InformationDialogViewModel()
@@ -733,7 +733,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                         UpdateFirmwareModel,
                         new FirmwareUpdateParameters()
                         {
-                                FwFile = CurrentSelectedBLESilabsFirmewarFile?.FirmwareFilePath,
+                                FwFile = CurrentSelectedBLESilabsFirmwareFile?.FirmwareFilePath,
                                 FwVersion = fileFwVersion, SkipIfAlreadyInstalled = false
                         },
                         new FirmwareUpdateParameters()
@@ -816,7 +816,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// Accepts anything when no bootloader update is requested. Otherwise, the file must exist,
         /// carry the filter's extension and have "MO_" in its file name.
         /// </summary>
-        private bool DoesSilabsBootloaderFileExtistAndCorrectType(bool bootloaderUpdate, string filePathBootloader,
+        private bool DoesSilabsBootloaderFileExistAndCorrectType(bool bootloaderUpdate, string filePathBootloader,
             string filter)
         {
             if (bootloaderUpdate)
@@ -825,11 +825,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 // "*.gbl", which the file's extension must match after the "*".
                 var extension = filter.Split("|")[1];
 
-                var BootloaderFile = new FileInfo(filePathBootloader);
+                var bootloaderFile = new FileInfo(filePathBootloader);
 
-                var FirmwareFile = new FileInfo(filePathBootloader);
-
-                if (!BootloaderFile.Exists || extension != "*" + FirmwareFile.Extension)
+                if (!bootloaderFile.Exists || extension != "*" + bootloaderFile.Extension)
                 {
                     // The dialog task is not awaited. The method returns false at once while the
                     // dialog is still open.
@@ -847,8 +845,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 {
                     // Takes the text after the last backslash as the file name. The prefix check
                     // therefore looks at the name only, not at the folders.
-                    var BLEFilePath = FirmwareFile.ToString().Split(@"\");
-                    var fileName = BLEFilePath[BLEFilePath.Length - 1];
+                    var pathParts = bootloaderFile.ToString().Split(@"\");
+                    var fileName = pathParts[pathParts.Length - 1];
 
                     if (!fileName.Contains("MO_"))
                     {
@@ -886,9 +884,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 return false;
             }
 
-            var FirmwareFile = new FileInfo(filePathFirmware);
+            var firmwareFile = new FileInfo(filePathFirmware);
 
-            if (!FirmwareFile.Exists || extension != "*" + FirmwareFile.Extension)
+            if (!firmwareFile.Exists || extension != "*" + firmwareFile.Extension)
             {
                 _uiManager.ShowMessage(new InformationDialogViewModel
                 {
@@ -902,8 +900,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
             else
             {
-                var BLEFilePath = FirmwareFile.ToString().Split(@"\");
-                var fileName = BLEFilePath[BLEFilePath.Length - 1];
+                var pathParts = firmwareFile.ToString().Split(@"\");
+                var fileName = pathParts[pathParts.Length - 1];
 
                 if (!fileName.Contains("ALFI_"))
                 {
@@ -976,7 +974,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             // Inserted at index 0 so the picked file stays on top. The refresh methods re-insert
             // it at the same position after sorting.
             AvailableFirmwareFiles.Insert(0, _customFirmware);
-            CurrentSelectedFirmewarFile = _customFirmware;
+            CurrentSelectedFirmwareFile = _customFirmware;
         }
 
         private void SelectReaderFile()
@@ -997,7 +995,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             CurrentSelectedReaderFirmwareFile = _customReaderFirmware;
         }
 
-        private void SelecetHIDSEFile()
+        private void SelectHIDSEFile()
         {
             var newFile = _uiManager.SelectFile(HIDSEFILETYPEFILTER);
             if (string.IsNullOrEmpty(newFile))
@@ -1015,9 +1013,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             CurrentSelectedHIDSEFirmwareFile = _customHIDSEFirmware;
         }
 
-        private void SelectBLESilabesFile()
+        private void SelectBLESilabsFile()
         {
-            var newFile = _uiManager.SelectFile(SilabsBLEFILTERTYPEFILTER);
+            var newFile = _uiManager.SelectFile(SilabsBLEFILETYPEFILTER);
             if (string.IsNullOrEmpty(newFile))
             {
                 return;
@@ -1030,12 +1028,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
             _customBleSilabsFirmware = new FirmwareFileViewModel {Name = newFile, FirmwareFilePath = newFile};
             AvailableBLESilabsFirmwareFiles.Insert(0, _customBleSilabsFirmware);
-            CurrentSelectedBLESilabsFirmewarFile = _customBleSilabsFirmware;
+            CurrentSelectedBLESilabsFirmwareFile = _customBleSilabsFirmware;
         }
 
         private void SelectBLESTM32WBFile()
         {
-            var newFile = _uiManager.SelectFile(STM32WBBLEFILTERTYPEFILTER);
+            var newFile = _uiManager.SelectFile(STM32WBBLEFILETYPEFILTER);
             if (string.IsNullOrEmpty(newFile))
             {
                 return;
@@ -1053,7 +1051,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
         private void SelectBLEBootLoaderFile()
         {
-            var newFile = _uiManager.SelectFile(BLEBootloaderTYPFILTER);
+            var newFile = _uiManager.SelectFile(BLEBootloaderTYPEFILTER);
             if (string.IsNullOrEmpty(newFile))
             {
                 return;
@@ -1071,20 +1069,20 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
         private void SelectBLEQuinticFile()
         {
-            var newFile = _uiManager.SelectFile(QuinTicBLEFILETYPEFILTER);
+            var newFile = _uiManager.SelectFile(QuinticBLEFILETYPEFILTER);
             if (string.IsNullOrEmpty(newFile))
             {
                 return;
             }
 
-            if (_customBleQuitnechFirmware != null)
+            if (_customBleQuinticFirmware != null)
             {
-                AvailableBLEQuinticFirmwareFiles.Remove(_customBleQuitnechFirmware);
+                AvailableBLEQuinticFirmwareFiles.Remove(_customBleQuinticFirmware);
             }
 
-            _customBleQuitnechFirmware = new FirmwareFileViewModel {Name = newFile, FirmwareFilePath = newFile};
-            AvailableBLEQuinticFirmwareFiles.Insert(0, _customBleQuitnechFirmware);
-            CurrentSelectedBLEQuinticFirmewarFile = _customBleQuitnechFirmware;
+            _customBleQuinticFirmware = new FirmwareFileViewModel {Name = newFile, FirmwareFilePath = newFile};
+            AvailableBLEQuinticFirmwareFiles.Insert(0, _customBleQuinticFirmware);
+            CurrentSelectedBLEQuinticFirmwareFile = _customBleQuinticFirmware;
         }
 
         /// <summary>
@@ -1131,17 +1129,17 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 // Matching is by the list's equality on the item. Entries rebuilt from the service
                 // are new instances, so only the user-picked item, which is re-inserted itself,
                 // can normally be found again.
-                if (_lastSelectedFirmewarFile != null &&
-                    AvailableFirmwareFiles.Contains(_lastSelectedFirmewarFile))
+                if (_lastSelectedFirmwareFile != null &&
+                    AvailableFirmwareFiles.Contains(_lastSelectedFirmwareFile))
                 {
                     // Looks the item up by its index, so the instance taken from the list becomes
                     // the current selection.
-                    CurrentSelectedFirmewarFile =
-                        AvailableFirmwareFiles[AvailableFirmwareFiles.IndexOf(_lastSelectedFirmewarFile)];
+                    CurrentSelectedFirmwareFile =
+                        AvailableFirmwareFiles[AvailableFirmwareFiles.IndexOf(_lastSelectedFirmwareFile)];
                 }
                 else
                 {
-                    CurrentSelectedFirmewarFile = AvailableFirmwareFiles.FirstOrDefault();
+                    CurrentSelectedFirmwareFile = AvailableFirmwareFiles.FirstOrDefault();
                 }
             }
             else
@@ -1167,17 +1165,17 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                     AvailableFirmwareFiles.Insert(0, _customFirmware);
                 }
 
-                if (_lastSelectedFirmewarFile != null &&
-                    AvailableFirmwareFiles.Contains(_lastSelectedFirmewarFile))
+                if (_lastSelectedFirmwareFile != null &&
+                    AvailableFirmwareFiles.Contains(_lastSelectedFirmwareFile))
                 {
-                    CurrentSelectedFirmewarFile =
-                        AvailableFirmwareFiles[AvailableFirmwareFiles.IndexOf(_lastSelectedFirmewarFile)];
+                    CurrentSelectedFirmwareFile =
+                        AvailableFirmwareFiles[AvailableFirmwareFiles.IndexOf(_lastSelectedFirmwareFile)];
                 }
                 else
                 {
                     // With no known lock, a fresh default is not chosen, so the firmware update
                     // stays disabled until the user picks an entry.
-                    CurrentSelectedFirmewarFile = null;
+                    CurrentSelectedFirmwareFile = null;
                 }
             }
 
@@ -1186,7 +1184,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             // type. Refresh then asks the UI to re-evaluate state, such as the command enablement.
             RefreshBleQuinticFirmwareFiles();
             RefreshBleSilabsFirmware();
-            RefreshBleBootLoadFiles();
+            RefreshBleBootloaderFiles();
             RefreshBleSTM32WBFirmwareFiles();
             RefreshReaderFirmwareFiles();
             RefreshHIDSEFirmwareFiles();
@@ -1239,10 +1237,10 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 AvailableReaderFirmwareFiles.Insert(0, _customReaderFirmware);
             }
 
-            if (_lastSelectedReaderFirmewarFile != null &&
-                AvailableReaderFirmwareFiles.Contains(_lastSelectedReaderFirmewarFile))
+            if (_lastSelectedReaderFirmwareFile != null &&
+                AvailableReaderFirmwareFiles.Contains(_lastSelectedReaderFirmwareFile))
             {
-                CurrentSelectedReaderFirmwareFile = _lastSelectedReaderFirmewarFile;
+                CurrentSelectedReaderFirmwareFile = _lastSelectedReaderFirmwareFile;
             }
             else
             {
@@ -1265,10 +1263,10 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 AvailableHIDSEFirmwareFiles.Insert(0, _customHIDSEFirmware);
             }
 
-            if (_lastSelectedHIDSEFirmewarFile != null &&
-                AvailableHIDSEFirmwareFiles.Contains(_lastSelectedHIDSEFirmewarFile))
+            if (_lastSelectedHIDSEFirmwareFile != null &&
+                AvailableHIDSEFirmwareFiles.Contains(_lastSelectedHIDSEFirmwareFile))
             {
-                CurrentSelectedHIDSEFirmwareFile = _lastSelectedHIDSEFirmewarFile;
+                CurrentSelectedHIDSEFirmwareFile = _lastSelectedHIDSEFirmwareFile;
             }
             else
             {
@@ -1276,7 +1274,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             }
         }
 
-        private void RefreshBleBootLoadFiles()
+        private void RefreshBleBootloaderFiles()
         {
             AvailableBLEBootLoaderUpdate.Clear();
             _fileAccessService.BleBootloader.ForEach(x => AvailableBLEBootLoaderUpdate.Add(new FirmwareFileViewModel
@@ -1312,19 +1310,19 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             }));
 
             AvailableBLEQuinticFirmwareFiles.SortObservableCollection();
-            if (_customBleQuitnechFirmware != null)
+            if (_customBleQuinticFirmware != null)
             {
-                AvailableBLEQuinticFirmwareFiles.Insert(0, _customBleQuitnechFirmware);
+                AvailableBLEQuinticFirmwareFiles.Insert(0, _customBleQuinticFirmware);
             }
 
-            if (_lastSelectedBLEQUinticFirmewarFile != null &&
-                AvailableBLEQuinticFirmwareFiles.Contains(_lastSelectedBLEQUinticFirmewarFile))
+            if (_lastSelectedBLEQuinticFirmwareFile != null &&
+                AvailableBLEQuinticFirmwareFiles.Contains(_lastSelectedBLEQuinticFirmwareFile))
             {
-                CurrentSelectedBLEQuinticFirmewarFile = _lastSelectedBLEQUinticFirmewarFile;
+                CurrentSelectedBLEQuinticFirmwareFile = _lastSelectedBLEQuinticFirmwareFile;
             }
             else
             {
-                CurrentSelectedBLEQuinticFirmewarFile = AvailableBLEQuinticFirmwareFiles.FirstOrDefault();
+                CurrentSelectedBLEQuinticFirmwareFile = AvailableBLEQuinticFirmwareFiles.FirstOrDefault();
             }
         }
 
@@ -1343,14 +1341,14 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 AvailableBLESilabsFirmwareFiles.Insert(0, _customBleSilabsFirmware);
             }
 
-            if (_lastSelectedBLESilabsFirmewarFile != null &&
-                AvailableBLESilabsFirmwareFiles.Contains(_lastSelectedBLESilabsFirmewarFile))
+            if (_lastSelectedBLESilabsFirmwareFile != null &&
+                AvailableBLESilabsFirmwareFiles.Contains(_lastSelectedBLESilabsFirmwareFile))
             {
-                CurrentSelectedBLESilabsFirmewarFile = _lastSelectedBLESilabsFirmewarFile;
+                CurrentSelectedBLESilabsFirmwareFile = _lastSelectedBLESilabsFirmwareFile;
             }
             else
             {
-                CurrentSelectedBLESilabsFirmewarFile = AvailableBLESilabsFirmwareFiles.FirstOrDefault();
+                CurrentSelectedBLESilabsFirmwareFile = AvailableBLESilabsFirmwareFiles.FirstOrDefault();
             }
         }
 
