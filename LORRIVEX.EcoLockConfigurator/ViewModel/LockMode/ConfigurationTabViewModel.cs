@@ -37,7 +37,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
         private readonly IUIManager _uIManager;
         private readonly IMessanger _messanger;
-        private readonly ConfigFileImportExport _configFileImprotExport;
+        private readonly ConfigFileImportExport _configFileImportExport;
         private readonly EcoLockService _lockService;
 
         private ConfigurationViewModel _currentConfigurationViewModel;
@@ -53,7 +53,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// </summary>
         public ObservableCollection<TimeZoneInfo> TimeZones { get; } = new ObservableCollection<TimeZoneInfo>(TimeZoneInfo.GetSystemTimeZones());
 
-        private bool _isAutotimeEnabled = true;
+        private bool _isAutoTimeEnabled = true;
 
         /// <summary>
         /// arg for auto time enabling
@@ -61,11 +61,11 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         public bool IsAutoTimeEnabled { 
             get
             {
-                return _isAutotimeEnabled;
+                return _isAutoTimeEnabled;
             }
             set
             {
-                _isAutotimeEnabled = value;
+                _isAutoTimeEnabled = value;
                 OnPropertyChanged(nameof(IsAutoTimeEnabled));
             } 
         }
@@ -91,7 +91,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             }
         }
 
-        private bool _onetooneCopy = false;
+        private bool _oneToOneCopy = false;
 
         private bool _setTime = false;
 
@@ -201,7 +201,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             {
                 // Reference comparison is enough because every item comes from the same
                 // GetSystemTimeZones list; a change converts the shown time into the new zone.
-                if ((object)_selectedTimeZone != value)
+                if (_selectedTimeZone != value)
                 {
                     _selectedTimeZone = value;
                     OnPropertyChanged(nameof(SelectedTimeZone));
@@ -217,16 +217,16 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         { 
             get 
             { 
-                return _onetooneCopy;
+                return _oneToOneCopy;
             }
             set
             {
                 // The personal cards view is shown or hidden to match this flag, so the card view
                 // model must exist, which the constructor guarantees.
-                if (_onetooneCopy != value)
+                if (_oneToOneCopy != value)
                 {
                     this.CurrentPersonalCardsDataViewModel.ShowPersonalCardsView = value;
-                    _onetooneCopy = value;
+                    _oneToOneCopy = value;
                     OnPropertyChanged(nameof(OnetoOneCopy));
                 }
             }
@@ -264,7 +264,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
         private RelayCommand _importConfigurationCommand;
 
-        private RelayCommand _customizeTime;
+        private RelayCommand _customizeTimeCommand;
 
         private RelayCommand _resetTimeCommand;
 
@@ -311,17 +311,17 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         {
             get
             {
-                if (_customizeTime == null)
+                if (_customizeTimeCommand == null)
                 {
-                    _customizeTime = new RelayCommand(
+                    _customizeTimeCommand = new RelayCommand(
                         async (param) => await CustomizeTime(),
                         (param) => CanCustomizeCommand()
                     );
 
-                    return _customizeTime;
+                    return _customizeTimeCommand;
                 }
                 else
-                    return _customizeTime;
+                    return _customizeTimeCommand;
             }
         }
 
@@ -409,7 +409,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 if (_importConfigurationCommand == null)
                 {
                     _importConfigurationCommand = new RelayCommand(
-                        (_param) => ImportConfiguration(),
+                        (param) => ImportConfiguration(),
                         (param) => true
                     );
                 }
@@ -468,7 +468,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             }
             set
             {
-                if ((object)value != _currentSelectedGroup)
+                if (value != _currentSelectedGroup)
                 {
                     _currentSelectedGroup = value;
                     OnPropertyChanged(nameof(CurrentSelectedConfigurationGroup));
@@ -546,7 +546,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             EcoLockService lockService,
             IUIManager uIManager,
             IMessanger messanger,
-            ConfigFileImportExport configFileImprotExport,
+            ConfigFileImportExport configFileImportExport,
             ILogger<ConfigurationTabViewModel> logger
         )
         {
@@ -556,7 +556,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             this._lockService = lockService;
             this._uIManager = uIManager;
             this._messanger = messanger;
-            this._configFileImprotExport = configFileImprotExport;
+            this._configFileImportExport = configFileImportExport;
 
 
             this._messanger.Register<ConfigurationUpdateMessage>(this, ConfigurationUpdateMessageReceiver, "globalConfigViewUpdate");
@@ -603,15 +603,15 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// </summary>
         private async Task ReadConfigurationAsync()
         {
-            PersonalLockerCardsDeck? _cards = new PersonalLockerCardsDeck();
+            PersonalLockerCardsDeck? cards = new PersonalLockerCardsDeck();
 
             if (OnetoOneCopy)
             {
                 // ConfigureAwait(true) keeps the code after the await on the UI thread, which the
                 // card view model and messenger calls need.
-                _cards = await this._lockService.ReadPersonalLockerCardsAsync(_lockService.CurrentEcoLock.LockType).ConfigureAwait(true);
+                cards = await this._lockService.ReadPersonalLockerCardsAsync(_lockService.CurrentEcoLock.LockType).ConfigureAwait(true);
                 this._currentCardsViewModel.DeleteAllCards();
-                this._currentCardsViewModel.SetNewCards(_cards);
+                this._currentCardsViewModel.SetNewCards(cards);
             }
             else
             {
@@ -624,7 +624,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             // The busy cursor is only reset after a successful read; an exception from the lock
             // service leaves it set.
             this._uIManager.SetMouseCursorBusy(true);
-            ConfigurationViewModel configurationViewModel = new ConfigurationViewModel(await this._lockService.ReadLockConfigurationAsync(_lockService.CurrentEcoLock.LockType).ConfigureAwait(true), this._lockService, this._uIManager, _cards);
+            ConfigurationViewModel configurationViewModel = new ConfigurationViewModel(await this._lockService.ReadLockConfigurationAsync(_lockService.CurrentEcoLock.LockType).ConfigureAwait(true), this._lockService, this._uIManager, cards);
             this._messanger.Send<ConfigurationUpdateMessage>(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
 
             this._uIManager.SetMouseCursorBusy(false);
@@ -651,7 +651,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 int error = 0;
                 try
                 {
-                    LockConfiguration importedConfiguration = this._configFileImprotExport.ParseConfiguration(path);
+                    LockConfiguration importedConfiguration = this._configFileImportExport.ParseConfiguration(path);
 
                     // A LockType of 0 is handled as an older file format; it can only be merged
                     // into the configuration of a connected lock, so with no lock present the user
@@ -767,7 +767,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 // GUID with the configuration in use, and renaming one cannot affect the other.
                 conf = conf.Clone();
                 conf.GUID = Guid.NewGuid();
-                this._configFileImprotExport.ExportConfigurations(conf, path);
+                this._configFileImportExport.ExportConfigurations(conf, path);
             }
         }
 
@@ -784,10 +784,10 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 const int NO_ERROR = 0,
                           ERROR_INCORRECT_VALUE = 1,
                           ERROR_PARAMETERS_NOT_APPLIED = 2,
-                          ERROR_LOCK_CONFIGURATION_MISSMATCH = 3,
+                          ERROR_LOCK_CONFIGURATION_MISMATCH = 3,
                           ERROR_UNKNOWN = 4;
 
-                int error = 0;
+                int error = NO_ERROR;
                 try
                 {
                     this._uIManager.SetMouseCursorBusy(true);
@@ -807,7 +807,6 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                     // afterwards, but the description built from it is never shown to the user.
                     if (SetTime)
                     {
-                        DateTime dateToSet = _selectedDateTime;
                         await this._lockService.SetTimeAsync(_selectedDateTime, true);
 
                         DateTime dateInLock = await this._lockService.ReadDateTimeAsync().ConfigureAwait(true);
@@ -836,7 +835,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 catch (LockConfigurationMissmatchException ex)
                 {
                     exception = ex;
-                    error = ERROR_LOCK_CONFIGURATION_MISSMATCH;
+                    error = ERROR_LOCK_CONFIGURATION_MISMATCH;
                 }
                 catch (Exception ex)
                 {
@@ -871,13 +870,13 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                         });
                         this._uIManager.SetMouseCursorBusy(false);
                         break;
-                    case ERROR_LOCK_CONFIGURATION_MISSMATCH:
-                        LockConfigurationMissmatchException lockConfigurationMissmatchException = (LockConfigurationMissmatchException)exception;
+                    case ERROR_LOCK_CONFIGURATION_MISMATCH:
+                        LockConfigurationMissmatchException lockConfigurationMismatchException = (LockConfigurationMissmatchException)exception;
                         this._uIManager.SetMouseCursorBusy(false);
                         await _uIManager.ShowMessage(new InformationDialogViewModel()
                         {
                             Title = "Lock type mismatch",
-                            Message = "Configuration of lock type " + EcoLockTypeConverter.GetDescriptionFromInt(((LockConfiguration)lockConfigurationMissmatchException.ConfigA).LockType) + " is not compatible with current lock",
+                            Message = "Configuration of lock type " + EcoLockTypeConverter.GetDescriptionFromInt(lockConfigurationMismatchException.ConfigA.LockType) + " is not compatible with current lock",
                             OkText = "OK"
                         });
                         break;
