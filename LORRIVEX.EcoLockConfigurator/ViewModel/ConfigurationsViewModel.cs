@@ -43,7 +43,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
 
         private RelayCommand _loadConfigCommand;
         private RelayCommand _writeConfigsCommand;
-        private RelayCommand _CreateNewFolderCommand;
+        private RelayCommand _createNewFolderCommand;
         private ICommand _itemPressedCommand;
         private RelayCommand _renameActionCommand;
         private RelayCommand _deleteItemCommand;
@@ -58,7 +58,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         #region commands
         public ICommand LoadConfigCommand { get { return _loadConfigCommand; } }
         public ICommand WriteConfigsCommand { get { return _writeConfigsCommand; } }
-        public ICommand CreateNewFolderCommand { get { return _CreateNewFolderCommand; } }
+        public ICommand CreateNewFolderCommand { get { return _createNewFolderCommand; } }
         public ICommand ItemPressedCommand { get { return _itemPressedCommand; } }
         public ICommand RenameActionCommand { get { return _renameActionCommand; } }
         public ICommand DeleteItemCommand { get { return _deleteItemCommand; } }
@@ -115,9 +115,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                                                     _ => CurrentSelectedListItem is ConfigurationContainerViewModel);
             // Saving needs both a configuration received over the update channel and a folder to
             // store it in.
-            _writeConfigsCommand = new RelayCommand(_ => SafeCurrentConfiguration(),
+            _writeConfigsCommand = new RelayCommand(_ => SaveCurrentConfiguration(),
                                                     _ => (_currentConfiguration != null) && (CurrentFolder?.Folder != null));
-            _CreateNewFolderCommand = new RelayCommand(_ => CreateNewFolder(),
+            _createNewFolderCommand = new RelayCommand(_ => CreateNewFolder(),
                                                     _ => CurrentFolder?.Folder != null);
             _itemPressedCommand = new RelayCommand(
                 (x) => ItemPressed(x));
@@ -304,7 +304,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         /// <summary>
         /// Stores the configuration being edited as a new entry in the current folder.
         /// </summary>
-        private async void SafeCurrentConfiguration()
+        private async void SaveCurrentConfiguration()
         {
             int count = 1;
             // The suggested name is the configuration's own description, numbered if that name is
@@ -490,9 +490,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         public void Drop(IDropInfo dropInfo)
         {
             ConfigurationFolder? targetFolder = null;
-            if(dropInfo.TargetItem is ConfigurationFolderViewModel ppp)
+            if(dropInfo.TargetItem is ConfigurationFolderViewModel targetFolderModel)
             {
-                targetFolder = ppp.Folder;
+                targetFolder = targetFolderModel.Folder;
             }
             else if(dropInfo.TargetItem is ReturnViewModel)
             {
@@ -525,12 +525,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     }
                 }
 
-                if(dropInfo.Data is ConfigurationContainerViewModel taskModel)
+                if(dropInfo.Data is ConfigurationContainerViewModel containerModel)
                 {
                     try
                     {
-                        _logger.LogDebug($"move {taskModel.Name} to {targetFolder.Name}");
-                        _persistenceManager.MoveConfiguration(taskModel.ConfigContainer.Id, targetFolder.Id);
+                        _logger.LogDebug($"move {containerModel.Name} to {targetFolder.Name}");
+                        _persistenceManager.MoveConfiguration(containerModel.ConfigContainer.Id, targetFolder.Id);
                         CurrentFolder = new ConfigurationFolderViewModel(_persistenceManager.LoadFolder(CurrentFolder.Folder.Id), this);
                     }
                     catch(Persistence.Exceptions.NameAlreadyExistsException)
@@ -538,7 +538,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                         _ = _uIManager.ShowMessage(new InformationDialogViewModel
                         {
                             Title = "Configuration already exists",
-                            Message = $"Configuration  \"{taskModel.Name}\" already exists in \"{targetFolder.Name}\"",
+                            Message = $"Configuration  \"{containerModel.Name}\" already exists in \"{targetFolder.Name}\"",
                             OkText = "OK"
                         });
                     }
