@@ -90,7 +90,7 @@ public class ApplicationViewModel : ViewModelBase
         _messanger = messanger;
         _messanger.Register<ApplicationStatusUpdateMessage>(this, UpdateApplicationStatus, "ApplicationStatus");
         _licensesViewModel = thirdPartyLicensesViewModel;
-        ThirdPartyLicensesDialogCommand = new RelayCommand((_) => ShowThirdPartyDialg());
+        ThirdPartyLicensesDialogCommand = new RelayCommand((_) => ShowThirdPartyDialog());
     }
 
     private void UiManagerChangeNavigationBar(object sender, EventArgs e)
@@ -111,13 +111,13 @@ public class ApplicationViewModel : ViewModelBase
       
     }
 
-    private void ShowThirdPartyDialg()
+    private void ShowThirdPartyDialog()
     {
         _uIManager.ShowMessage(new ThirdPartyLicenseDialogViewModel(_licensesViewModel)
         {
             Title = "External software licenses",
             OkText = "OK",
-        }); ;
+        });
     }
 
     /// <summary>
