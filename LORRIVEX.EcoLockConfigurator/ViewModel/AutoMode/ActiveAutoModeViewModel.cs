@@ -153,7 +153,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
             if (e.PropertyName == nameof(AutoModeTaskViewModel.Value))
             {
                 OnPropertyChanged(nameof(NextLockNumber));
-            };
+            }
         }
 
 
@@ -166,18 +166,18 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
 
         private async Task SetLockNumber()
         {
-            InputDialogViewModel inputDialg = new InputDialogViewModel
+            InputDialogViewModel inputDialog = new InputDialogViewModel
             {
                 Title = "Lock Number",
                 InputText = UpdateLockNumberTask.Value.ToString(),
                 OkText = "Set",
                 ValidationFunction = (string? value) =>
                 {
-                    if (!int.TryParse(value, out int num))
+                    if (!int.TryParse(value, out int lockNumber))
                     {
                         return $"Please insert number:";
                     }
-                    else if (num < 1 || num > 0xFFFF)
+                    else if (lockNumber < 1 || lockNumber > 0xFFFF)
                     {
                         return "Number has to be between 0 and 65.535";
                     }
@@ -188,12 +188,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
                     return null;
                 }
             };
-            await _uiManager.ShowMessage(inputDialg);
+            await _uiManager.ShowMessage(inputDialog);
             // The validation has already rejected non-numbers, so the Parse below does not fail on
             // a confirmed dialog.
-            if (inputDialg.OkPressed && !string.IsNullOrEmpty(inputDialg.InputText))
+            if (inputDialog.OkPressed && !string.IsNullOrEmpty(inputDialog.InputText))
             {
-                var num = int.Parse(inputDialg.InputText);
+                var lockNumber = int.Parse(inputDialog.InputText);
                 if (Status == Status.Success)
                 {
                     // After a success, the helper is told not to increase the lock number itself,
@@ -202,7 +202,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
                 }
                 // Setting the helper task's Value raises PropertyChanged on the wrapper, which
                 // refreshes NextLockNumber.
-                _autoModeHelper.LockNumberUpdateTask.Value = (object)num;
+                _autoModeHelper.LockNumberUpdateTask.Value = lockNumber;
             }
         }
 
@@ -435,8 +435,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
             // Inactive resets it to "0".
             if (_stopwatch.IsRunning)
             {
-                TimeSpan ts = _stopwatch.Elapsed;
-                TimePassed = string.Format("{0:00}:{1:00}", ts.Minutes, ts.Seconds); ;
+                TimeSpan elapsed = _stopwatch.Elapsed;
+                TimePassed = string.Format("{0:00}:{1:00}", elapsed.Minutes, elapsed.Seconds);
             }
         }
 
