@@ -91,16 +91,16 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
                 // if read data is null or empty return last lockcontrol reader firmware version
                 if(_statusArgs.ReaderFwVersion == null || _statusArgs.ReaderFwVersion.Length <= 2)
                 {
-                    var result2 = _statusArgs.LC_ReaderFwVersion;
+                    var fallbackResult = _statusArgs.LC_ReaderFwVersion;
                     if (_statusArgs.ReaderUpdateSkipped)
                     {
-                        result2 = result2 + ", skipped / was already installed";
+                        fallbackResult = fallbackResult + ", skipped / was already installed";
                     }
 
                    // The fallback has to pass the same length rule, otherwise the column shows
                    // "Unknown".
-                   return result2 != null && result2.Length > 2
-                    ? result2
+                   return fallbackResult != null && fallbackResult.Length > 2
+                    ? fallbackResult
                     : "Unknown";
                 }
                
