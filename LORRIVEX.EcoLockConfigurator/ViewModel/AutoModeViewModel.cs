@@ -71,7 +71,7 @@ public class AutoModeViewModel : ViewModelBase, INavigationEntry
         _uiManager.NavigationEnabled(false);
         // Not awaited; the helper runs on while this method returns, and hands a retry action to
         // the dialog on update failure.
-        _autoModeHelper.StartAutoModeAsync((obj) => OpenRetryUpdateDialog(obj));
+        _autoModeHelper.StartAutoModeAsync((retry) => OpenRetryUpdateDialog(retry));
     }
 
     public async Task EndAutoMode()
@@ -94,7 +94,7 @@ public class AutoModeViewModel : ViewModelBase, INavigationEntry
             Title = "AutoMode Update Error",
             AcceptText = "OK",
             CancelText = "Cancel",
-            CommandToExecute = new RelayCommand((obj) => { callBack.Invoke(); })
+            CommandToExecute = new RelayCommand((_) => { callBack.Invoke(); })
         });
     }
 }
