@@ -46,11 +46,11 @@ public class PropertyIntViewModel : PropertyViewModelBase, IDataErrorInfo
             {
                 // Text that does not parse as an int is dropped and the stored value stays as it
                 // was.
-                if (!int.TryParse(value, out var tempValue))
+                if (!int.TryParse(value, out var parsedValue))
                     return;
                 else
                 {
-                    _property.Value = tempValue;
+                    _property.Value = parsedValue;
                     OnPropertyChanged(nameof(Value));
                 }
             }

@@ -53,7 +53,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.Common.ConfigurationModels
             // service is ready.
             _readMasterCardCommand = new RelayCommand(
                 (_) => { ReadMasterCard(); },
-                (a) => CanExecuteReadCardCommand(a)
+                (parameter) => CanExecuteReadCardCommand(parameter)
                 );
         }
 
@@ -198,11 +198,11 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.Common.ConfigurationModels
 
         #region private methods
 
-        private bool CanExecuteReadCardCommand(object a)
+        private bool CanExecuteReadCardCommand(object parameter)
         {
-            var x = _lockService.CurrentSelectedCommunicator;
+            var communicator = _lockService.CurrentSelectedCommunicator;
             // Null-checked first because no communicator may be selected.
-            return (x != null) && x.Protocol == CommunicationProtocol.EcoLock && _lockService.Ready;
+            return (communicator != null) && communicator.Protocol == CommunicationProtocol.EcoLock && _lockService.Ready;
         }
 
         #endregion private methods
