@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Timers;
 using System.Windows;
-using System.Windows.Threading;
 using LORRIVEX.EcoLockConfigurator.Common;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel;
@@ -105,7 +104,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         {
             if(e.Exception != null)
             {
-                ((DispatcherObject)Application.Current).Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke((Action)(() =>
 
                              _uiManager.ShowMessage(new InformationDialogViewModel
                              {
