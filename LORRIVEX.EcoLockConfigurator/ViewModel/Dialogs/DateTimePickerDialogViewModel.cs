@@ -109,8 +109,7 @@ public class DateTimePickerDialogViewModel : BaseDialogViewModel, IDataErrorInfo
 		
 		if (!DateTime.TryParse(_dateTimeString, out _))
 		{
-			string error = "Please provide correct date and time string!\n" + "(" + CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern + ")";
-			return error;
+			return "Please provide correct date and time string!\n" + "(" + CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern + ")";
 		}
 		
 		return null;

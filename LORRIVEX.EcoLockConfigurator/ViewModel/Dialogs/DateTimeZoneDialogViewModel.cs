@@ -178,8 +178,7 @@ public class DateTimeZoneDialogViewModel : BaseDialogViewModel, IDataErrorInfo
 		
 		if (!DateTime.TryParse(_dateTimeString, out _))
 		{
-			string error = "Please provide correct date and time string!\n" + "(" + CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern + ")";
-			return error;
+			return "Please provide correct date and time string!\n" + "(" + CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern + ")";
 		}
 		
 		return null;
