@@ -243,7 +243,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 // All four logs are read one after another before the folder dialog opens, so the
                 // user picks a folder only after every read has finished.
                 List<LockBooking> rasAndAllBookings = await _lockService.ReadBookingsAsync().ConfigureAwait(true);
-                IBookingViewModel bookingsRASAB = new BookingsViewModel(rasAndAllBookings, _lockService.CurrentEcoLock.LockerNumber);
+                IBookingViewModel rasAndAllBookingsView = new BookingsViewModel(rasAndAllBookings, _lockService.CurrentEcoLock.LockerNumber);
 
                 List<SystemBooking> systemBookings = await _lockService.ReadSystemBookingsAsync().ConfigureAwait(true);
                 IBookingViewModel systemBookingsView = new SystemBookingsViewModel(systemBookings, _lockService.CurrentEcoLock.LockerNumber);
@@ -256,15 +256,15 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
                 //Storage Folder Management            
                 string folderPath = null;
-                using (FolderBrowserDialog fbd = new FolderBrowserDialog())
+                using (FolderBrowserDialog folderDialog = new FolderBrowserDialog())
                 {
                     // Built once per run and includes the locker number, so runs for different
                     // lockers produce different subfolder names.
                     string fileName = FileNameProvider.GetExportFileName("Read&StoreAllBookings" + _lockService.CurrentEcoLock.LockerNumber);
-                    fbd.ShowNewFolderButton = true;
-                    if (fbd.ShowDialog() == DialogResult.OK)
+                    folderDialog.ShowNewFolderButton = true;
+                    if (folderDialog.ShowDialog() == DialogResult.OK)
                     {
-                        folderPath = fbd.SelectedPath;
+                        folderPath = folderDialog.SelectedPath;
                         // The generated file name is appended as a subfolder name. Every CSV in
                         // this run uses this path as its starting folder, and Explorer is opened
                         // on it further down.
@@ -275,7 +275,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 if (folderPath != null)
                 {
                     //Store
-                    saved = await ExportBookings(bookingsRASAB, folderPath);
+                    saved = await ExportBookings(rasAndAllBookingsView, folderPath);
                     saved &= await ExportBookings(systemBookingsView, folderPath);
                     saved &= await ExportBookings(errorBookingsView, folderPath);
                     saved &= await ExportBookings(hiddenBookingsView, folderPath);
