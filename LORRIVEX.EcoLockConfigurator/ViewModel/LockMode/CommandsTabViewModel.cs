@@ -376,7 +376,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 Message = "Do you really want to reset the Battery alarm?.",
                 AcceptText = "YES",
                 CancelText = "NO",
-                CommandToExecute = new RelayCommand(async (a) =>
+                CommandToExecute = new RelayCommand(async (param) =>
                 {
                     try
                     {
