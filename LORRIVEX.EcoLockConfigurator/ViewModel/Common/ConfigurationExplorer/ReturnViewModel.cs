@@ -31,11 +31,11 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.Common.ConfigurationExplorer
         /// <summary>
         /// Creates a new return view model.
         /// </summary>
-        /// <param name="folderViewModel">The return target folder.</param>
-        public ReturnViewModel(ConfigurationFolder folderViewModel)
+        /// <param name="folder">The return target folder.</param>
+        public ReturnViewModel(ConfigurationFolder folder)
         {
             // The target is the parent folder, not the folder being shown.
-            Folder = folderViewModel;
+            Folder = folder;
         }
 
     }
