@@ -39,9 +39,9 @@ public class BootloaderLockViewModel : ViewModelBase, ILockViewModel
 				try
 				{
 					//Try to get the lock type from the lock front panel serial number
-					var intFrontSerialNumber = int.Parse(deviceInfo.ArticleNumber);
+					var frontSerialNumber = int.Parse(deviceInfo.ArticleNumber);
 					
-					DeviceName = EcoLockTypeConverter.GetDescriptionFromInt(intFrontSerialNumber);
+					DeviceName = EcoLockTypeConverter.GetDescriptionFromInt(frontSerialNumber);
 
 					// A name found only from the article number still leaves the device marked
 					// unsupported.
