@@ -247,20 +247,20 @@ public class ConfigurationPropertyGroupViewModel : ViewModelBase
 
 public class ConfigurationViewModel : ConfigurationPropertyGroupViewModel
 {
-	private LockConfiguration _configuartion;
+	private LockConfiguration _configuration;
 
-	public PersonalLockerCardsDeck _cards {get;set;}
+	public PersonalLockerCardsDeck Cards {get;set;}
 	
-	public int LockType => _configuartion.LockType;
+	public int LockType => _configuration.LockType;
 
 	public string ConfigurationDescription 
 	{ 
-		get => _configuartion.ConfigurationDescription; 
+		get => _configuration.ConfigurationDescription; 
 		set
 		{
-			if (_configuartion.ConfigurationDescription != value)
+			if (_configuration.ConfigurationDescription != value)
 			{
-				_configuartion.ConfigurationDescription = value;
+				_configuration.ConfigurationDescription = value;
 				OnPropertyChanged();
 			}
 		}
@@ -290,14 +290,14 @@ public class ConfigurationViewModel : ConfigurationPropertyGroupViewModel
 		// resets it.
 		ConfigurationPropertyChangedEvent += ConfigurationChangedEventHandler;
 
-		_configuartion = configuration;
+		_configuration = configuration;
 
-		_cards = cards;
+		Cards = cards;
 	}
 
 	public LockConfiguration GetConfiguration()
 	{
-		return _configuartion;
+		return _configuration;
 	}
 
 	private void ConfigurationChangedEventHandler(object sender, EventArgs e)
