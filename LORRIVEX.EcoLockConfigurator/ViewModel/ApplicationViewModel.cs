@@ -15,7 +15,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel;
 public class ApplicationViewModel : ViewModelBase
 {
     private readonly ILogger _logger;
-    private readonly IMessanger _messanger;
+    private readonly IMessanger _messenger;
     private INavigationEntry _currentNavigationEntry;
     private IUIManager _uIManager;
     private bool _navigationBarEnabled = true;
@@ -75,7 +75,7 @@ public class ApplicationViewModel : ViewModelBase
     public ApplicationViewModel(IList<INavigationEntry> navigationEntries,
         ILogger<ApplicationViewModel> logger,
         IUIManager uIManager,
-        IMessanger messanger,
+        IMessanger messenger,
         ThirdPartyLicensesViewModel thirdPartyLicensesViewModel)
     {
         NavigationEntries = new(navigationEntries);
@@ -87,8 +87,8 @@ public class ApplicationViewModel : ViewModelBase
         // view model from its first event.
         _uIManager.ApplicationViewModel = this;
         _uIManager.NavigationbarChangedEvent += UiManagerChangeNavigationBar;
-        _messanger = messanger;
-        _messanger.Register<ApplicationStatusUpdateMessage>(this, UpdateApplicationStatus, "ApplicationStatus");
+        _messenger = messenger;
+        _messenger.Register<ApplicationStatusUpdateMessage>(this, UpdateApplicationStatus, "ApplicationStatus");
         _licensesViewModel = thirdPartyLicensesViewModel;
         ThirdPartyLicensesDialogCommand = new RelayCommand((_) => ShowThirdPartyDialog());
     }

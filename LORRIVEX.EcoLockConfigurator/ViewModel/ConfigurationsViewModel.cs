@@ -30,7 +30,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
     public class ConfigurationsViewModel : ViewModelBase, INavigationEntry, IDropTarget
     {
         #region private fields
-        private IMessanger _messanger;
+        private IMessanger _messenger;
         private readonly ILogger<ConfigurationsViewModel> _logger;
         private readonly IUIManager _uIManager;
         private readonly PersistenceManager _persistenceManager;
@@ -94,7 +94,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         public ObservableCollection<ConfigurationFolderViewModel> FolderPath { get; } = new ObservableCollection<ConfigurationFolderViewModel>();
 
         public ConfigurationsViewModel(ILogger<ConfigurationsViewModel> logger,
-                                       IMessanger messanger,
+                                       IMessanger messenger,
                                        PersistenceManager persistenceManager,
                                        IUIManager uIManager,
                                        EcoLockService lockService)
@@ -103,10 +103,10 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             _uIManager = uIManager;
             _lockService = lockService;
 
-            _messanger = messanger;
+            _messenger = messenger;
             // The update channel is shared by name: configurations loaded, saved or renamed here
             // are sent on it, and the configuration being edited elsewhere comes back in on it.
-            _messanger.Register<ConfigurationUpdateMessage>(this, ConfigurationUpdateMessageReceiver, "globalConfigViewUpdate");
+            _messenger.Register<ConfigurationUpdateMessage>(this, ConfigurationUpdateMessageReceiver, "globalConfigViewUpdate");
 
             _persistenceManager = persistenceManager;
 
@@ -187,7 +187,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                 {
                     ConfigurationChanged = false,
                 });
-                _messanger.Send(msg, "globalConfigViewUpdate");
+                _messenger.Send(msg, "globalConfigViewUpdate");
                 // After loading, the screen returns to the previous navigation item, where the
                 // configuration is edited.
                 _uIManager.SwitchNavigationItem(_uIManager.LastNavigationItem);
@@ -462,7 +462,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                         ConfigurationChanged = false,
                     }, ConfigurationUpdateMessageType.Renamed);
 
-                    _messanger.Send(msg, "globalConfigViewUpdate");
+                    _messenger.Send(msg, "globalConfigViewUpdate");
                 }
             }
         }

@@ -73,13 +73,13 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.AutoMode
         public ICommand LoadConfigurationCommand { get; }
         public ICommand StartAutoModeCommand { get; }
 
-        public AutoModeSettingsViewModel(AutoModeHelper autoModeHelper, FileAccessService fileAccessService, IMessanger messanger, IUIManager uIManager)
+        public AutoModeSettingsViewModel(AutoModeHelper autoModeHelper, FileAccessService fileAccessService, IMessanger messenger, IUIManager uIManager)
         {
             _autoModeHelper = autoModeHelper;
             _fileAccessService = fileAccessService;
             _uiManager = uIManager;
 
-            messanger.Register<ConfigurationUpdateMessage>(this, msg =>
+            messenger.Register<ConfigurationUpdateMessage>(this, msg =>
             {
                 if (msg.Type == ConfigurationUpdateMessageType.New)
                 {

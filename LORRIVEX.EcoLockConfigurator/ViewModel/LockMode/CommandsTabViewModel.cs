@@ -24,7 +24,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         private readonly EcoLockService _lockService;
         private readonly IUIManager _uiManager;
         private readonly ILogger _logger;
-        private readonly IMessanger _messanger;
+        private readonly IMessanger _messenger;
         private RelayCommand _adjustAntennaCommand;
         private RelayCommand _setTimeCommand;
         private RelayCommand _setTimeZoneCommand;
@@ -135,12 +135,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             _lockService.CurrentSelectedCommunicator?.Protocol == CommunicationProtocol.G7 &&
             _lockService.Ready;
 
-        public CommandsTabViewModel(EcoLockService lockService, IUIManager uIManager, ILogger<CommandsTabViewModel> logger, IMessanger messanger)
+        public CommandsTabViewModel(EcoLockService lockService, IUIManager uIManager, ILogger<CommandsTabViewModel> logger, IMessanger messenger)
         {
             _lockService = lockService;
             _uiManager = uIManager;
             _logger = logger;
-            _messanger = messanger;
+            _messenger = messenger;
         }
 
         #region Reset Battery Alarm
@@ -351,7 +351,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                         // pre-reset state. This relies on CurrentEcoLock being non-null, although
                         // the confirm button only checks that a communicator is selected.
                         ConfigurationViewModel configurationViewModel = new ConfigurationViewModel(await _lockService.ReadLockConfigurationAsync(_lockService.CurrentEcoLock.LockType).ConfigureAwait(true), _lockService, _uiManager);
-                        _messanger.Send(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
+                        _messenger.Send(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
 
                     }
                     finally

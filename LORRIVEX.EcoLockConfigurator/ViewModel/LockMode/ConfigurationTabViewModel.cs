@@ -36,7 +36,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         private readonly ILogger<ConfigurationTabViewModel> _logger;
 
         private readonly IUIManager _uIManager;
-        private readonly IMessanger _messanger;
+        private readonly IMessanger _messenger;
         private readonly ConfigFileImportExport _configFileImportExport;
         private readonly EcoLockService _lockService;
 
@@ -545,7 +545,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         public ConfigurationTabViewModel(
             EcoLockService lockService,
             IUIManager uIManager,
-            IMessanger messanger,
+            IMessanger messenger,
             ConfigFileImportExport configFileImportExport,
             ILogger<ConfigurationTabViewModel> logger
         )
@@ -555,11 +555,11 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             this._logger = logger;
             this._lockService = lockService;
             this._uIManager = uIManager;
-            this._messanger = messanger;
+            this._messenger = messenger;
             this._configFileImportExport = configFileImportExport;
 
 
-            this._messanger.Register<ConfigurationUpdateMessage>(this, ConfigurationUpdateMessageReceiver, "globalConfigViewUpdate");
+            this._messenger.Register<ConfigurationUpdateMessage>(this, ConfigurationUpdateMessageReceiver, "globalConfigViewUpdate");
             this._lockService.EcoLockChanged += EcoLockChangedEventHandler;
 
             // The card view model is created with no deck so that OnetoOneCopy and the read and
@@ -625,7 +625,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             // service leaves it set.
             this._uIManager.SetMouseCursorBusy(true);
             ConfigurationViewModel configurationViewModel = new ConfigurationViewModel(await this._lockService.ReadLockConfigurationAsync(_lockService.CurrentEcoLock.LockType).ConfigureAwait(true), this._lockService, this._uIManager, cards);
-            this._messanger.Send<ConfigurationUpdateMessage>(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
+            this._messenger.Send<ConfigurationUpdateMessage>(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
 
             this._uIManager.SetMouseCursorBusy(false);
             this._uIManager.Refresh();
@@ -679,7 +679,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
 
                             config.ConfigurationDescription = importedConfiguration.ConfigurationDescription;
 
-                            this._messanger.Send(new ConfigurationUpdateMessage(new ConfigurationViewModel(config, _lockService, _uIManager)), "globalConfigViewUpdate");
+                            this._messenger.Send(new ConfigurationUpdateMessage(new ConfigurationViewModel(config, _lockService, _uIManager)), "globalConfigViewUpdate");
                         }
                             
 
@@ -700,7 +700,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                             configurationViewModel = new ConfigurationViewModel(ConfigurationHelper.MergeConfig(_lockService.CurrentEcoLock.Configuration, importedConfiguration), this._lockService, this._uIManager);
                         }
                         
-                        this._messanger.Send(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
+                        this._messenger.Send(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
                     }
 
                         
@@ -942,12 +942,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 {
                     this._logger.LogInformation("Merging configuriatons");
                     ConfigurationViewModel viewModel = new ConfigurationViewModel(ConfigurationHelper.MergeConfig(this._lockService.CurrentEcoLock.Configuration, this.CurrentConfigurationViewModel.GetConfiguration()), this._lockService, this._uIManager);
-                    this._messanger.Send(new ConfigurationUpdateMessage(viewModel), "globalConfigViewUpdate");
+                    this._messenger.Send(new ConfigurationUpdateMessage(viewModel), "globalConfigViewUpdate");
                 }
                 else
                 {
                     CurrentPersonalCardsDataViewModel.DeleteAllCards();
-                    this._messanger.Send(new ConfigurationUpdateMessage(null), "globalConfigViewUpdate");
+                    this._messenger.Send(new ConfigurationUpdateMessage(null), "globalConfigViewUpdate");
                 }
             }
 
