@@ -203,15 +203,15 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             }
         }
 
-        private void ItemPressed(object o)
+        private void ItemPressed(object item)
         {
-            if(o is ConfigurationContainerViewModel)
+            if(item is ConfigurationContainerViewModel)
             {
                 LoadConfig();
                 return;
             }
 
-            if(o is ConfigurationFolderViewModel folderModel)
+            if(item is ConfigurationFolderViewModel folderModel)
             {
                 // The folder is reloaded from persistence, not taken from the tree model, so the
                 // contents shown are current. Its parent is loaded too, so the return item and a
@@ -241,7 +241,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     }
                 }
             }
-            else if(o is ReturnViewModel returnModel)
+            else if(item is ReturnViewModel returnModel)
             {
                 CurrentFolder = new ConfigurationFolderViewModel(_persistenceManager.LoadFolder(returnModel.Folder.Id), this);
                 // No add branch here: the return target is expected to already be in the trail. If
@@ -352,9 +352,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             }
         }
 
-        private void DeleteItem(object o)
+        private void DeleteItem(object item)
         {
-            if(o is ConfigurationFolderViewModel folderModel)
+            if(item is ConfigurationFolderViewModel folderModel)
             {
                 // A folder with contents needs confirmation. An empty folder is deleted at once,
                 // without a dialog.
@@ -381,7 +381,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     CurrentFolder = new ConfigurationFolderViewModel(_persistenceManager.LoadFolder(CurrentFolder.Folder.Id), this);
                 }
             }
-            else if(o is ConfigurationContainerViewModel containerModel)
+            else if(item is ConfigurationContainerViewModel containerModel)
             {
                 _ = _uIManager.ShowMessage(new ConfirmationDialogViewModel
                 {
@@ -398,9 +398,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             }
         }
 
-        private async void RenameAction(object o)
+        private async void RenameAction(object item)
         {
-            if(o is ConfigurationFolderViewModel folderModel)
+            if(item is ConfigurationFolderViewModel folderModel)
             {
                 InputDialogViewModel dialog = new InputDialogViewModel
                 {
@@ -430,7 +430,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     _persistenceManager.UpdateFolder(folderModel.Folder);
                 }
             }
-            else if(o is ConfigurationContainerViewModel containerModel)
+            else if(item is ConfigurationContainerViewModel containerModel)
             {
                 InputDialogViewModel dialog = new InputDialogViewModel
                 {
