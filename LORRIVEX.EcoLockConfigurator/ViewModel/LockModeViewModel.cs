@@ -100,7 +100,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             clockTimer.Start();
         }
 
-        public void EcoLockChangedEventHandler(object o, EcoLockChangedEvent e)
+        public void EcoLockChangedEventHandler(object sender, EcoLockChangedEvent e)
         {
             if(e.Exception != null)
             {

@@ -934,7 +934,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// merges the lock's configuration with the shown one; a different lock type clears the
         /// cards and the shown configuration.
         /// </summary>
-        private void EcoLockChangedEventHandler(object o, EcoLockChangedEvent e)
+        private void EcoLockChangedEventHandler(object sender, EcoLockChangedEvent e)
         {
             if (this._currentConfigurationViewModel != null && _lockService.CurrentEcoLock?.Configuration != null && this._currentConfigurationViewModel.ConfigurationHashWithoutValues != _lockService.CurrentEcoLock.Configuration.GetHashCodeWithoutValues())
             {

@@ -1370,7 +1370,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         /// bootloader choice. A passive lock copies its capabilities. In any other state, only the
         /// reader, HID SE and BLE flags and the chip type are cleared.
         /// </summary>
-        public void EcoLockChangedEventHandler(object o, EcoLockChangedEvent e)
+        public void EcoLockChangedEventHandler(object sender, EcoLockChangedEvent e)
         {
             Application.Current.Dispatcher.Invoke(() => { UpdateFirmwareSelection(e.EcoLock); });
             if (e.EcoLock == null)
