@@ -15,7 +15,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel;
 public class ApplicationViewModel : ViewModelBase
 {
     private readonly ILogger _logger;
-    private readonly IMessenger _messanger;
+    private readonly IMessenger _messenger;
     private INavigationEntry _currentNavigationEntry;
     private IUIManager _uIManager;
     private bool _navigationBarEnabled = true;
@@ -75,7 +75,7 @@ public class ApplicationViewModel : ViewModelBase
     public ApplicationViewModel(IList<INavigationEntry> navigationEntries,
         ILogger<ApplicationViewModel> logger,
         IUIManager uIManager,
-        IMessenger messanger,
+        IMessenger messenger,
         ThirdPartyLicensesViewModel thirdPartyLicensesViewModel)
     {
         NavigationEntries = new(navigationEntries);
@@ -87,10 +87,10 @@ public class ApplicationViewModel : ViewModelBase
         // view model from its first event.
         _uIManager.ApplicationViewModel = this;
         _uIManager.NavigationBarChangedEvent += UiManagerChangeNavigationBar;
-        _messanger = messanger;
-        _messanger.Register<ApplicationStatusUpdateMessage>(this, UpdateApplicationStatus, "ApplicationStatus");
+        _messenger = messenger;
+        _messenger.Register<ApplicationStatusUpdateMessage>(this, UpdateApplicationStatus, "ApplicationStatus");
         _licensesViewModel = thirdPartyLicensesViewModel;
-        ThirdPartyLicensesDialogCommand = new RelayCommand((_) => ShowThirdPartyDialg());
+        ThirdPartyLicensesDialogCommand = new RelayCommand((_) => ShowThirdPartyDialog());
     }
 
     private void UiManagerChangeNavigationBar(object sender, EventArgs e)
@@ -111,13 +111,13 @@ public class ApplicationViewModel : ViewModelBase
       
     }
 
-    private void ShowThirdPartyDialg()
+    private void ShowThirdPartyDialog()
     {
         _uIManager.ShowMessage(new ThirdPartyLicenseDialogViewModel(_licensesViewModel)
         {
             Title = "External software licenses",
             OkText = "OK",
-        }); ;
+        });
     }
 
     /// <summary>

@@ -30,7 +30,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
     public class ConfigurationsViewModel : ViewModelBase, INavigationEntry, IDropTarget
     {
         #region private fields
-        private IMessenger _messanger;
+        private IMessenger _messenger;
         private readonly ILogger<ConfigurationsViewModel> _logger;
         private readonly IUIManager _uIManager;
         private readonly PersistenceManager _persistenceManager;
@@ -43,7 +43,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
 
         private RelayCommand _loadConfigCommand;
         private RelayCommand _writeConfigsCommand;
-        private RelayCommand _CreateNewFolderCommand;
+        private RelayCommand _createNewFolderCommand;
         private ICommand _itemPressedCommand;
         private RelayCommand _renameActionCommand;
         private RelayCommand _deleteItemCommand;
@@ -58,7 +58,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         #region commands
         public ICommand LoadConfigCommand { get { return _loadConfigCommand; } }
         public ICommand WriteConfigsCommand { get { return _writeConfigsCommand; } }
-        public ICommand CreateNewFolderCommand { get { return _CreateNewFolderCommand; } }
+        public ICommand CreateNewFolderCommand { get { return _createNewFolderCommand; } }
         public ICommand ItemPressedCommand { get { return _itemPressedCommand; } }
         public ICommand RenameActionCommand { get { return _renameActionCommand; } }
         public ICommand DeleteItemCommand { get { return _deleteItemCommand; } }
@@ -94,7 +94,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         public ObservableCollection<ConfigurationFolderViewModel> FolderPath { get; } = new ObservableCollection<ConfigurationFolderViewModel>();
 
         public ConfigurationsViewModel(ILogger<ConfigurationsViewModel> logger,
-                                       IMessenger messanger,
+                                       IMessenger messenger,
                                        PersistenceManager persistenceManager,
                                        IUIManager uIManager,
                                        EcoLockService lockService)
@@ -103,10 +103,10 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             _uIManager = uIManager;
             _lockService = lockService;
 
-            _messanger = messanger;
+            _messenger = messenger;
             // The update channel is shared by name: configurations loaded, saved or renamed here
             // are sent on it, and the configuration being edited elsewhere comes back in on it.
-            _messanger.Register<ConfigurationUpdateMessage>(this, ConfigurationUpdateMessageReceiver, "globalConfigViewUpdate");
+            _messenger.Register<ConfigurationUpdateMessage>(this, ConfigurationUpdateMessageReceiver, "globalConfigViewUpdate");
 
             _persistenceManager = persistenceManager;
 
@@ -115,9 +115,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                                                     _ => CurrentSelectedListItem is ConfigurationContainerViewModel);
             // Saving needs both a configuration received over the update channel and a folder to
             // store it in.
-            _writeConfigsCommand = new RelayCommand(_ => SafeCurrentConfiguration(),
+            _writeConfigsCommand = new RelayCommand(_ => SaveCurrentConfiguration(),
                                                     _ => (_currentConfiguration != null) && (CurrentFolder?.Folder != null));
-            _CreateNewFolderCommand = new RelayCommand(_ => CreateNewFolder(),
+            _createNewFolderCommand = new RelayCommand(_ => CreateNewFolder(),
                                                     _ => CurrentFolder?.Folder != null);
             _itemPressedCommand = new RelayCommand(
                 (x) => ItemPressed(x));
@@ -187,7 +187,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                 {
                     ConfigurationChanged = false,
                 });
-                _messanger.Send(msg, "globalConfigViewUpdate");
+                _messenger.Send(msg, "globalConfigViewUpdate");
                 // After loading, the screen returns to the previous navigation item, where the
                 // configuration is edited.
                 _uIManager.SwitchNavigationItem(_uIManager.LastNavigationItem);
@@ -203,15 +203,15 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             }
         }
 
-        private void ItemPressed(object o)
+        private void ItemPressed(object item)
         {
-            if(o is ConfigurationContainerViewModel)
+            if(item is ConfigurationContainerViewModel)
             {
                 LoadConfig();
                 return;
             }
 
-            if(o is ConfigurationFolderViewModel folderModel)
+            if(item is ConfigurationFolderViewModel folderModel)
             {
                 // The folder is reloaded from persistence, not taken from the tree model, so the
                 // contents shown are current. Its parent is loaded too, so the return item and a
@@ -241,7 +241,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     }
                 }
             }
-            else if(o is ReturnViewModel returnModel)
+            else if(item is ReturnViewModel returnModel)
             {
                 CurrentFolder = new ConfigurationFolderViewModel(_persistenceManager.LoadFolder(returnModel.Folder.Id), this);
                 // No add branch here: the return target is expected to already be in the trail. If
@@ -304,7 +304,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         /// <summary>
         /// Stores the configuration being edited as a new entry in the current folder.
         /// </summary>
-        private async void SafeCurrentConfiguration()
+        private async void SaveCurrentConfiguration()
         {
             int count = 1;
             // The suggested name is the configuration's own description, numbered if that name is
@@ -352,9 +352,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             }
         }
 
-        private void DeleteItem(object o)
+        private void DeleteItem(object item)
         {
-            if(o is ConfigurationFolderViewModel folderModel)
+            if(item is ConfigurationFolderViewModel folderModel)
             {
                 // A folder with contents needs confirmation. An empty folder is deleted at once,
                 // without a dialog.
@@ -364,8 +364,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     {
                         Title = "Delete Folder",
                         Message = "This folder contains elements. Are you sure that you want to permanently delete the selected element?",
-                        AccpetText = "Delete",
-                        CacnelText = "Cancel",
+                        AcceptText = "Delete",
+                        CancelText = "Cancel",
                         CommandToExecute = new RelayCommand(_ =>
                         {
                             // The delete runs only when the user accepts the dialog. The current
@@ -381,14 +381,14 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     CurrentFolder = new ConfigurationFolderViewModel(_persistenceManager.LoadFolder(CurrentFolder.Folder.Id), this);
                 }
             }
-            else if(o is ConfigurationContainerViewModel containerModel)
+            else if(item is ConfigurationContainerViewModel containerModel)
             {
                 _ = _uIManager.ShowMessage(new ConfirmationDialogViewModel
                 {
                     Title = "Delete Configuration",
                     Message = "Are you sure that you want to permanently delete the selected configuration?",
-                    AccpetText = "Delete",
-                    CacnelText = "Cancel",
+                    AcceptText = "Delete",
+                    CancelText = "Cancel",
                     CommandToExecute = new RelayCommand(_ =>
                     {
                         _persistenceManager.DeleteConfiguration(containerModel.ConfigContainer.Id);
@@ -398,9 +398,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             }
         }
 
-        private async void RenameAction(object o)
+        private async void RenameAction(object item)
         {
-            if(o is ConfigurationFolderViewModel folderModel)
+            if(item is ConfigurationFolderViewModel folderModel)
             {
                 InputDialogViewModel dialog = new InputDialogViewModel
                 {
@@ -430,7 +430,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     _persistenceManager.UpdateFolder(folderModel.Folder);
                 }
             }
-            else if(o is ConfigurationContainerViewModel containerModel)
+            else if(item is ConfigurationContainerViewModel containerModel)
             {
                 InputDialogViewModel dialog = new InputDialogViewModel
                 {
@@ -462,7 +462,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                         ConfigurationChanged = false,
                     }, ConfigurationUpdateMessageType.Renamed);
 
-                    _messanger.Send(msg, "globalConfigViewUpdate");
+                    _messenger.Send(msg, "globalConfigViewUpdate");
                 }
             }
         }
@@ -490,9 +490,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
         public void Drop(IDropInfo dropInfo)
         {
             ConfigurationFolder? targetFolder = null;
-            if(dropInfo.TargetItem is ConfigurationFolderViewModel ppp)
+            if(dropInfo.TargetItem is ConfigurationFolderViewModel targetFolderModel)
             {
-                targetFolder = ppp.Folder;
+                targetFolder = targetFolderModel.Folder;
             }
             else if(dropInfo.TargetItem is ReturnViewModel)
             {
@@ -525,12 +525,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                     }
                 }
 
-                if(dropInfo.Data is ConfigurationContainerViewModel taskModel)
+                if(dropInfo.Data is ConfigurationContainerViewModel containerModel)
                 {
                     try
                     {
-                        _logger.LogDebug($"move {taskModel.Name} to {targetFolder.Name}");
-                        _persistenceManager.MoveConfiguration(taskModel.ConfigContainer.Id, targetFolder.Id);
+                        _logger.LogDebug($"move {containerModel.Name} to {targetFolder.Name}");
+                        _persistenceManager.MoveConfiguration(containerModel.ConfigContainer.Id, targetFolder.Id);
                         CurrentFolder = new ConfigurationFolderViewModel(_persistenceManager.LoadFolder(CurrentFolder.Folder.Id), this);
                     }
                     catch(Persistence.Exceptions.NameAlreadyExistsException)
@@ -538,7 +538,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
                         _ = _uIManager.ShowMessage(new InformationDialogViewModel
                         {
                             Title = "Configuration already exists",
-                            Message = $"Configuration  \"{taskModel.Name}\" already exists in \"{targetFolder.Name}\"",
+                            Message = $"Configuration  \"{containerModel.Name}\" already exists in \"{targetFolder.Name}\"",
                             OkText = "OK"
                         });
                     }

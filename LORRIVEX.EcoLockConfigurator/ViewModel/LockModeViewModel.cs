@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Timers;
 using System.Windows;
-using System.Windows.Threading;
 using LORRIVEX.EcoLockConfigurator.Common;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockCommunication;
 using LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockModel;
@@ -101,11 +100,11 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel
             clockTimer.Start();
         }
 
-        public void EcoLockChangedEventHandler(object o, EcoLockChangedEvent e)
+        public void EcoLockChangedEventHandler(object sender, EcoLockChangedEvent e)
         {
             if(e.Exception != null)
             {
-                ((DispatcherObject)Application.Current).Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke((Action)(() =>
 
                              _uiManager.ShowMessage(new InformationDialogViewModel
                              {

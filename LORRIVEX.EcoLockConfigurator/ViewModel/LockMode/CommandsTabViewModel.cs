@@ -24,7 +24,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
         private readonly EcoLockService _lockService;
         private readonly IUIManager _uiManager;
         private readonly ILogger _logger;
-        private readonly IMessenger _messanger;
+        private readonly IMessenger _messenger;
         private RelayCommand _adjustAntennaCommand;
         private RelayCommand _setTimeCommand;
         private RelayCommand _setTimeZoneCommand;
@@ -135,12 +135,12 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             _lockService.CurrentSelectedCommunicator?.Protocol == CommunicationProtocol.G7 &&
             _lockService.Ready;
 
-        public CommandsTabViewModel(EcoLockService lockService, IUIManager uIManager, ILogger<CommandsTabViewModel> logger, IMessenger messanger)
+        public CommandsTabViewModel(EcoLockService lockService, IUIManager uIManager, ILogger<CommandsTabViewModel> logger, IMessenger messenger)
         {
             _lockService = lockService;
             _uiManager = uIManager;
             _logger = logger;
-            _messanger = messanger;
+            _messenger = messenger;
         }
 
         #region Reset Battery Alarm
@@ -260,8 +260,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                 {
                     Title = "Set Time",
                     Message = "Which time do you want to use?",
-                    AccpetText = "Custom Time",
-                    CacnelText = "PC Time",
+                    AcceptText = "Custom Time",
+                    CancelText = "PC Time",
                     CommandToExecuteByDecline = new RelayCommand(async _ =>
                     {
                         // Sent as the PC shows it; SetTimeAsync takes the daylight saving hour off.
@@ -338,8 +338,8 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             {
                 Title = "Reset lock?",
                 Message = "Do you really want to reset the lock? Following data will be reseted: Master Cards, Personal Cards, Configuration.",
-                AccpetText = "YES",
-                CacnelText = "NO",
+                AcceptText = "YES",
+                CancelText = "NO",
                 CommandToExecute = new RelayCommand(async _ =>
                 {
                     try
@@ -351,7 +351,7 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
                         // pre-reset state. This relies on CurrentEcoLock being non-null, although
                         // the confirm button only checks that a communicator is selected.
                         ConfigurationViewModel configurationViewModel = new ConfigurationViewModel(await _lockService.ReadLockConfigurationAsync(_lockService.CurrentEcoLock.LockType).ConfigureAwait(true), _lockService, _uiManager);
-                        _messanger.Send(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
+                        _messenger.Send(new ConfigurationUpdateMessage(configurationViewModel), "globalConfigViewUpdate");
 
                     }
                     finally
@@ -374,9 +374,9 @@ namespace LORRIVEX.EcoLockConfigurator.ViewModel.LockMode
             {
                 Title = "Reset Battery alarm?",
                 Message = "Do you really want to reset the Battery alarm?.",
-                AccpetText = "YES",
-                CacnelText = "NO",
-                CommandToExecute = new RelayCommand(async (a) =>
+                AcceptText = "YES",
+                CancelText = "NO",
+                CommandToExecute = new RelayCommand(async (param) =>
                 {
                     try
                     {
