@@ -118,7 +118,7 @@ namespace LORRIVEX.EcoLockConfigurator.G7Communication.EcoLockService
                 lockInfo.DateTime = await ReadDateTimeAsync(communicator, tracker).ConfigureAwait(false);
 
                 ReaderFirmwareVersionResponse readerFirmwareUpdate = await communicator.SendRequestAsync<ReaderFirmwareVersionResponse, ReaderFirmwareVersionRequest>(new ReaderFirmwareVersionRequest(), -1).ConfigureAwait(false);
-                lockInfo.ReaderUpdatePossible = readerFirmwareUpdate.State.Equals((byte)0) && !string.IsNullOrEmpty(readerFirmwareUpdate.ReaderFWVersion);
+                lockInfo.ReaderUpdatePossible = readerFirmwareUpdate.State.Equals(0) && !string.IsNullOrEmpty(readerFirmwareUpdate.ReaderFWVersion);
 
                 _logger.LogInformation($"{communicator}: Lock information read: {lockInfo.LockName}; serial number: {lockInfo.SerialNumber}; lock number: {lockInfo.LockerNumber}");
                 return lockInfo;
